@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Butcher.CameraUtils;
-using Butcher.Game.Menu;
 using UnityShared.Input;
 
 namespace Butcher.Game

@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Profiling;
 using Butcher.CameraUtils;
 using Butcher.Game.Objects;
-using Butcher.Game.Menu;
 
 namespace Butcher.Game
 {

@@ -825,10 +825,10 @@ namespace Butcher.Game
         {
             // Waits for all keys to be released, then 0.5 s, then any key press. A key still held
             // from before cannot close the popup.
-            while (GameInput.GetActiveKey() != KeyCode.None)
+            while (GameInput.GetActiveKey() != GameKeyCode.None)
                 yield return null;
             yield return new WaitForSeconds(0.5f);
-            while (GameInput.GetActiveKey() == KeyCode.None)
+            while (GameInput.GetActiveKey() == GameKeyCode.None)
                 yield return null;
         }
 
@@ -870,13 +870,13 @@ namespace Butcher.Game
         public void SetInGameView()
         {
             SideScroller.Instance.targetOffset = new Vector2(0, 0);
-            SideScroller.Instance.UpdateOffset();
+            SideScroller.Instance.UpdateOffset(0);
         }
 
         public void SetMenuGameView()
         {
             SideScroller.Instance.targetOffset = new Vector2(0, 0);
-            SideScroller.Instance.UpdateOffset();
+            SideScroller.Instance.UpdateOffset(0);
         }
 
         bool isIntermission = false;

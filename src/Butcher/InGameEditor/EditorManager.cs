@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Butcher.Core;
-using Butcher.Core.Serialization;
 using Butcher.Game;
 using Butcher.Game.Level;
 using Butcher.InGameEditor.Panels;

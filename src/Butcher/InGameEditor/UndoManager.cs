@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.IO;
 using System.Collections.Generic;
-using Butcher.Common;
 using Butcher.Game.Environment;
 using Butcher.Game.Level;
 

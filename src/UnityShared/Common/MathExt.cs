@@ -2,14 +2,13 @@ using UnityEngine;
 using System.Collections.Generic;
 
 namespace UnityShared.Common {
-  public class MathExt {
-    public MathExt() {}
+  public static class MathExt {
 
     /// <summary>
     /// Truncates toward zero, so positive values snap down and negative values snap up, e.g. 37
     /// with grid 16 gives 32 and -37 gives -32. Z is left unchanged.
     /// </summary>
-    public static Vector3 SnapToGrid(Vector3 pos, int grid) {
+    public static Vector3 SnapToGrid(this Vector3 pos, int grid) {
       if (grid == 0) { return pos; }
 
       pos.x = ((int)pos.x / grid) * grid;
@@ -21,7 +20,7 @@ namespace UnityShared.Common {
     /// <summary>
     /// Returns the index of the nearest point, or -1 if none is close enough or the list is empty.
     /// </summary>
-    public static int ChooseClosest(List<Vector2> points, Vector2 position, float minDistance) {
+    public static int ChooseClosest(this List<Vector2> points, Vector2 position, float minDistance) {
       float closest = float.PositiveInfinity;
       int selected = -1;
       for (int i = 0; i < points.Count; i++) {

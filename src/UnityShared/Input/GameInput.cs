@@ -278,7 +278,7 @@ namespace UnityShared.Input {
                 if(IsAxis(keyCode)) {
                     return GetAxis(keyCode, deadZone);
                 } else {
-                    return UnityEngine.Input.GetKey(keyCode);
+                    return UnityEngine.Input.GetKey((KeyCode)keyCode);
                 }
             }
             return false;
@@ -288,7 +288,7 @@ namespace UnityShared.Input {
                 if(IsAxis(keyCode)) {
                     return GetRawAxis(keyCode);
                 } else {
-                    return UnityEngine.Input.GetKey(keyCode) ? 1 : 0;
+                    return UnityEngine.Input.GetKey((KeyCode)keyCode) ? 1 : 0;
                 }
             }
 
@@ -303,7 +303,7 @@ namespace UnityShared.Input {
                 if(IsAxis(keyCode)) {
                     axisMax = Mathf.Max(axisMax, GetRawAxis(keyCode));
                 } else {
-                    axisMax = Mathf.Max(axisMax, UnityEngine.Input.GetKey(keyCode) ? 1 : 0);
+                    axisMax = Mathf.Max(axisMax, UnityEngine.Input.GetKey((KeyCode)keyCode) ? 1 : 0);
                 }
             }
             return axisMax;
@@ -315,7 +315,7 @@ namespace UnityShared.Input {
                     // not an edge.
                     return GetAxis(keyCode, deadZone);
                 } else {
-                    return UnityEngine.Input.GetKeyDown(keyCode);
+                    return UnityEngine.Input.GetKeyDown((KeyCode)keyCode);
                 }
             }
             return false;
@@ -325,7 +325,7 @@ namespace UnityShared.Input {
                 if(IsAxis(keyCode)) {
                     return GetAxis(keyCode, deadZone);
                 } else {
-                    return UnityEngine.Input.GetKeyUp(keyCode);
+                    return UnityEngine.Input.GetKeyUp((KeyCode)keyCode);
                 }
             }
             return false;

@@ -184,7 +184,7 @@ namespace Butcher.Game.AI
 						if (flag5)
 						{
 							Weapon weapon = this.guardActor.IsPassenger ? this.guardActor.vehicle.Weapon : this.guardActor.weapon;
-							if (weapon.fireMode == FireMode.SINGLE)
+							if (weapon.fireMode == Weapon.FireMode.SEMI_AUTO)
 							{
 								// Single-fire weapons need the trigger released between shots, so
 								// shoot alternates on even frames.

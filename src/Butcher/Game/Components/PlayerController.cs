@@ -6,13 +6,10 @@ using Butcher;
 using Butcher.CameraUtils;
 using Butcher.Core;
 using Butcher.Game.Actors;
-using Butcher.Game.Collisions;
-using Butcher.Game.Humanoid;
 using Butcher.Game.Level;
 using Butcher.Game.Particles;
 using UnityShared.Common;
 using UnityShared.Input;
-using UnityShared.Resource;
 using UnityShared.Sound;
 using Random = UnityEngine.Random;
 

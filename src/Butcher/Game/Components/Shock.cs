@@ -4,7 +4,6 @@ using Butcher.Game.Particles;
 using Butcher.Game.Actors;
 using Butcher.Game.Level;
 using UnityShared.Sound;
-using Butcher.Game.Humanoid;
 
 namespace Butcher.Game.Components{
 	[RequireComponent(typeof(PlatformerActor))]

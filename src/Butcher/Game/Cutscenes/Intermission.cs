@@ -99,9 +99,9 @@ namespace Butcher.Game.Cutscenes
 			{
 				stats = new List<Text>();
 				stats.Add(kills);
-				// On difficulties below STANDARD the secrets row is hidden for good and never
+				// On CASUAL the secrets row is hidden for good and never
 				// enters the reveal order.
-				if (SaveGame.saveData.storyDifficulty >= StoryDifficulty.STANDARD)
+				if (SaveGame.saveData.storyDifficulty >= Difficulty.HARD)
 				{
 					stats.Add(secrets);
 				}

@@ -38,7 +38,7 @@ namespace Butcher.Game.Level {
             s.name = "Player";
             s.Prefab = playerSpawnPrefab;
             s.SetSettings(new Dictionary<string, object> { 
-                { "Direction", UnityEngine.Random.Range(0, 2) == 0 ? CharacterDirection.Left : CharacterDirection.Right }, 
+                { "Direction", UnityEngine.Random.Range(0, 2) == 0 ? CharacterDirection.LEFT : CharacterDirection.RIGHT }, 
                 { "DefaultWeapon", WeaponName.SHOTGUN } 
             });
 

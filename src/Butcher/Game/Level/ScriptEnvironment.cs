@@ -13,7 +13,6 @@ using UnityShared.Common;
 using Butcher.CameraUtils;
 using Butcher.Game.Flow;
 using Butcher.Game.Cutscenes;
-using Butcher.Menu;
 using Butcher.Game.Particles;
 
 namespace Butcher.Game.Level

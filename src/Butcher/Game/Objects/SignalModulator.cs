@@ -31,7 +31,7 @@ namespace Butcher.Game.Objects
 
 		    if (!CircuitSignal.IsON(input))
 		    {
-			    return CircuitSignal.OFF_SIGNAL;
+			    return CircuitSignal.OFF;
 		    }
 		    
 		    // Frames are counted from the last ResetTimer, shifted by PeriodOffset. With
@@ -39,7 +39,7 @@ namespace Butcher.Game.Objects
 		    // 120. PeriodFrames must not be zero.
 		    bool on = (GameManager.LevelFrames - resetOffset + PeriodOffset) % PeriodFrames < (int)(PeriodFrames * DutyCycle);
 
-		    return on ? CircuitSignal.ON_SIGNAL : CircuitSignal.OFF_SIGNAL;
+		    return on ? CircuitSignal.ON : CircuitSignal.OFF;
 	    }
     }
 }

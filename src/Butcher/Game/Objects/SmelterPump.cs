@@ -1,7 +1,7 @@
 using System;
+using Butcher.Game.Level;
 using Butcher.Game.Particles;
 using UnityEngine;
-using UnityShared.Maths;
 using UnityShared.Sound;
 using Random = UnityEngine.Random;
 

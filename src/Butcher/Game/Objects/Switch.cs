@@ -106,7 +106,7 @@ namespace Butcher.Game.Objects
 			}
 
 			// Toggles the current state, and SwitchToState broadcasts only if the state changes.
-			SwitchToState(CircuitSignal.IsON(state) ? CircuitSignal.OFF_SIGNAL : CircuitSignal.ON_SIGNAL);
+			SwitchToState(CircuitSignal.IsON(state) ? CircuitSignal.OFF : CircuitSignal.ON);
 			if (DeactivateAfterUse)
 			{
 				this.IsActive = false;

@@ -5,6 +5,7 @@ using Butcher.Core;
 using Butcher.CameraUtils;
 using Butcher.Game.Components;
 using Butcher.Game.Level;
+using Butcher.Game.Actors;
 using UnityShared.Sound;
 using Random = UnityEngine.Random;
 using Butcher.Game.Particles;

@@ -89,7 +89,7 @@ namespace Butcher.Game.Objects
 			{
 				// No count of actors is kept: the first exit sends OFF even if another actor is
 				// still inside.
-				SwitchToState(CircuitSignal.ON_SIGNAL);
+				SwitchToState(CircuitSignal.ON);
 			}
 		}
 
@@ -97,7 +97,7 @@ namespace Butcher.Game.Objects
 		{
 			if ((1 << c.gameObject.layer & actorMask) != 0)
 			{
-				SwitchToState(CircuitSignal.OFF_SIGNAL);
+				SwitchToState(CircuitSignal.OFF);
 			}
 		}
 

@@ -8,7 +8,6 @@ using Butcher.Game;
 using Butcher.Game.AI;
 using Butcher.Game.Level;
 using Butcher.Game.Objects;
-using Butcher.Game.Orbs;
 using UnityEngine;
 using UnityShared.Common;
 

@@ -4,7 +4,8 @@ using System.IO;
 using Butcher.Game.Level;
 using UnityShared.Common;
 using UnityShared.IO;
-using SteamworksWrapper.Steam;
+using SteamworksWrapper;
+using static SteamworksWrapper.Steam;
 
 namespace Butcher.InGameEditor.Panels
 {

@@ -1,4 +1,3 @@
-using Butcher.Game.Abilities;
 using Butcher.Game.Components;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityShared;
-using Action = TeamUtility.IO.Action;
 
 namespace Butcher.Game.UI.Menu
 {

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SteamworksWrapper.Steam;
+using SteamworksWrapper;
+using static SteamworksWrapper.Steam;
 using System.Collections;
 using UnityEngine.EventSystems;
 using System;

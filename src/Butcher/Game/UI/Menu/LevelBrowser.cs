@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Butcher.Game.Level;
-using Butcher.Game.Engine;
 using SteamworksWrapper;
 using UnityEngine;
 using UnityEngine.EventSystems;

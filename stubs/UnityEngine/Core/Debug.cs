@@ -1,0 +1,80 @@
+// Stand-in for UnityEngine's Debug and LogType (Unity is not available here): the log, written to standard output.
+using System;
+
+namespace UnityEngine
+{
+	public enum LogType
+	{
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
+	}
+
+	public static class Debug
+	{
+		/// <summary>Stand-in only: raised for every message logged, after it is written.</summary>
+		public static event Action<string, LogType> LogMessageStandIn;
+
+		private static bool writing;
+
+		public static void Log(object message)
+		{
+			Write(message, LogType.Log, "");
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(message, LogType.Warning, "");
+		}
+
+		public static void LogError(object message)
+		{
+			Write(message, LogType.Error, "");
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace ?? "");
+		}
+
+		private static void Write(object message, LogType type, string stackTrace)
+		{
+			string text = message == null ? "Null" : message.ToString();
+			switch (type)
+			{
+				case LogType.Warning:
+					Console.Out.WriteLine("[warning] " + text);
+					break;
+				case LogType.Error:
+					Console.Out.WriteLine("[error] " + text);
+					break;
+				case LogType.Exception:
+					Console.Out.WriteLine("[exception] " + text + Environment.NewLine + stackTrace);
+					break;
+				default:
+					Console.Out.WriteLine(text);
+					break;
+			}
+			if (writing)
+			{
+				return;
+			}
+			writing = true;
+			try
+			{
+				Action<string, LogType> handler = LogMessageStandIn;
+				if (handler != null)
+				{
+					handler(text, type);
+				}
+				Application.RaiseLog(text, stackTrace, type);
+			}
+			finally
+			{
+				writing = false;
+			}
+		}
+	}
+}

@@ -1,0 +1,135 @@
+// Stand-in for the Unity player loop (Unity is not available here): one call runs one frame of every script phase.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	/// <summary>Stand-in only: the player loop that the start and the tests drive, one frame per call.</summary>
+	public static class EngineLoop
+	{
+		private static double fixedAccumulator;
+
+		/// <summary>Set by Application.Quit(); the start ends its loop when it sees it.</summary>
+		public static bool QuitRequested { get; internal set; }
+
+		/// <summary>
+		/// One frame: time advance (1/60 s times Time.timeScale), pending Start, fixed steps (FixedUpdate,
+		/// Physics.Simulate; one per Time.fixedDeltaTime of scaled time, so one a frame at the default
+		/// 1/60 s and none while timeScale is 0), Update, coroutines and Invokes, LateUpdate, the OnGUI pass,
+		/// then the end of the frame (WaitForEndOfFrame coroutines, pending Destroy, input edges cleared).
+		/// </summary>
+		public static void Frame()
+		{
+			Time.Advance();
+			Lifecycle.RunPendingStarts();
+
+			fixedAccumulator += Time.deltaTime;
+			float step = Time.fixedDeltaTime;
+			while (step > 0f && fixedAccumulator >= step - 1e-6)
+			{
+				fixedAccumulator -= step;
+				Time.inFixedStep = true;
+				try
+				{
+					RunPhase(Phase.FixedUpdate);
+					Physics.Simulate(step);
+					Coroutines.Resume(Coroutines.WaitKind.FixedUpdate);
+				}
+				finally
+				{
+					Time.inFixedStep = false;
+				}
+			}
+			if (fixedAccumulator < 0)
+			{
+				fixedAccumulator = 0;
+			}
+
+			Lifecycle.RunPendingStarts();
+			RunPhase(Phase.Update);
+			Coroutines.Resume(Coroutines.WaitKind.NextFrame);
+			Invokes.Run();
+			Lifecycle.RunPendingStarts();
+			RunPhase(Phase.LateUpdate);
+
+			GUIUtility.BeginPassStandIn();
+			try
+			{
+				RunPhase(Phase.OnGUI);
+			}
+			finally
+			{
+				GUIUtility.EndPassStandIn();
+			}
+
+			Coroutines.Resume(Coroutines.WaitKind.EndOfFrame);
+			Object.ProcessPendingDestroys();
+			Object.CompactRegistry();
+			Input.EndFrame();
+		}
+
+		private enum Phase
+		{
+			FixedUpdate,
+			Update,
+			LateUpdate,
+			OnGUI
+		}
+
+		private static void RunPhase(Phase phase)
+		{
+			List<MonoBehaviour> all = Object.AllLive<MonoBehaviour>();
+			for (int i = 0; i < all.Count; i++)
+			{
+				MonoBehaviour mb = all[i];
+				if (mb.isDestroyed || !mb.started || !mb.enabledCalled)
+				{
+					continue;
+				}
+				MessageTable table = MessageTable.Get(mb.GetType());
+				switch (phase)
+				{
+					case Phase.FixedUpdate:
+						Lifecycle.Call(mb, table.FixedUpdate);
+						break;
+					case Phase.Update:
+						Lifecycle.Call(mb, table.Update);
+						break;
+					case Phase.LateUpdate:
+						Lifecycle.Call(mb, table.LateUpdate);
+						break;
+					default:
+						Lifecycle.Call(mb, table.OnGUI);
+						break;
+				}
+			}
+		}
+
+		/// <summary>Stand-in only: sends OnApplicationQuit to every live script, as the player does before it exits.</summary>
+		public static void SendApplicationQuit()
+		{
+			List<MonoBehaviour> all = Object.AllLive<MonoBehaviour>();
+			for (int i = 0; i < all.Count; i++)
+			{
+				if (!all[i].isDestroyed && all[i].awoken)
+				{
+					Lifecycle.Call(all[i], MessageTable.Get(all[i].GetType()).OnApplicationQuit);
+				}
+			}
+		}
+
+		/// <summary>Stand-in only: destroys every object (no callbacks) and clears time, input, coroutines, Invokes, Resources and Application.logMessageReceived listeners.</summary>
+		public static void Reset()
+		{
+			Object.ResetAll();
+			Lifecycle.Reset();
+			Coroutines.Reset();
+			Invokes.Reset();
+			Time.Reset();
+			Input.Reset();
+			Resources.Reset();
+			Application.ResetLogListeners();
+			fixedAccumulator = 0;
+			QuitRequested = false;
+		}
+	}
+}

@@ -1,0 +1,312 @@
+// Stand-in for UnityEngine's Camera (Unity is not available here): view settings, projection math for the point conversions, and the per-frame render callbacks with nothing drawn.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public enum CameraClearFlags
+	{
+		Skybox = 1,
+		SolidColor = 2,
+		Depth = 3,
+		Nothing = 4,
+	}
+
+	public sealed class Camera : Behaviour
+	{
+		[SerializeField] private bool m_Orthographic;
+		[SerializeField] private float m_OrthographicSize = 5f;
+		[SerializeField] private float m_FieldOfView = 60f;
+		[SerializeField] private float m_NearClipPlane = 0.3f;
+		[SerializeField] private float m_FarClipPlane = 1000f;
+		[SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+		[SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
+		[SerializeField] private int m_CullingMask = -1;
+		[SerializeField] private float m_Depth;
+		[SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
+		[SerializeField] private RenderTexture m_TargetTexture;
+
+		public static Camera current { get; private set; }
+
+		/// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
+		public static Camera main
+		{
+			get
+			{
+				foreach (Camera c in Object.AllLive<Camera>())
+				{
+					if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+				}
+				return null;
+			}
+		}
+
+		/// <summary>Enabled cameras on active objects, in render order (lowest depth first).</summary>
+		public static Camera[] allCameras
+		{
+			get
+			{
+				List<Camera> cameras = new List<Camera>();
+				foreach (Camera c in Object.AllLive<Camera>())
+				{
+					if (c.isActiveAndEnabled) cameras.Add(c);
+				}
+				// Stable order: equal depths keep creation order.
+				Camera[] sorted = cameras.ToArray();
+				int[] order = new int[sorted.Length];
+				for (int i = 0; i < order.Length; i++) order[i] = i;
+				Array.Sort(order, (a, b) =>
+				{
+					int d = sorted[a].m_Depth.CompareTo(sorted[b].m_Depth);
+					return d != 0 ? d : a.CompareTo(b);
+				});
+				Camera[] result = new Camera[sorted.Length];
+				for (int i = 0; i < order.Length; i++) result[i] = sorted[order[i]];
+				return result;
+			}
+		}
+
+		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
+		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
+		public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
+		public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
+		public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
+		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
+		public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
+		public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
+		public float depth { get { return m_Depth; } set { m_Depth = value; } }
+		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
+
+		/// <summary>The viewport rectangle, as fractions of the target.</summary>
+		public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
+
+		private float TargetWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
+		private float TargetHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
+
+		/// <summary>The viewport rectangle in pixels of the target (the target texture, else the screen).</summary>
+		public Rect pixelRect
+		{
+			get
+			{
+				Rect r = ClampedRect;
+				return new Rect(r.x * TargetWidth, r.y * TargetHeight, r.width * TargetWidth, r.height * TargetHeight);
+			}
+			set
+			{
+				float w = TargetWidth, h = TargetHeight;
+				if (w <= 0f || h <= 0f) return;
+				m_Rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
+			}
+		}
+
+		private Rect ClampedRect
+		{
+			get
+			{
+				float xMin = Mathf.Clamp01(m_Rect.xMin), yMin = Mathf.Clamp01(m_Rect.yMin);
+				float xMax = Mathf.Clamp01(m_Rect.xMax), yMax = Mathf.Clamp01(m_Rect.yMax);
+				return Rect.MinMaxRect(xMin, yMin, Math.Max(xMin, xMax), Math.Max(yMin, yMax));
+			}
+		}
+
+		public int pixelWidth { get { return (int)Math.Round(pixelRect.width); } }
+		public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
+
+		public float aspect
+		{
+			get
+			{
+				Rect r = pixelRect;
+				return r.height > 0f ? r.width / r.height : 1f;
+			}
+		}
+
+		/// <summary>Draws the view at once in Unity; there is nothing to draw here.</summary>
+		public void Render()
+		{
+		}
+
+		/// <summary>x, y in 0..1 across the view; z is the distance in front of the camera in world units.</summary>
+		public Vector3 WorldToViewportPoint(Vector3 position)
+		{
+			return LocalToViewport(Quaternion.Inverse(transform.rotation) * (position - transform.position));
+		}
+
+		private Vector3 LocalToViewport(Vector3 local)
+		{
+			float halfHeight = HalfHeightAt(local.z);
+			float halfWidth = halfHeight * aspect;
+			if (halfHeight == 0f) return new Vector3(0.5f, 0.5f, local.z);
+			return new Vector3(local.x / (2f * halfWidth) + 0.5f, local.y / (2f * halfHeight) + 0.5f, local.z);
+		}
+
+		public Vector3 ViewportToWorldPoint(Vector3 position)
+		{
+			float halfHeight = HalfHeightAt(position.z);
+			float halfWidth = halfHeight * aspect;
+			Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
+			return transform.position + transform.rotation * local;
+		}
+
+		public Vector3 ViewportToScreenPoint(Vector3 position)
+		{
+			Rect r = pixelRect;
+			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
+		}
+
+		public Vector3 ScreenToViewportPoint(Vector3 position)
+		{
+			Rect r = pixelRect;
+			return new Vector3(r.width != 0f ? (position.x - r.x) / r.width : 0f, r.height != 0f ? (position.y - r.y) / r.height : 0f, position.z);
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position)
+		{
+			return ViewportToScreenPoint(WorldToViewportPoint(position));
+		}
+
+		public Vector3 ScreenToWorldPoint(Vector3 position)
+		{
+			return ViewportToWorldPoint(ScreenToViewportPoint(position));
+		}
+
+		public Ray ScreenPointToRay(Vector3 position)
+		{
+			Vector3 viewport = ScreenToViewportPoint(position);
+			Vector3 near = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, m_NearClipPlane));
+			Vector3 far = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, m_NearClipPlane + 1f));
+			return new Ray(near, far - near);
+		}
+
+		/// <summary>Half the view height at distance z: constant when orthographic, growing with z in perspective.</summary>
+		private float HalfHeightAt(float z)
+		{
+			if (m_Orthographic) return m_OrthographicSize;
+			return z * (float)Math.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
+		}
+
+		/// <summary>Whether a world box is inside this camera's view volume (between the clip planes).</summary>
+		private bool Sees(Bounds box)
+		{
+			Quaternion inverse = Quaternion.Inverse(transform.rotation);
+			Vector3 min = box.min, max = box.max;
+			float zMin = float.PositiveInfinity, zMax = float.NegativeInfinity;
+			float vxMin = float.PositiveInfinity, vyMin = float.PositiveInfinity, vxMax = float.NegativeInfinity, vyMax = float.NegativeInfinity;
+			for (int i = 0; i < 8; i++)
+			{
+				Vector3 corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
+				Vector3 local = inverse * (corner - transform.position);
+				zMin = Math.Min(zMin, local.z);
+				zMax = Math.Max(zMax, local.z);
+				if (!m_Orthographic && local.z <= 0f) continue;
+				Vector3 v = LocalToViewport(local);
+				vxMin = Math.Min(vxMin, v.x);
+				vyMin = Math.Min(vyMin, v.y);
+				vxMax = Math.Max(vxMax, v.x);
+				vyMax = Math.Max(vyMax, v.y);
+			}
+			if (zMax < m_NearClipPlane || zMin > m_FarClipPlane) return false;
+			return vxMax >= 0f && vxMin <= 1f && vyMax >= 0f && vyMin <= 1f;
+		}
+
+		/// <summary>
+		/// Stand-in only, called by the player loop after LateUpdate: what the player's render step does
+		/// for scripts, with nothing drawn. Per camera in depth order: OnPreRender on the camera's
+		/// scripts, OnRenderObject on every active script, OnPostRender and OnRenderImage on the camera's
+		/// scripts. Then every renderer whose visibility to the cameras changed gets OnBecameVisible or
+		/// OnBecameInvisible.
+		/// </summary>
+		internal static void RenderFrameStandIn()
+		{
+			Camera[] cameras = allCameras;
+			foreach (Camera cam in cameras)
+			{
+				if (!cam.isActiveAndEnabled) continue;
+				current = cam;
+				cam.CallOnCamera("OnPreRender");
+				foreach (MonoBehaviour mb in Object.AllLive<MonoBehaviour>())
+				{
+					if (mb.isActiveAndEnabled) Invoke(mb, "OnRenderObject", Type.EmptyTypes, null);
+				}
+				if (!cam.isActiveAndEnabled) continue;
+				cam.CallOnCamera("OnPostRender");
+				cam.CallRenderImage();
+			}
+			current = null;
+
+			foreach (Renderer renderer in Object.AllLive<Renderer>())
+			{
+				bool visible = false;
+				GameObject go = renderer.gameObject;
+				Bounds local;
+				if (renderer.enabled && go != null && go.activeInHierarchy && renderer.GetLocalBounds(out local))
+				{
+					Bounds world = renderer.bounds;
+					foreach (Camera cam in cameras)
+					{
+						if (cam != null && cam.isActiveAndEnabled && (cam.m_CullingMask & (1 << go.layer)) != 0 && cam.Sees(world))
+						{
+							visible = true;
+							break;
+						}
+					}
+				}
+				if (visible != renderer.visibleStandIn)
+				{
+					renderer.visibleStandIn = visible;
+					if (go != null) go.SendMessage(visible ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+				}
+			}
+		}
+
+		private void CallOnCamera(string message)
+		{
+			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+			{
+				if (mb != null && mb.isActiveAndEnabled) Invoke(mb, message, Type.EmptyTypes, null);
+			}
+		}
+
+		private void CallRenderImage()
+		{
+			Type[] signature = { typeof(RenderTexture), typeof(RenderTexture) };
+			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+			{
+				if (mb == null || !mb.isActiveAndEnabled || FindMessage(mb.GetType(), "OnRenderImage", signature) == null) continue;
+				RenderTexture source = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24);
+				Invoke(mb, "OnRenderImage", signature, new object[] { source, m_TargetTexture });
+				RenderTexture.ReleaseTemporary(source);
+			}
+		}
+
+		private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
+		private static MethodInfo FindMessage(Type type, string name, Type[] parameters)
+		{
+			MethodInfo found;
+			if (messages.TryGetValue((type, name), out found)) return found;
+			for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+			{
+				found = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, parameters, null);
+				if (found != null) break;
+			}
+			messages[(type, name)] = found;
+			return found;
+		}
+
+		private static void Invoke(MonoBehaviour mb, string name, Type[] signature, object[] args)
+		{
+			MethodInfo m = FindMessage(mb.GetType(), name, signature);
+			if (m == null) return;
+			try
+			{
+				m.Invoke(mb, args);
+			}
+			catch (TargetInvocationException e)
+			{
+				Debug.LogException(e.InnerException ?? e);
+			}
+		}
+	}
+}

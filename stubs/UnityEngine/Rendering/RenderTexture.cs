@@ -1,0 +1,91 @@
+// Stand-in for UnityEngine's RenderTexture (Unity is not available here): size, format and the active target; nothing draws into it.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public enum RenderTextureFormat
+	{
+		ARGB32 = 0,
+		Depth = 1,
+		ARGBHalf = 2,
+		Default = 7,
+	}
+
+	public class RenderTexture : Texture
+	{
+		private static readonly List<RenderTexture> temporaryPool = new List<RenderTexture>();
+
+		private int texWidth;
+		private int texHeight;
+		private bool created;
+		[System.NonSerialized] private bool inUseAsTemporary;
+
+		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
+		{
+		}
+
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+		{
+			texWidth = width;
+			texHeight = height;
+			this.depth = depth;
+			this.format = format;
+		}
+
+		public static RenderTexture active { get; set; }
+
+		public override int width
+		{
+			get { return texWidth; }
+			set { texWidth = value; }
+		}
+
+		public override int height
+		{
+			get { return texHeight; }
+			set { texHeight = value; }
+		}
+
+		public int depth { get; set; }
+		public RenderTextureFormat format { get; set; }
+
+		public bool Create()
+		{
+			created = true;
+			return true;
+		}
+
+		public void Release()
+		{
+			created = false;
+		}
+
+		public bool IsCreated()
+		{
+			return created;
+		}
+
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
+		{
+			foreach (RenderTexture t in temporaryPool)
+			{
+				if (!t.inUseAsTemporary && t != null && t.texWidth == width && t.texHeight == height && t.depth == depthBuffer && t.format == format)
+				{
+					t.inUseAsTemporary = true;
+					return t;
+				}
+			}
+			RenderTexture created = new RenderTexture(width, height, depthBuffer, format);
+			created.name = "TempBuffer " + temporaryPool.Count + " " + width + "x" + height;
+			created.inUseAsTemporary = true;
+			created.Create();
+			temporaryPool.Add(created);
+			return created;
+		}
+
+		public static void ReleaseTemporary(RenderTexture temp)
+		{
+			if (temp != null) temp.inUseAsTemporary = false;
+		}
+	}
+}

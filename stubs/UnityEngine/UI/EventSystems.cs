@@ -1,0 +1,438 @@
+// Stand-in for UnityEngine.EventSystems (Unity is not available here): UIBehaviour, event data, handler
+// interfaces, and the EventSystem that does the standalone input module's work (navigation, submit,
+// cancel from the keyboard, pointer events from the mouse).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+	public abstract class UIBehaviour : MonoBehaviour
+	{
+		protected virtual void Awake()
+		{
+		}
+
+		protected virtual void OnEnable()
+		{
+		}
+
+		protected virtual void Start()
+		{
+		}
+
+		protected virtual void OnDisable()
+		{
+		}
+
+		protected virtual void OnDestroy()
+		{
+		}
+
+		public virtual bool IsActive()
+		{
+			return isActiveAndEnabled;
+		}
+	}
+
+	public enum MoveDirection
+	{
+		Left,
+		Up,
+		Right,
+		Down,
+		None
+	}
+
+	public class BaseEventData
+	{
+		private readonly EventSystem eventSystem;
+		private bool isUsed;
+
+		public BaseEventData(EventSystem eventSystem)
+		{
+			this.eventSystem = eventSystem;
+		}
+
+		public bool used
+		{
+			get { return isUsed; }
+		}
+
+		public void Use()
+		{
+			isUsed = true;
+		}
+
+		public GameObject selectedObject
+		{
+			get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
+			set
+			{
+				if (eventSystem != null)
+				{
+					eventSystem.SetSelectedGameObject(value, this);
+				}
+			}
+		}
+	}
+
+	public class AxisEventData : BaseEventData
+	{
+		public AxisEventData(EventSystem eventSystem) : base(eventSystem)
+		{
+		}
+
+		public Vector2 moveVector { get; set; }
+
+		public MoveDirection moveDir { get; set; }
+	}
+
+	public class PointerEventData : BaseEventData
+	{
+		public enum InputButton
+		{
+			Left = 0,
+			Right = 1,
+			Middle = 2
+		}
+
+		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
+		{
+		}
+
+		public InputButton button { get; set; }
+
+		/// <summary>Screen position of the pointer, in pixels from the bottom left.</summary>
+		public Vector2 position { get; set; }
+	}
+
+	public interface IEventSystemHandler
+	{
+	}
+
+	public interface IPointerEnterHandler : IEventSystemHandler
+	{
+		void OnPointerEnter(PointerEventData eventData);
+	}
+
+	public interface IPointerExitHandler : IEventSystemHandler
+	{
+		void OnPointerExit(PointerEventData eventData);
+	}
+
+	public interface IPointerDownHandler : IEventSystemHandler
+	{
+		void OnPointerDown(PointerEventData eventData);
+	}
+
+	public interface IPointerUpHandler : IEventSystemHandler
+	{
+		void OnPointerUp(PointerEventData eventData);
+	}
+
+	public interface IPointerClickHandler : IEventSystemHandler
+	{
+		void OnPointerClick(PointerEventData eventData);
+	}
+
+	public interface IScrollHandler : IEventSystemHandler
+	{
+		void OnScroll(PointerEventData eventData);
+	}
+
+	public interface IMoveHandler : IEventSystemHandler
+	{
+		void OnMove(AxisEventData eventData);
+	}
+
+	public interface ISelectHandler : IEventSystemHandler
+	{
+		void OnSelect(BaseEventData eventData);
+	}
+
+	public interface IDeselectHandler : IEventSystemHandler
+	{
+		void OnDeselect(BaseEventData eventData);
+	}
+
+	public interface ISubmitHandler : IEventSystemHandler
+	{
+		void OnSubmit(BaseEventData eventData);
+	}
+
+	public interface ICancelHandler : IEventSystemHandler
+	{
+		void OnCancel(BaseEventData eventData);
+	}
+
+	/// <summary>
+	/// Delivers an event to the handlers of one object: every active and enabled component of it that
+	/// implements the handler interface.
+	/// </summary>
+	internal static class UIEventDispatch
+	{
+		internal static List<T> Handlers<T>(GameObject go) where T : class
+		{
+			List<T> result = new List<T>();
+			if (go == null || !go.activeInHierarchy)
+			{
+				return result;
+			}
+			foreach (Component component in go.GetComponents<Component>())
+			{
+				T handler = component as T;
+				if (handler == null)
+				{
+					continue;
+				}
+				Behaviour behaviour = component as Behaviour;
+				if (behaviour != null && !behaviour.isActiveAndEnabled)
+				{
+					continue;
+				}
+				result.Add(handler);
+			}
+			return result;
+		}
+
+		internal static bool Execute<T>(GameObject go, Action<T> call) where T : class
+		{
+			List<T> handlers = Handlers<T>(go);
+			foreach (T handler in handlers)
+			{
+				call(handler);
+			}
+			return handlers.Count > 0;
+		}
+
+		/// <summary>The object itself or its nearest ancestor that has a handler of T, else null.</summary>
+		internal static GameObject HandlerObject<T>(GameObject go) where T : class
+		{
+			Transform t = go != null ? go.transform : null;
+			while (t != null)
+			{
+				if (Handlers<T>(t.gameObject).Count > 0)
+				{
+					return t.gameObject;
+				}
+				t = t.parent;
+			}
+			return null;
+		}
+	}
+
+	public class EventSystem : UIBehaviour
+	{
+		/// <summary>Delay before a held arrow key repeats its move, then the time between repeats.</summary>
+		private const float RepeatDelay = 0.5f;
+		private const float RepeatInterval = 0.1f;
+
+		private static readonly List<EventSystem> systems = new List<EventSystem>();
+
+		[SerializeField]
+		private GameObject m_FirstSelected;
+
+		[SerializeField]
+		private bool m_sendNavigationEvents = true;
+
+		private GameObject m_CurrentSelected;
+		private bool selecting;
+		private MoveDirection heldDirection = MoveDirection.None;
+		private float nextMoveTime;
+
+		/// <summary>The first enabled event system; setting one moves it to the front.</summary>
+		public static EventSystem current
+		{
+			get
+			{
+				// Systems destroyed without OnDisable (a reset of the whole scene) drop out here.
+				systems.RemoveAll(s => s == null);
+				return systems.Count > 0 ? systems[0] : null;
+			}
+			set
+			{
+				if (systems.Remove(value))
+				{
+					systems.Insert(0, value);
+				}
+			}
+		}
+
+		public GameObject currentSelectedGameObject
+		{
+			get { return m_CurrentSelected; }
+		}
+
+		public GameObject firstSelectedGameObject
+		{
+			get { return m_FirstSelected; }
+			set { m_FirstSelected = value; }
+		}
+
+		public bool sendNavigationEvents
+		{
+			get { return m_sendNavigationEvents; }
+			set { m_sendNavigationEvents = value; }
+		}
+
+		public bool alreadySelecting
+		{
+			get { return selecting; }
+		}
+
+		public void SetSelectedGameObject(GameObject selected)
+		{
+			SetSelectedGameObject(selected, new BaseEventData(this));
+		}
+
+		/// <summary>
+		/// Sends deselect to the old object and select to the new one. A selection made from inside
+		/// one of those handlers is refused.
+		/// </summary>
+		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+		{
+			if (selecting)
+			{
+				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+				return;
+			}
+			selecting = true;
+			try
+			{
+				if (selected == m_CurrentSelected)
+				{
+					return;
+				}
+				UIEventDispatch.Execute<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(pointer));
+				m_CurrentSelected = selected;
+				UIEventDispatch.Execute<ISelectHandler>(m_CurrentSelected, h => h.OnSelect(pointer));
+			}
+			finally
+			{
+				selecting = false;
+			}
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			if (!systems.Contains(this))
+			{
+				systems.Add(this);
+			}
+		}
+
+		protected override void OnDisable()
+		{
+			systems.Remove(this);
+			base.OnDisable();
+		}
+
+		protected override void Start()
+		{
+			base.Start();
+			if (m_CurrentSelected == null && m_FirstSelected != null)
+			{
+				SetSelectedGameObject(m_FirstSelected);
+			}
+		}
+
+		protected virtual void Update()
+		{
+			if (current != this)
+			{
+				return;
+			}
+			if (m_sendNavigationEvents)
+			{
+				bool moveUsed = SendMove();
+				if (!moveUsed && m_CurrentSelected != null)
+				{
+					if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+					{
+						BaseEventData data = new BaseEventData(this);
+						UIEventDispatch.Execute<ISubmitHandler>(m_CurrentSelected, h => h.OnSubmit(data));
+					}
+					if (Input.GetKeyDown(KeyCode.Escape))
+					{
+						BaseEventData data = new BaseEventData(this);
+						UIEventDispatch.Execute<ICancelHandler>(m_CurrentSelected, h => h.OnCancel(data));
+					}
+				}
+			}
+			UIPointerStandIn.ProcessMouse(this);
+		}
+
+		/// <summary>
+		/// An arrow key sends Move to the selected object when pressed, and again while held after
+		/// RepeatDelay, every RepeatInterval. Returns whether a handler used the event.
+		/// </summary>
+		private bool SendMove()
+		{
+			float now = Time.unscaledTime;
+			MoveDirection pressed = ArrowDirection(true);
+			MoveDirection direction = MoveDirection.None;
+			if (pressed != MoveDirection.None)
+			{
+				direction = pressed;
+				heldDirection = pressed;
+				nextMoveTime = now + RepeatDelay;
+			}
+			else
+			{
+				MoveDirection held = ArrowDirection(false);
+				if (held == MoveDirection.None || held != heldDirection)
+				{
+					heldDirection = held;
+					nextMoveTime = now + RepeatDelay;
+				}
+				else if (now >= nextMoveTime)
+				{
+					direction = held;
+					nextMoveTime = now + RepeatInterval;
+				}
+			}
+			if (direction == MoveDirection.None || m_CurrentSelected == null)
+			{
+				return false;
+			}
+			AxisEventData data = new AxisEventData(this);
+			data.moveDir = direction;
+			data.moveVector = DirectionVector(direction);
+			UIEventDispatch.Execute<IMoveHandler>(m_CurrentSelected, h => h.OnMove(data));
+			return data.used;
+		}
+
+		private static MoveDirection ArrowDirection(bool pressedThisFrame)
+		{
+			Func<KeyCode, bool> key = pressedThisFrame ? (Func<KeyCode, bool>)Input.GetKeyDown : Input.GetKey;
+			float x = (key(KeyCode.RightArrow) ? 1f : 0f) - (key(KeyCode.LeftArrow) ? 1f : 0f);
+			float y = (key(KeyCode.UpArrow) ? 1f : 0f) - (key(KeyCode.DownArrow) ? 1f : 0f);
+			if (x == 0f && y == 0f)
+			{
+				return MoveDirection.None;
+			}
+			if (Mathf.Abs(x) > Mathf.Abs(y))
+			{
+				return x > 0f ? MoveDirection.Right : MoveDirection.Left;
+			}
+			return y > 0f ? MoveDirection.Up : MoveDirection.Down;
+		}
+
+		private static Vector2 DirectionVector(MoveDirection direction)
+		{
+			switch (direction)
+			{
+				case MoveDirection.Left:
+					return new Vector2(-1f, 0f);
+				case MoveDirection.Right:
+					return new Vector2(1f, 0f);
+				case MoveDirection.Up:
+					return new Vector2(0f, 1f);
+				case MoveDirection.Down:
+					return new Vector2(0f, -1f);
+			}
+			return Vector2.zero;
+		}
+	}
+}
