@@ -17,10 +17,40 @@ namespace Game.Tests
 
 		public TestFolders()
 		{
-			Directory.CreateDirectory(StreamingAssets);
+			CopyFolder(Path.Combine(RepositoryRoot(), "StreamingAssets"), StreamingAssets);
 			Directory.CreateDirectory(PersistentData);
 			Environment.SetEnvironmentVariable("GAME_STREAMING_ASSETS", StreamingAssets);
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", PersistentData);
+		}
+
+		/// <summary>
+		/// The game's data as the repository holds it, so a test may change its copy.
+		/// </summary>
+		private static void CopyFolder(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			if (!Directory.Exists(from))
+			{
+				return;
+			}
+			foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+			{
+				Directory.CreateDirectory(dir.Replace(from, to));
+			}
+			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				File.Copy(file, file.Replace(from, to));
+			}
+		}
+
+		private static string RepositoryRoot()
+		{
+			string dir = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "README.md")))
+			{
+				dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+			}
+			return dir;
 		}
 
 		public void Dispose()

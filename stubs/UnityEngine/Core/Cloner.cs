@@ -11,6 +11,7 @@ namespace UnityEngine
 	{
 		private const int MaxDepth = 10;
 		private static readonly Assembly standInAssembly = typeof(Object).Assembly;
+		private static readonly string[] engineDataClasses = { "GUIStyle", "GUIStyleState", "GUIContent", "RectOffset", "AnimationCurve", "Gradient" };
 		private static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
 
 		public static Object Clone(Object original, Transform parent, bool worldPositionStays, bool place, Vector3 position, Quaternion rotation)
@@ -154,8 +155,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The fields copied for a type: for the game's types those Unity serializes (public or [SerializeField],
-		/// not static, readonly, const or [NonSerialized]); for the stand-ins' own types every instance field
-		/// not marked [NonSerialized], since Unity keeps all state of its built-in components. Core bookkeeping
+		/// not static, readonly, const or [NonSerialized]); for the stand-ins' own types every instance field of
+		/// state (IsStandInState) not marked [NonSerialized], as Unity copies all of a built-in component. Core bookkeeping
 		/// (declared on Object, Component, Behaviour, MonoBehaviour, Transform) is handled separately.
 		/// </summary>
 		private static FieldInfo[] FieldsOf(Type type)
@@ -175,16 +176,20 @@ namespace UnityEngine
 				bool standIn = t.Assembly == standInAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+					if (f.IsNotSerialized)
 					{
 						continue;
 					}
-					if (!standIn)
+					if (standIn)
 					{
-						if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !IsSerializable(f.FieldType, 0))
+						if (!IsStandInState(f.FieldType))
 						{
 							continue;
 						}
+					}
+					else if (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !IsSerializable(f.FieldType, 0))
+					{
+						continue;
 					}
 					list.Add(f);
 				}
@@ -192,6 +197,48 @@ namespace UnityEngine
 			result = list.ToArray();
 			fieldCache[type] = result;
 			return result;
+		}
+
+		/// <summary>
+		/// State of a stand-in's own type that a copy takes: values, strings, Object references, arrays, Lists and
+		/// Dictionaries of those, [Serializable] classes. Not delegates, coroutines or other runtime objects.
+		/// </summary>
+		private static bool IsStandInState(Type t)
+		{
+			if (t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t))
+			{
+				return true;
+			}
+			if (typeof(Delegate).IsAssignableFrom(t))
+			{
+				return false;
+			}
+			if (t.IsArray)
+			{
+				return IsStandInState(t.GetElementType());
+			}
+			if (t.IsGenericType && (t.GetGenericTypeDefinition() == typeof(List<>) || t.GetGenericTypeDefinition() == typeof(Dictionary<,>)))
+			{
+				foreach (Type a in t.GetGenericArguments())
+				{
+					if (!IsStandInState(a))
+					{
+						return false;
+					}
+				}
+				return true;
+			}
+			return IsSerializableClass(t);
+		}
+
+		/// <summary>[Serializable] classes of the game, and the engine's own data classes (GUIStyle and the like), which Unity serializes.</summary>
+		private static bool IsSerializableClass(Type t)
+		{
+			if (t.Assembly == standInAssembly && t.Namespace == "UnityEngine")
+			{
+				return Array.IndexOf(engineDataClasses, t.Name) >= 0;
+			}
+			return t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly;
 		}
 
 		private static bool IsSerializable(Type t, int nesting)
@@ -220,7 +267,7 @@ namespace UnityEngine
 			{
 				return true;
 			}
-			return t.IsDefined(typeof(SerializableAttribute), false) && t.Assembly != typeof(object).Assembly;
+			return IsSerializableClass(t);
 		}
 
 		private static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
@@ -294,7 +341,7 @@ namespace UnityEngine
 			{
 				return value;
 			}
-			if (!t.IsValueType && !t.IsDefined(typeof(SerializableAttribute), false))
+			if (!t.IsValueType && !IsSerializableClass(t))
 			{
 				return value;
 			}

@@ -31,7 +31,7 @@ namespace UnityEngine
 				try
 				{
 					RunPhase(Phase.FixedUpdate);
-					Physics.Simulate(step);
+					Guard(() => Physics.Simulate(step));
 					Coroutines.Resume(Coroutines.WaitKind.FixedUpdate);
 				}
 				finally
@@ -51,20 +51,27 @@ namespace UnityEngine
 			Lifecycle.RunPendingStarts();
 			RunPhase(Phase.LateUpdate);
 
-			GUIUtility.BeginPassStandIn();
-			try
-			{
-				RunPhase(Phase.OnGUI);
-			}
-			finally
-			{
-				GUIUtility.EndPassStandIn();
-			}
+			Guard(GUIUtility.BeginPassStandIn);
+			RunPhase(Phase.OnGUI);
+			Guard(GUIUtility.EndPassStandIn);
 
 			Coroutines.Resume(Coroutines.WaitKind.EndOfFrame);
 			Object.ProcessPendingDestroys();
 			Object.CompactRegistry();
 			Input.EndFrame();
+		}
+
+		/// <summary>An exception from a step is logged and the frame goes on, as in the player.</summary>
+		private static void Guard(System.Action step)
+		{
+			try
+			{
+				step();
+			}
+			catch (System.Exception e)
+			{
+				Debug.LogException(e);
+			}
 		}
 
 		private enum Phase
@@ -117,10 +124,18 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Other stand-ins (same assembly) clear their own static state here, after every object is destroyed.</summary>
+		internal static event System.Action Resetting;
+
 		/// <summary>Stand-in only: destroys every object (no callbacks) and clears time, input, coroutines, Invokes, Resources and Application.logMessageReceived listeners.</summary>
 		public static void Reset()
 		{
 			Object.ResetAll();
+			System.Action hooks = Resetting;
+			if (hooks != null)
+			{
+				hooks();
+			}
 			Lifecycle.Reset();
 			Coroutines.Reset();
 			Invokes.Reset();

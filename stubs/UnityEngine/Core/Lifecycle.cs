@@ -304,8 +304,13 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>Messages reach only objects active in the hierarchy; disabled behaviours on them do get them.</summary>
 		public static void Send(GameObject go, string methodName, bool hasArg, object arg, SendMessageOptions options)
 		{
+			if (!go.activeInHierarchy)
+			{
+				return;
+			}
 			if (!Deliver(go, methodName, hasArg, arg))
 			{
 				Missing(methodName, go, options);
@@ -314,6 +319,10 @@ namespace UnityEngine
 
 		public static void SendUpwards(GameObject go, string methodName, bool hasArg, object arg, SendMessageOptions options)
 		{
+			if (!go.activeInHierarchy)
+			{
+				return;
+			}
 			bool received = false;
 			for (Transform t = go.transform; t != null; t = t.parent)
 			{
@@ -327,7 +336,7 @@ namespace UnityEngine
 
 		public static void Broadcast(GameObject go, string methodName, bool hasArg, object arg, SendMessageOptions options)
 		{
-			if (!BroadcastTree(go, methodName, hasArg, arg))
+			if (go.activeInHierarchy && !BroadcastTree(go, methodName, hasArg, arg))
 			{
 				Missing(methodName, go, options);
 			}

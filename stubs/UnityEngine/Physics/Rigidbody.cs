@@ -3,8 +3,6 @@ namespace UnityEngine
 {
 	public class Rigidbody : Component
 	{
-		[SerializeField] private float m_Mass = 1f;
-		[SerializeField] private float m_Drag;
 		[SerializeField] private bool m_UseGravity = true;
 		[SerializeField] private bool m_IsKinematic;
 		[SerializeField] private RigidbodyConstraints m_Constraints;
@@ -33,18 +31,6 @@ namespace UnityEngine
 		{
 			get { return spin; }
 			set { spin = value; }
-		}
-
-		public float mass
-		{
-			get { return m_Mass; }
-			set { m_Mass = value; }
-		}
-
-		public float drag
-		{
-			get { return m_Drag; }
-			set { m_Drag = value; }
 		}
 
 		public bool useGravity
@@ -88,7 +74,8 @@ namespace UnityEngine
 			switch (mode)
 			{
 				case ForceMode.Impulse:
-					pendingVelocityChange += force / m_Mass;
+					// Every body has Unity's default mass of 1.
+					pendingVelocityChange += force;
 					break;
 				case ForceMode.Acceleration:
 					pendingAcceleration += force;
@@ -104,7 +91,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Start of a physics step: the pending MovePosition is carried out, and for a dynamic body the
-		/// velocity takes the step's forces, gravity and drag. Gives the wanted displacement.
+		/// velocity takes the step's forces and gravity. Gives the wanted displacement.
 		/// </summary>
 		internal Vector3 BeginStep(float step, Vector3 gravity)
 		{
@@ -126,7 +113,6 @@ namespace UnityEngine
 				acceleration += gravity;
 			}
 			Vector3 v = linearVelocity + velocityChange + acceleration * step;
-			v *= System.Math.Clamp(1f - m_Drag * step, 0f, 1f);
 			linearVelocity = new Vector3(IsFrozen(0, false) ? 0f : v.x, IsFrozen(1, false) ? 0f : v.y, IsFrozen(2, false) ? 0f : v.z);
 			return linearVelocity * step;
 		}

@@ -8,7 +8,6 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		[NonSerialized] private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		[NonSerialized] private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
 		[NonSerialized] private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
 
 		[SerializeField] private float m_Speed = 1f;
@@ -45,20 +44,13 @@ namespace UnityEngine
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { float v; floats.TryGetValue(id, out v); return v; }
 
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-		public void SetInteger(int id, int value) { integers[id] = value; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-		public int GetInteger(int id) { int v; integers.TryGetValue(id, out v); return v; }
-
 		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
 		public void SetBool(int id, bool value) { bools[id] = value; }
 		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
 		public bool GetBool(int id) { bool v; bools.TryGetValue(id, out v); return v; }
 
-		/// <summary>A trigger is a bool that stays set until ResetTrigger (no state machine consumes it here).</summary>
+		/// <summary>A trigger is a bool that stays set (no state machine consumes it here).</summary>
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
 		public void SetTrigger(int id) { bools[id] = true; }
-		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-		public void ResetTrigger(int id) { bools[id] = false; }
 	}
 }

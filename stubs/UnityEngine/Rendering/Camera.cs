@@ -5,14 +5,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4,
-	}
-
 	public sealed class Camera : Behaviour
 	{
 		[SerializeField] private bool m_Orthographic;
@@ -21,13 +13,8 @@ namespace UnityEngine
 		[SerializeField] private float m_NearClipPlane = 0.3f;
 		[SerializeField] private float m_FarClipPlane = 1000f;
 		[SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-		[SerializeField] private CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-		[SerializeField] private int m_CullingMask = -1;
-		[SerializeField] private float m_Depth;
 		[SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
 		[SerializeField] private RenderTexture m_TargetTexture;
-
-		public static Camera current { get; private set; }
 
 		/// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
 		public static Camera main
@@ -42,44 +29,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Enabled cameras on active objects, in render order (lowest depth first).</summary>
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> cameras = new List<Camera>();
-				foreach (Camera c in Object.AllLive<Camera>())
-				{
-					if (c.isActiveAndEnabled) cameras.Add(c);
-				}
-				// Stable order: equal depths keep creation order.
-				Camera[] sorted = cameras.ToArray();
-				int[] order = new int[sorted.Length];
-				for (int i = 0; i < order.Length; i++) order[i] = i;
-				Array.Sort(order, (a, b) =>
-				{
-					int d = sorted[a].m_Depth.CompareTo(sorted[b].m_Depth);
-					return d != 0 ? d : a.CompareTo(b);
-				});
-				Camera[] result = new Camera[sorted.Length];
-				for (int i = 0; i < order.Length; i++) result[i] = sorted[order[i]];
-				return result;
-			}
-		}
-
 		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
 		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-		public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-		public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-		public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
 		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-		public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-		public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
-		public float depth { get { return m_Depth; } set { m_Depth = value; } }
 		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
-
-		/// <summary>The viewport rectangle, as fractions of the target.</summary>
-		public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
 
 		private float TargetWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
 		private float TargetHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
@@ -113,7 +66,7 @@ namespace UnityEngine
 		public int pixelWidth { get { return (int)Math.Round(pixelRect.width); } }
 		public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
 
-		public float aspect
+		private float aspect
 		{
 			get
 			{
@@ -128,7 +81,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>x, y in 0..1 across the view; z is the distance in front of the camera in world units.</summary>
-		public Vector3 WorldToViewportPoint(Vector3 position)
+		private Vector3 WorldToViewportPoint(Vector3 position)
 		{
 			return LocalToViewport(Quaternion.Inverse(transform.rotation) * (position - transform.position));
 		}
@@ -141,42 +94,15 @@ namespace UnityEngine
 			return new Vector3(local.x / (2f * halfWidth) + 0.5f, local.y / (2f * halfHeight) + 0.5f, local.z);
 		}
 
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			float halfHeight = HalfHeightAt(position.z);
-			float halfWidth = halfHeight * aspect;
-			Vector3 local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
-			return transform.position + transform.rotation * local;
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
+		private Vector3 ViewportToScreenPoint(Vector3 position)
 		{
 			Rect r = pixelRect;
 			return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
 		}
 
-		public Vector3 ScreenToViewportPoint(Vector3 position)
-		{
-			Rect r = pixelRect;
-			return new Vector3(r.width != 0f ? (position.x - r.x) / r.width : 0f, r.height != 0f ? (position.y - r.y) / r.height : 0f, position.z);
-		}
-
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
 			return ViewportToScreenPoint(WorldToViewportPoint(position));
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Ray ScreenPointToRay(Vector3 position)
-		{
-			Vector3 viewport = ScreenToViewportPoint(position);
-			Vector3 near = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, m_NearClipPlane));
-			Vector3 far = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, m_NearClipPlane + 1f));
-			return new Ray(near, far - near);
 		}
 
 		/// <summary>Half the view height at distance z: constant when orthographic, growing with z in perspective.</summary>
@@ -212,18 +138,17 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Stand-in only, called by the player loop after LateUpdate: what the player's render step does
-		/// for scripts, with nothing drawn. Per camera in depth order: OnPreRender on the camera's
+		/// for scripts, with nothing drawn. Per enabled camera: OnPreRender on the camera's
 		/// scripts, OnRenderObject on every active script, OnPostRender and OnRenderImage on the camera's
 		/// scripts. Then every renderer whose visibility to the cameras changed gets OnBecameVisible or
 		/// OnBecameInvisible.
 		/// </summary>
 		internal static void RenderFrameStandIn()
 		{
-			Camera[] cameras = allCameras;
+			List<Camera> cameras = Object.AllLive<Camera>();
 			foreach (Camera cam in cameras)
 			{
 				if (!cam.isActiveAndEnabled) continue;
-				current = cam;
 				cam.CallOnCamera("OnPreRender");
 				foreach (MonoBehaviour mb in Object.AllLive<MonoBehaviour>())
 				{
@@ -233,7 +158,6 @@ namespace UnityEngine
 				cam.CallOnCamera("OnPostRender");
 				cam.CallRenderImage();
 			}
-			current = null;
 
 			foreach (Renderer renderer in Object.AllLive<Renderer>())
 			{
@@ -245,7 +169,7 @@ namespace UnityEngine
 					Bounds world = renderer.bounds;
 					foreach (Camera cam in cameras)
 					{
-						if (cam != null && cam.isActiveAndEnabled && (cam.m_CullingMask & (1 << go.layer)) != 0 && cam.Sees(world))
+						if (cam != null && cam.isActiveAndEnabled && cam.Sees(world))
 						{
 							visible = true;
 							break;

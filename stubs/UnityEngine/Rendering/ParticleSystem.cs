@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's ParticleSystem (Unity is not available here): play state, emission settings and emitted count are kept; nothing is simulated or drawn.
+// Stand-in for UnityEngine's ParticleSystem (Unity is not available here): emission and main settings are kept; nothing is simulated or drawn.
 namespace UnityEngine
 {
 	public enum ParticleSystemSimulationSpace
@@ -15,35 +15,12 @@ namespace UnityEngine
 		[SerializeField] private MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
 		[SerializeField] private ParticleSystemSimulationSpace m_SimulationSpace = ParticleSystemSimulationSpace.Local;
 
-		[System.NonSerialized] private bool playing;
-		[System.NonSerialized] private int emittedCount;
-
-		public bool isPlaying { get { return playing; } }
-
-		/// <summary>Particles emitted since the last Clear (no particle dies here, as nothing is simulated).</summary>
-		public int particleCount { get { return emittedCount; } }
-
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 
-		public void Play()
-		{
-			playing = true;
-		}
-
-		public void Stop()
-		{
-			playing = false;
-		}
-
-		public void Clear()
-		{
-			emittedCount = 0;
-		}
-
+		/// <summary>Particles are neither simulated nor drawn here, so there is nothing to emit.</summary>
 		public void Emit(int count)
 		{
-			if (count > 0) emittedCount += count;
 		}
 
 		public struct MainModule

@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		private int texWidth;
 		private int texHeight;
-		private bool created;
 		[System.NonSerialized] private bool inUseAsTemporary;
 
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
@@ -47,40 +46,23 @@ namespace UnityEngine
 		}
 
 		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
-
-		public bool Create()
-		{
-			created = true;
-			return true;
-		}
-
-		public void Release()
-		{
-			created = false;
-		}
-
-		public bool IsCreated()
-		{
-			return created;
-		}
+		private RenderTextureFormat format;
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
 		{
 			foreach (RenderTexture t in temporaryPool)
 			{
-				if (!t.inUseAsTemporary && t != null && t.texWidth == width && t.texHeight == height && t.depth == depthBuffer && t.format == format)
+				if (t != null && !t.inUseAsTemporary && t.texWidth == width && t.texHeight == height && t.depth == depthBuffer && t.format == format)
 				{
 					t.inUseAsTemporary = true;
 					return t;
 				}
 			}
-			RenderTexture created = new RenderTexture(width, height, depthBuffer, format);
-			created.name = "TempBuffer " + temporaryPool.Count + " " + width + "x" + height;
-			created.inUseAsTemporary = true;
-			created.Create();
-			temporaryPool.Add(created);
-			return created;
+			RenderTexture texture = new RenderTexture(width, height, depthBuffer, format);
+			texture.name = "TempBuffer " + temporaryPool.Count + " " + width + "x" + height;
+			texture.inUseAsTemporary = true;
+			temporaryPool.Add(texture);
+			return texture;
 		}
 
 		public static void ReleaseTemporary(RenderTexture temp)

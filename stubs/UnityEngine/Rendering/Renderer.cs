@@ -9,19 +9,13 @@ namespace UnityEngine
 		[SerializeField] private int m_SortingOrder;
 
 		[System.NonSerialized] private bool materialIsInstance;
-		[System.NonSerialized] private MaterialPropertyBlock propertyBlock;
+		[System.NonSerialized] private ShaderProperties propertyBlock;
 		[System.NonSerialized] internal bool visibleStandIn;
 
 		public bool enabled
 		{
 			get { return m_Enabled; }
 			set { m_Enabled = value; }
-		}
-
-		/// <summary>True when a camera saw the renderer in the last rendered frame.</summary>
-		public bool isVisible
-		{
-			get { return visibleStandIn; }
 		}
 
 		public Material sharedMaterial
@@ -58,39 +52,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_Materials.Clone(); }
-			set
-			{
-				m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-				materialIsInstance = false;
-			}
-		}
-
-		public Material[] materials
-		{
-			get
-			{
-				for (int i = 0; i < m_Materials.Length; i++)
-				{
-					if (m_Materials[i] != null && !(i == 0 && materialIsInstance))
-					{
-						Material instance = new Material(m_Materials[i]);
-						instance.name = m_Materials[i].name + " (Instance)";
-						m_Materials[i] = instance;
-					}
-				}
-				materialIsInstance = true;
-				return (Material[])m_Materials.Clone();
-			}
-			set
-			{
-				sharedMaterials = value;
-				materialIsInstance = true;
-			}
-		}
-
 		public string sortingLayerName
 		{
 			get { return m_SortingLayerName; }
@@ -103,21 +64,10 @@ namespace UnityEngine
 			set { m_SortingOrder = value; }
 		}
 
+		/// <summary>Keeps a copy of the block's values, as Unity does.</summary>
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
 		{
-			if (properties == null)
-			{
-				propertyBlock = null;
-				return;
-			}
-			if (propertyBlock == null) propertyBlock = new MaterialPropertyBlock();
-			propertyBlock.CopyFrom(properties);
-		}
-
-		public void GetPropertyBlock(MaterialPropertyBlock dest)
-		{
-			if (propertyBlock == null) dest.Clear();
-			else dest.CopyFrom(propertyBlock);
+			propertyBlock = properties == null ? null : properties.properties.Copy();
 		}
 
 		/// <summary>World-space box around what the renderer draws.</summary>
@@ -151,8 +101,6 @@ namespace UnityEngine
 	{
 		[SerializeField] private Sprite m_Sprite;
 		[SerializeField] private Color m_Color = Color.white;
-		[SerializeField] private bool m_FlipX;
-		[SerializeField] private bool m_FlipY;
 
 		public Sprite sprite
 		{
@@ -166,27 +114,11 @@ namespace UnityEngine
 			set { m_Color = value; }
 		}
 
-		public bool flipX
-		{
-			get { return m_FlipX; }
-			set { m_FlipX = value; }
-		}
-
-		public bool flipY
-		{
-			get { return m_FlipY; }
-			set { m_FlipY = value; }
-		}
-
 		internal override bool GetLocalBounds(out Bounds local)
 		{
 			local = default(Bounds);
 			if (m_Sprite == null) return false;
 			local = m_Sprite.bounds;
-			Vector3 c = local.center;
-			if (m_FlipX) c.x = -c.x;
-			if (m_FlipY) c.y = -c.y;
-			local.center = c;
 			return true;
 		}
 	}
@@ -197,8 +129,8 @@ namespace UnityEngine
 		{
 			local = default(Bounds);
 			MeshFilter filter = GetComponent<MeshFilter>();
-			if (filter == null || filter.sharedMesh == null) return false;
-			local = filter.sharedMesh.bounds;
+			if (filter == null || filter.mesh == null) return false;
+			local = filter.mesh.bounds;
 			return true;
 		}
 	}
@@ -206,12 +138,6 @@ namespace UnityEngine
 	public sealed class MeshFilter : Component
 	{
 		[SerializeField] private Mesh m_Mesh;
-
-		public Mesh sharedMesh
-		{
-			get { return m_Mesh; }
-			set { m_Mesh = value; }
-		}
 
 		public Mesh mesh
 		{

@@ -78,10 +78,5 @@ namespace UnityEngine
 
 		public static Display[] displays { get; } = { primary };
 		public static Display main { get { return primary; } }
-
-		public int systemWidth { get { return Screen.currentResolution.width; } }
-		public int systemHeight { get { return Screen.currentResolution.height; } }
-		public int renderingWidth { get { return Screen.width; } }
-		public int renderingHeight { get { return Screen.height; } }
 	}
 }

@@ -164,20 +164,6 @@ namespace UnityEngine
 		{
 		}
 
-		/// <summary>Gives the texture a new size; the old contents are not kept, as in Unity.</summary>
-		public bool Resize(int width, int height)
-		{
-			Allocate(width, height);
-			return true;
-		}
-
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-		{
-			this.format = format;
-			Allocate(width, height);
-			return true;
-		}
-
 		/// <summary>Reads from RenderTexture.active in Unity; nothing is ever drawn into render textures here, so the pixels are left as they are.</summary>
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
 		{

@@ -34,7 +34,8 @@ namespace Butcher.Game.Components
 		private AmountConfig[] startItems = new AmountConfig[0];
 
 		/// <summary>
-		/// Maximum counts; an item not listed here has defaultMax.
+		/// Maximum counts. An item not listed here has defaultMax if it is ammo, and 1 if it is a
+		/// key or an upgrade, which is either held or not.
 		/// </summary>
 		[SerializeField]
 		private AmountConfig[] maxItems = new AmountConfig[0];
@@ -88,7 +89,7 @@ namespace Butcher.Game.Components
 					return maxItems[i].amount;
 				}
 			}
-			return defaultMax;
+			return item <= InventoryItem.CHAINSAW_BLOOD ? defaultMax : 1;
 		}
 
 		public bool IsMax(InventoryItem item)

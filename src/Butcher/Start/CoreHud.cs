@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using Butcher.Game;
+using Butcher.Game.Components;
+using Butcher.Game.UI;
+using Butcher.Game.UI.HUDElements;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Butcher.Start
+{
+	/// <summary>
+	/// The player's HUD prefab "player1", which Pixelation instantiates under the pixel camera: a
+	/// text for each value the game sends, weapon slots and items that show while held, and the
+	/// message boxes.
+	/// </summary>
+	public static class CoreHud
+	{
+		public static HUD Prefab()
+		{
+			GameObject root = new GameObject("HUD player1");
+			root.MarkAsPrefabStandIn();
+			root.AddComponent<Canvas>();
+			HUD hud = root.AddComponent<HUD>();
+			hud.hudName = "player1";
+
+			List<HUD.HUDEntry> entries = new List<HUD.HUDEntry>();
+			foreach (string field in new[] { "health", "armor", "ammo", "ammo_cap", "locked_ammo", "wpn_type" })
+			{
+				entries.Add(Entry(field, Number(root, field)));
+			}
+
+			// Weapon slots: the slot's number shows while the weapon is held, the marker while selected.
+			HUDList available = Child(root, "wpn_avail").AddComponent<HUDList>();
+			HUDList selected = Child(root, "wpn_select").AddComponent<HUDList>();
+			available.values = new HUDValue[WeaponManager.MaxHUDIndex + 1];
+			selected.values = new HUDValue[WeaponManager.MaxHUDIndex + 1];
+			for (int slot = 0; slot <= WeaponManager.MaxHUDIndex; slot++)
+			{
+				available.values[slot] = Shown(root, "slot " + (slot + 1), (slot + 1).ToString());
+				selected.values[slot] = Shown(root, "selected " + (slot + 1), "[" + (slot + 1) + "]");
+			}
+			entries.Add(Entry("wpn_avail", available));
+			entries.Add(Entry("wpn_select", selected));
+
+			// Items by InventoryItem: ammo counts, and the keys and upgrades while held.
+			HUDInventoryItemList ammo = Child(root, "ammo_list").AddComponent<HUDInventoryItemList>();
+			HUDInventoryItemList items = Child(root, "item").AddComponent<HUDInventoryItemList>();
+			List<HUDInventoryItemList.InventoryItemConfig> ammoConfig = new List<HUDInventoryItemList.InventoryItemConfig>();
+			List<HUDInventoryItemList.InventoryItemConfig> itemConfig = new List<HUDInventoryItemList.InventoryItemConfig>();
+			foreach (InventoryItem item in System.Enum.GetValues(typeof(InventoryItem)))
+			{
+				if (item <= InventoryItem.CHAINSAW_BLOOD)
+				{
+					ammoConfig.Add(new HUDInventoryItemList.InventoryItemConfig { item = item, value = Number(root, item.ToString()) });
+				}
+				else
+				{
+					itemConfig.Add(new HUDInventoryItemList.InventoryItemConfig { item = item, value = Shown(root, item.ToString(), item.ToString().Replace('_', ' ')) });
+				}
+			}
+			SceneFields.Set(ammo, "config", ammoConfig.ToArray());
+			SceneFields.Set(items, "config", itemConfig.ToArray());
+			entries.Add(Entry("ammo_list", ammo));
+			entries.Add(Entry("item", items));
+			hud.entries = entries.ToArray();
+
+			hud.messageBox = Messages(root, "Messages");
+			hud.largeMessageBox = Messages(root, "LargeMessages");
+			SceneFields.Set(hud, "timer", Child(root, "Timer").AddComponent<Text>());
+			hud.hurtNoise = Shown(root, "HurtNoise", string.Empty);
+			hud.lowHPWarning = Shown(root, "LowHPWarning", "LOW HEALTH");
+			return hud;
+		}
+
+		private static GameObject Child(GameObject parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			return child;
+		}
+
+		private static HUD.HUDEntry Entry(string field, HUDValue value)
+		{
+			return new HUD.HUDEntry { fieldName = field, values = new[] { value } };
+		}
+
+		private static HUDTextValue Number(GameObject parent, string name)
+		{
+			GameObject child = Child(parent, name);
+			child.AddComponent<Text>();
+			HUDTextValue value = child.AddComponent<HUDTextValue>();
+			SceneFields.Set(value, "compensateZeroes", 0);
+			return value;
+		}
+
+		/// <summary>
+		/// A text that shows while the value is at least 1.
+		/// </summary>
+		private static HUDEnableObject Shown(GameObject parent, string name, string caption)
+		{
+			GameObject child = Child(parent, name);
+			child.AddComponent<Text>().text = caption;
+			HUDEnableObject value = child.AddComponent<HUDEnableObject>();
+			SceneFields.Set(value, "enableCondition", HUDEnableObject.Comparison.GEQUAL);
+			child.SetActive(false);
+			return value;
+		}
+
+		private static HUDMessages Messages(GameObject parent, string name)
+		{
+			GameObject child = Child(parent, name);
+			HUDMessages messages = child.AddComponent<HUDMessages>();
+			SceneFields.Set(messages, "messageContainer", Child(child, "Text").AddComponent<Text>());
+			child.SetActive(false);
+			return messages;
+		}
+	}
+}
