@@ -43,11 +43,9 @@ namespace Butcher.Start
 			game.oneShotSounds = Child(manager, "OneShotSounds").transform;
 			SceneFields.Set(game, "explosionSounds", Sound(manager, "ExplosionSounds", "event:/explosion"));
 			SceneFields.Set(game, "waveSounds", Sound(manager, "WaveSounds", "event:/wave"));
-			SceneFields.Set(game, "gameMenu", gameMenu != null ? gameMenu.GetComponent<UnityShared.Menu.GameMenu>() : null);
+			SceneFields.Set(game, "gameMenu", gameMenu.GetComponent<UnityShared.Menu.GameMenu>());
 			SceneFields.Set(game, "debugMenu", DebugMenu(manager));
-			GameObject popup = Child(manager, "SkullsUnlockPopup");
-			popup.SetActive(false);
-			SceneFields.Set(game, "skullsUnlockPopup", popup);
+			SceneFields.Set(game, "skullsUnlockPopup", gameMenu.transform.Find("SkullsUnlockPopup").gameObject);
 			game.palettes = new Texture[] { new Texture2D(16, 1) };
 
 			return new List<GameObject> { settings, music, manager, EditorScene.Build() };

@@ -13,6 +13,7 @@ namespace Butcher.Start
 		public static void Load()
 		{
 			ProjectSettings.Apply();
+			PrefabAssets.Register();
 			LevelScene.RegisterAssets();
 			MenuScene.RegisterAssets();
 			CoreScene.RegisterAssets();

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace Butcher.Start
 {
 	/// <summary>
-	/// The layers the code asks for by name, numbered as in a Unity project (0-7 are Unity's own).
+	/// The project settings the code relies on: the layers it asks for by name, numbered as in a
+	/// Unity project (0-7 are Unity's own), and gravity in the game's units (one unit is one pixel).
 	/// </summary>
 	public static class ProjectSettings
 	{
@@ -23,6 +24,8 @@ namespace Butcher.Start
 					LayerMask.SetLayerNameStandIn(layer, Layers[layer]);
 				}
 			}
+			// 0.1 pixels per frame squared at 60 frames a second, as the game's own particles fall.
+			Physics.gravity = new Vector3(0, -360, 0);
 		}
 	}
 }

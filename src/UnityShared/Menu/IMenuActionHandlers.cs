@@ -347,7 +347,7 @@ namespace UnityShared.Menu {
 					GameMenu.ProbeGamepadKey(this.actionName, (ISetting<GameKeyGroup>) this.setting);
 					break;
 				case KeySettingMode.KEY_SETTING:
-					GameMenu.ProbeKey(this.actionName, (ISetting<GameKeyCode>) this.setting);
+					GameMenu.ProbeKey(this.actionName, (ISetting<GameKeyGroup>) this.setting);
 					break;
 				case KeySettingMode.GAMEPAD_RAW_CONFIG:
 					// In raw mode, a setting that is not a JoyMapping does nothing.

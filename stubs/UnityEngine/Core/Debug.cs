@@ -36,7 +36,7 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			Write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.StackTrace ?? "");
+			Write(exception.GetType().Name + ": " + exception.Message, LogType.Exception, exception.ToString());
 		}
 
 		private static void Write(object message, LogType type, string stackTrace)
@@ -51,7 +51,7 @@ namespace UnityEngine
 					Console.Out.WriteLine("[error] " + text);
 					break;
 				case LogType.Exception:
-					Console.Out.WriteLine("[exception] " + text + Environment.NewLine + stackTrace);
+					Console.Out.WriteLine("[exception] " + stackTrace);
 					break;
 				default:
 					Console.Out.WriteLine(text);

@@ -58,7 +58,6 @@ namespace UnityEngine
 				}
 				return new Vector3(WrapDegrees(ex * Mathf.Rad2Deg), WrapDegrees(ey * Mathf.Rad2Deg), WrapDegrees(ez * Mathf.Rad2Deg));
 			}
-			set { this = Euler(value); }
 		}
 
 		private static float WrapDegrees(float angle)
@@ -66,17 +65,17 @@ namespace UnityEngine
 			angle %= 360f;
 			if (angle < 0f) angle += 360f;
 			if (angle >= 360f) angle -= 360f;
-			return angle;
+			return angle + 0f;
 		}
 
-		public static Quaternion Normalize(Quaternion q)
+		private static Quaternion Normalize(Quaternion q)
 		{
 			float m = (float)Math.Sqrt(Dot(q, q));
 			if (m < float.Epsilon) return identity;
 			return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
 		}
 
-		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+		private static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
 		public static Quaternion Inverse(Quaternion q)
 		{

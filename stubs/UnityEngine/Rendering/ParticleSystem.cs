@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		Local = 0,
 		World = 1,
-		Custom = 2,
 	}
 
 	public sealed class ParticleSystem : Component

@@ -6,8 +6,6 @@ namespace UnityEngine
 	public enum RenderTextureFormat
 	{
 		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
 		Default = 7,
 	}
 
@@ -33,17 +31,8 @@ namespace UnityEngine
 
 		public static RenderTexture active { get; set; }
 
-		public override int width
-		{
-			get { return texWidth; }
-			set { texWidth = value; }
-		}
-
-		public override int height
-		{
-			get { return texHeight; }
-			set { texHeight = value; }
-		}
+		public override int width { get { return texWidth; } }
+		public override int height { get { return texHeight; } }
 
 		public int depth { get; set; }
 		private RenderTextureFormat format;

@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		Point = 0,
 		Bilinear = 1,
-		Trilinear = 2,
 	}
 
 	public enum TextureWrapMode
@@ -18,16 +17,14 @@ namespace UnityEngine
 
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		RGB24 = 3,
 		RGBA32 = 4,
 		ARGB32 = 5,
 	}
 
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
+		public virtual int width { get { return 0; } }
+		public virtual int height { get { return 0; } }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 	}
@@ -47,23 +44,11 @@ namespace UnityEngine
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
-			this.format = format;
 			Allocate(width, height);
 		}
 
-		public TextureFormat format { get; private set; }
-
-		public override int width
-		{
-			get { return texWidth; }
-			set { throw new InvalidOperationException("Texture2D width cannot be set; use Resize."); }
-		}
-
-		public override int height
-		{
-			get { return texHeight; }
-			set { throw new InvalidOperationException("Texture2D height cannot be set; use Resize."); }
-		}
+		public override int width { get { return texWidth; } }
+		public override int height { get { return texHeight; } }
 
 		private void Allocate(int width, int height)
 		{
@@ -100,11 +85,6 @@ namespace UnityEngine
 			pixels[y * texWidth + x] = color;
 		}
 
-		public Color[] GetPixels()
-		{
-			return GetPixels(0, 0, texWidth, texHeight);
-		}
-
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
 		{
 			CheckBlock(x, y, blockWidth, blockHeight);
@@ -122,20 +102,10 @@ namespace UnityEngine
 
 		public void SetPixels(Color[] colors)
 		{
-			SetPixels(0, 0, texWidth, texHeight, colors);
-		}
-
-		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-		{
-			CheckBlock(x, y, blockWidth, blockHeight);
-			if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height.");
-			for (int row = 0; row < blockHeight; row++)
+			if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("Array size must be at least width*height.");
+			for (int i = 0; i < pixels.Length; i++)
 			{
-				int dst = (y + row) * texWidth + x;
-				for (int col = 0; col < blockWidth; col++)
-				{
-					pixels[dst + col] = colors[row * blockWidth + col];
-				}
+				pixels[i] = colors[i];
 			}
 		}
 
@@ -178,7 +148,6 @@ namespace UnityEngine
 			texWidth = w;
 			texHeight = h;
 			pixels = decoded;
-			format = TextureFormat.ARGB32;
 			return true;
 		}
 

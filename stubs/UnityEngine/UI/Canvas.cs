@@ -11,6 +11,7 @@ namespace UnityEngine
 		WorldSpace = 2
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Canvas : Behaviour
 	{
 		[SerializeField]

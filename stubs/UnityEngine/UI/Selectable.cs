@@ -509,6 +509,7 @@ namespace UnityEngine.UI
 		}
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class ScrollRect : UIBehaviour
 	{
 		[SerializeField]

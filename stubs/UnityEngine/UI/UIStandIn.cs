@@ -1,6 +1,6 @@
 // Stand-in for the pointer half of Unity's standalone input module (Unity is not available here): finds the
-// UI graphic under the mouse and sends pointer enter, exit, down, up and click; plus the stand-in-only
-// UIStandIn.ClickButtonWithText that the typed `click` command uses.
+// UI graphic under the mouse and sends pointer enter, exit, down, up and click; plus the stand-in-only UIStandIn
+// calls for the typed `click` and `dump` commands.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;

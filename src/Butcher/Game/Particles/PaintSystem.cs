@@ -9,7 +9,7 @@ namespace Butcher.Game.Particles
 	/// Paint drops (blood) that fly through the level and stain it where they land. A drop moves
 	/// in units per frame; a drop on layer 0 lands on the first solid foreground pixel it meets,
 	/// and any drop still flying when its life ends stains the background pixel behind it. The
-	/// stains are kept per level layer pixel until RemoveAllPaint.
+	/// stains, darkened as dried blood, are kept per level layer pixel until RemoveAllPaint.
 	/// </summary>
 	public class PaintSystem : PausableMonoBehaviour
 	{
@@ -191,7 +191,7 @@ namespace Butcher.Game.Particles
 					Vector2 point = new Vector2(x + dx, drop.position.y - dy);
 					if (PixelIndex(layer, x + dx, y - dy, out index) && layer.CheckMask(point, GameManager.defaultMask))
 					{
-						pixels[index] = drop.color;
+						pixels[index] = ConstSettingsManager.GetStainBloodColor(drop.color);
 					}
 				}
 			}

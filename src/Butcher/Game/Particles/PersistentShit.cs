@@ -6,7 +6,7 @@ namespace Butcher.Game.Particles
 {
 	/// <summary>
 	/// Pooled debris (gibs, shell cases) with real physics that stays in the level until the pool
-	/// reuses it. A bleeding piece drips blood paint while it moves.
+	/// reuses it, unless decals are off. A bleeding piece drips blood paint while it moves.
 	/// </summary>
 	[RequireComponent(typeof(UnityPhysicalComponent))]
 	public class PersistentShit : PausableMonoBehaviour
@@ -35,6 +35,10 @@ namespace Butcher.Game.Particles
 		private void OnRevive()
 		{
 			age = 0;
+			if (!Config.visualDecals.Value)
+			{
+				gameObject.SetActive(false);
+			}
 		}
 
 		private void FixedUpdate()

@@ -130,7 +130,7 @@ namespace Butcher.Game.PickUps
 				actor.UpdateUpgrades();
 			}
 
-			if (health > 0f && actor.HealMessage(health, exceed100))
+			if (health > 0f && actor.HealMessage(health * ConstSettingsManager.GetDifficultyHealthPickupMultiplier(), exceed100))
 			{
 				names.Add("Health");
 				taken = true;
