@@ -50,6 +50,7 @@ namespace UnityEngine
 			Invokes.Run();
 			Lifecycle.RunPendingStarts();
 			RunPhase(Phase.LateUpdate);
+			Guard(Camera.RenderFrameStandIn);
 
 			Guard(GUIUtility.BeginPassStandIn);
 			RunPhase(Phase.OnGUI);
@@ -105,7 +106,11 @@ namespace UnityEngine
 						Lifecycle.Call(mb, table.LateUpdate);
 						break;
 					default:
-						Lifecycle.Call(mb, table.OnGUI);
+						if (table.OnGUI != null)
+						{
+							GUIUtility.BeginOnGUIStandIn();
+							Lifecycle.Call(mb, table.OnGUI);
+						}
 						break;
 				}
 			}
