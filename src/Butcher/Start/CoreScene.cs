@@ -32,7 +32,10 @@ namespace Butcher.Start
 			GameObject music = Inactive("MusicSystem");
 			music.AddComponent<MusicSystem>();
 
+			// The camera rig is instantiated at GameManager's position, so this puts it in front of
+			// the level plane.
 			GameObject manager = Inactive("GameManager");
+			manager.transform.position = new Vector3(0, 0, -10);
 			GameManager game = manager.AddComponent<GameManager>();
 			SceneFields.Set(game, "levelKey", LevelKey);
 			SceneFields.Set(game, "introCutscenePrefab", CutscenePrefab<BloodTitle>("IntroCutscene"));
@@ -145,7 +148,6 @@ namespace Butcher.Start
 		{
 			GameObject rig = Prefab("GameCamera");
 			rig.tag = "MainCamera";
-			rig.transform.position = new Vector3(0, 0, -10);
 			Camera mainCamera = rig.AddComponent<Camera>();
 			mainCamera.orthographic = true;
 			SideScroller scroller = rig.AddComponent<SideScroller>();
@@ -161,11 +163,13 @@ namespace Butcher.Start
 
 			Pixelation pixelation = rig.AddComponent<Pixelation>();
 			SceneFields.Set(pixelation, "gameCamera", gameCamera);
-			SceneFields.Set(pixelation, "gameViewCamera", mainCamera);
+			SceneFields.Set(pixelation, "gameViewCamera", gameCamera);
 			SceneFields.Set(pixelation, "lookupMaterial", new Material(Shader.Find("Hidden/PaletteLookup")));
 			SceneFields.Set(pixelation, "crtMaterial", new Material(Shader.Find("Hidden/CRT")));
 			SceneFields.Set(pixelation, "neutralLight", Child(gameView, "NeutralLight"));
-			SceneFields.Set(pixelation, "shadowCamera", Child(gameView, "ShadowCamera"));
+			GameObject shadowCamera = Child(gameView, "ShadowCamera");
+			shadowCamera.AddComponent<Camera>().orthographic = true;
+			SceneFields.Set(pixelation, "shadowCamera", shadowCamera);
 			SceneFields.Set(pixelation, "hudsPrefab", new HUD[] { CoreHud.Prefab() });
 			return rig;
 		}

@@ -24,7 +24,6 @@ namespace Butcher.Start
 
 		private static readonly List<ObjectPool.TypeCount> poolTypes = new List<ObjectPool.TypeCount>();
 		private static readonly List<GameObject> prefabs = new List<GameObject>();
-		private static bool registered;
 
 		/// <summary>
 		/// The pooled prefabs with their counts, for the scene's ObjectPool "types" field.
@@ -34,13 +33,18 @@ namespace Butcher.Start
 			get { return poolTypes.ToArray(); }
 		}
 
+		/// <summary>
+		/// Registers the prefabs, unless they are registered already (a new run after
+		/// EngineLoop.Reset registers them anew).
+		/// </summary>
 		public static void Register()
 		{
-			if (registered)
+			if (Resources.Load<Spawn>(SpawnsPath + "Player") != null)
 			{
 				return;
 			}
-			registered = true;
+			poolTypes.Clear();
+			prefabs.Clear();
 			PrefabsParticles.Register();
 			PrefabsWeapons.Register();
 			PrefabsActors.Register();

@@ -85,6 +85,7 @@ namespace Butcher.Start
 			mech.gameObject.AddComponent<WaypointFollower>();
 			mech.gameObject.AddComponent<AIUtils>();
 			SceneFields.Set(mech.gameObject.AddComponent<MechWarriorController>(), "heavyWalker", walker);
+			SceneFields.Set(mech.gameObject.AddComponent<Shock>(), "shockSounds", PrefabAssets.Sound(mech.gameObject, "ShockSounds", "event:/actors/mech_shock"));
 
 			Vehicle();
 		}
@@ -118,7 +119,7 @@ namespace Butcher.Start
 			go.layer = PrefabAssets.Layer(hostility == HostilityClass.PLAYER ? "Player" : "Enemy");
 			go.tag = hostility == HostilityClass.PLAYER ? "Player" : "Enemy";
 			PrefabAssets.Body(go, true);
-			PrefabAssets.Box(go, size, new Vector2(0f, size.y * 0.5f), false);
+			PrefabAssets.Box(go, size, new Vector2(0f, size.y * 0.5f), false).sharedMaterial = LevelAssets.Flesh;
 			PrefabAssets.Art(go, (int)size.x, (int)size.y, 0.5f, 0f);
 			go.AddComponent<RelativeOrder>().order = 2;
 			ComplexObject complex = go.AddComponent<ComplexObject>();

@@ -43,6 +43,7 @@ namespace Butcher.Start
 			Checkpoint();
 			Water();
 			Spikes();
+			Shield();
 			Saw();
 			Piranhas();
 			SmelterPump();
@@ -154,6 +155,19 @@ namespace Butcher.Start
 			SceneFields.Set(spikes, "spriteRenderer", renderer);
 			SceneFields.Set(spikes, "normalSprites", PrefabAssets.Blanks(2, 16, 8));
 			SceneFields.Set(spikes, "bloodSprites", PrefabAssets.Blanks(2, 16, 8));
+		}
+
+		/// <summary>
+		/// A shield that stops shots and sparks where it is hit.
+		/// </summary>
+		private static void Shield()
+		{
+			GameObject go = Object("Shield", "objects", "Shield");
+			PrefabAssets.Box(go, new Vector2(4f, 24f), new Vector2(0f, 12f), false);
+			PrefabAssets.Art(go, 4, 24, 0.5f, 0f);
+			Shield shield = go.AddComponent<Shield>();
+			SceneFields.Set(shield, "ohHitSound", PrefabAssets.Sound(go, "HitSound", "event:/objects/shield_hit"));
+			SceneFields.Set(shield, "animator", go.AddComponent<Animator>());
 		}
 
 		private static void Saw()

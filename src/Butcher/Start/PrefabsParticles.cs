@@ -64,16 +64,18 @@ namespace Butcher.Start
 		}
 
 		/// <summary>
-		/// A piece of debris that the physics moves and the level stops (a small solid box).
+		/// A piece of debris that the physics moves and the level stops (a small solid box); a gib
+		/// is of the gib material, which saws react to.
 		/// </summary>
 		private static PersistentShit Debris(string name, int w, int h, bool bleeds)
 		{
 			GameObject go = PrefabAssets.NewPrefab(PrefabAssets.ParticlesPath, name);
 			go.layer = PrefabAssets.Layer("PhysicalNoOneWay");
 			PrefabAssets.Body(go, false);
-			PrefabAssets.Box(go, new Vector2(w, h), Vector2.zero, false);
+			BoxCollider box = PrefabAssets.Box(go, new Vector2(w, h), Vector2.zero, false);
 			if (bleeds)
 			{
+				box.sharedMaterial = LevelAssets.Gib;
 				PrefabAssets.Art(go, w, h);
 			}
 			PersistentShit shit = go.AddComponent<PersistentShit>();

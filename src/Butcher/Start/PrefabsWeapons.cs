@@ -30,11 +30,11 @@ namespace Butcher.Start
 			Cases(rifle, "rifle", 0);
 
 			// The fuel and grenade ammo (items 2 and 3 of the ammo range) have no name in InventoryItem.
-			Flamer(WeaponName.FLAMETHROWER, (InventoryItem)2);
-			Flamer(WeaponName.SPECIAL_MECH_FLAMER, (InventoryItem)2).consumeAmmo = false;
+			Flamer(WeaponName.FLAMETHROWER, InventoryItem.FUEL);
+			Flamer(WeaponName.SPECIAL_MECH_FLAMER, InventoryItem.FUEL).consumeAmmo = false;
 
-			Launcher(WeaponName.GRENADE_LAUNCHER, (InventoryItem)3, PrefabsParticles.Grenade);
-			Launcher(WeaponName.SPECIAL_MECH_MISSILE, (InventoryItem)3, PrefabsParticles.Missile).consumeAmmo = false;
+			Launcher(WeaponName.GRENADE_LAUNCHER, InventoryItem.GRENADE, PrefabsParticles.Grenade);
+			Launcher(WeaponName.SPECIAL_MECH_MISSILE, InventoryItem.GRENADE, PrefabsParticles.Missile).consumeAmmo = false;
 
 			Weapon railgun = New(WeaponName.RAILGUN, 16, InventoryItem.RIFLE_ROUND);
 			railgun.fireMode = Weapon.FireMode.SEMI_AUTO;

@@ -8,6 +8,8 @@ namespace Butcher.Game.Components
 	{
 		RIFLE_ROUND = 0,
 		SHOTGUN_SHELL = 1,
+		FUEL = 2,
+		GRENADE = 3,
 		CHAINSAW = 4,
 		CHAINSAW_BLOOD = 5,
 		RED_KEY = 6,
