@@ -542,7 +542,7 @@ namespace Butcher.BlockScript
         editor.connectingPin = null;
 
         SimpleTextSerializer serializer = new SimpleTextSerializer();
-        Vector2 prevScroll = editor.root.scroll;
+        Vector2 prevScroll = editor.root != null ? editor.root.scroll : Vector2.zero;
 
         stream.Seek(0, SeekOrigin.Begin);
         ScriptSaveData data = serializer.Deserialize(stream) as ScriptSaveData;
@@ -598,7 +598,7 @@ namespace Butcher.BlockScript
         if (item.enabled(parent) && GUILayout.Button(item.name))
         {
           // New nodes are placed 100, 100 up and left of the click, in canvas space.
-          parent.root.editorNodes.Add(item.create(parent, (parent.ContextMenuPos - scrollView) - new Vector2(100, 100)));
+          parent.root.AddAllNodes(new[] { item.create(parent, (parent.ContextMenuPos - scrollView) - new Vector2(100, 100)) }, 0, 0);
           //After adding, hide the menu:
           parent.HideContextMenu();
           parent.RegisterUndo("Create");

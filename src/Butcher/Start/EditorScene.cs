@@ -56,7 +56,9 @@ namespace Butcher.Start
 			else if (panel is TexturePanel)
 			{
 				SceneFields.Set(panel, "decalBrush", Child(prefab, "DecalBrush").AddComponent<SpriteRenderer>());
-				SceneFields.Set(panel, "textureBrush", Child(prefab, "TextureBrush").AddComponent<MeshRenderer>());
+				MeshRenderer textureBrush = Child(prefab, "TextureBrush").AddComponent<MeshRenderer>();
+				textureBrush.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+				SceneFields.Set(panel, "textureBrush", textureBrush);
 			}
 			else if (panel is TileMapPanel)
 			{

@@ -1,0 +1,283 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class EditorTests
+	{
+		/// <summary>From the start to the editor through the main menu's LEVEL EDITOR entry.</summary>
+		private static readonly string[] OpenEditor = { "wait 30", "tap Return", "wait 60", "click Level editor", "wait 10" };
+
+		/// <summary>In the file panel: makes the user-content package mypkg and saves the open level in it as name.</summary>
+		private static string[] CreatePackageAndSave(string name)
+		{
+			return new[] { "click File", "wait 2", "set 2 mypkg", "click Create", "wait 2", "set 3 " + name, "click Save", "wait 2" };
+		}
+
+		private static string Run(TestFolders folders, params IEnumerable<string>[] parts)
+		{
+			return GameProcess.Run(folders, parts.SelectMany(p => p).ToArray());
+		}
+
+		/// <summary>The output of each dump command, in order (each starts with its "frame" line).</summary>
+		private static string[] Dumps(string output)
+		{
+			return Regex.Split(output, @"^(?=frame \d+, state )", RegexOptions.Multiline).Skip(1).ToArray();
+		}
+
+		private static int Count(string text, string part)
+		{
+			return Regex.Matches(text, Regex.Escape(part)).Count;
+		}
+
+		private static string Levels(TestFolders folders)
+		{
+			return Path.Combine(folders.StreamingAssets, "Game", "UserContent", "mypkg", "Levels");
+		}
+
+		[Fact]
+		public void FilePanelSavesWithBackupExportsPngAndPlaysFromTheEditor()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor, CreatePackageAndSave("lvl1"),
+					new[] { "click Save", "wait 2", "click PNG", "wait 2", "tap F2", "wait 30", "dump", "tap F2", "wait 30", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.True(File.Exists(Path.Combine(Levels(folders), "lvl1.blv")));
+				Assert.True(File.Exists(Path.Combine(folders.PersistentData, "LevelsBackup", "UserContent_mypkg_lvl1.bak")));
+				byte[] png = File.ReadAllBytes(Path.Combine(Levels(folders), "lvl1.png"));
+				Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png.Take(4).ToArray());
+
+				string[] dumps = Dumps(output);
+				Assert.Contains("Save context mode: EDITOR", output);
+				Assert.DoesNotContain("gui Button \"Waypoints\"", dumps[0]);
+				Assert.Contains("gui Button \"Waypoints\"", dumps[1]);
+				Assert.Contains("gui Button \"Return from play.\"", dumps[1]);
+			}
+		}
+
+		[Fact]
+		public void F2InAUserContentLevelOpensTheEditorWhosePanelsDrawAndTakeInput()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor, CreatePackageAndSave("lvl1"),
+					new[] { "click Exit", "wait 2", "click Yes", "wait 30", "click LEVEL BROWSER", "wait 10", "tap RightArrow", "wait 5",
+						"click lvl1", "wait 5", "click CASUAL", "wait 30", "dump", "tap F2", "wait 10",
+						"click General", "wait 2", "dump", "click Tile Maps", "wait 2", "dump", "click Textures", "wait 2", "dump",
+						"click Waypoints", "wait 2", "click GROUND", "wait 2", "click FLYING", "wait 2", "dump",
+						"click Lighting", "wait 2", "set 2 lamp", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Equal(6, dumps.Length);
+				Assert.Contains("Running level: lvl1", output);
+				Assert.DoesNotContain("gui Button \"File\"", dumps[0]);
+				Assert.Contains("gui Toggle #2 \"is gate\"", dumps[1]);
+				Assert.Contains("gui Button \"Debug tilemap\"", dumps[2]);
+				Assert.Contains("gui Toggle #15 \"Foreground\" = True", dumps[3]);
+				Assert.Contains("gui Button \"FLYING\"", dumps[4]);
+				Assert.DoesNotContain("gui Button \"GROUND\"", dumps[4]);
+				Assert.Contains("gui TextField #2 \"\" = lamp", dumps[5]);
+			}
+		}
+
+		/// <summary>
+		/// Two FLYING waypoints are placed (Ctrl) and connected (Shift) in the waypoint panel and saved;
+		/// a third is added, then the level is loaded back and saved again. The saved groups (GROUND, FLYING, SPECIAL_ENEMY)
+		/// hold 0, the two linked to each other, and 0 nodes, and the file LevelIO read gives the same.
+		/// </summary>
+		[Fact]
+		public void WaypointsPlacedInTheEditorAreSavedAndReadBackByLevelIO()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor,
+					new[] { "click Waypoints", "wait 2", "click GROUND", "wait 2", "click FLYING", "wait 2",
+						"press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up", "mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftControl",
+						"wait 2", "press LeftShift", "mouse 700 400 0 down", "mouse 700 400 0 up", "mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftShift", "wait 2" },
+					CreatePackageAndSave("wp"),
+					new[] { "click Waypoints", "wait 2", "press LeftControl", "mouse 900 400 0 down", "mouse 900 400 0 up", "release LeftControl", "wait 2",
+						"click File", "wait 2", "click wp", "wait 2", "click Load", "wait 2", "click Yes", "wait 3", "set 3 wp2", "click Save", "wait 3" });
+
+				Assert.DoesNotContain("[exception]", output);
+				byte[] saved = Unzip(Path.Combine(Levels(folders), "wp.blv"));
+				byte[] readBack = Unzip(Path.Combine(Levels(folders), "wp2.blv"));
+				Assert.Equal(saved, readBack);
+
+				// GROUND: 0 nodes; FLYING: 2 nodes, each linked to the other; SPECIAL_ENEMY: 0 nodes.
+				int at = FindTwoNodeGroups(saved, 0, 1, 1, 1, 0, 0);
+				Assert.Equal(25f, BitConverter.ToSingle(saved, at + 16) - BitConverter.ToSingle(saved, at + 8));
+				Assert.Equal(BitConverter.ToSingle(saved, at + 12), BitConverter.ToSingle(saved, at + 20));
+			}
+		}
+
+		/// <summary>
+		/// Where the only run of ints "before (if given), 2, (4 floats), after..." starts in the level data: a group
+		/// of two nodes (WaypointGroup.Save: count, positions, then each node's link count and targets).
+		/// </summary>
+		private static int FindTwoNodeGroups(byte[] data, int? before, params int[] after)
+		{
+			List<int> found = new List<int>();
+			for (int i = 0; i + 24 + after.Length * 4 <= data.Length; i++)
+			{
+				if ((before == null || Int(data, i) == before) && Int(data, i + 4) == 2
+					&& after.Select((value, n) => Int(data, i + 24 + n * 4) == value).All(match => match))
+				{
+					found.Add(i);
+				}
+			}
+			Assert.Single(found);
+			return found[0];
+		}
+
+		private static int Int(byte[] bytes, int at)
+		{
+			return BitConverter.ToInt32(bytes, at);
+		}
+
+		/// <summary>
+		/// Three GROUND nodes: A to B one way, B and C both ways, then C deleted. A keeps its link to B,
+		/// B has none left.
+		/// </summary>
+		[Fact]
+		public void WaypointLinksAreOneWayOrBothWaysAndDeletingANodeUnlinksIt()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor,
+					new[] { "click Waypoints", "wait 2", "press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up",
+						"mouse 800 400 0 down", "mouse 800 400 0 up", "mouse 900 400 0 down", "mouse 900 400 0 up", "release LeftControl", "wait 2",
+						"click One-way connect", "wait 2", "press LeftShift", "mouse 700 400 0 down", "mouse 700 400 0 up",
+						"mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftShift", "wait 2",
+						"click One-way connect", "wait 2", "press LeftShift", "mouse 800 400 0 down", "mouse 800 400 0 up",
+						"mouse 900 400 0 down", "mouse 900 400 0 up", "release LeftShift", "wait 2",
+						"press LeftAlt", "mouse 900 400 0 down", "mouse 900 400 0 up", "release LeftAlt", "wait 2" },
+					CreatePackageAndSave("wp"));
+
+				Assert.DoesNotContain("[exception]", output);
+				byte[] saved = Unzip(Path.Combine(Levels(folders), "wp.blv"));
+				// GROUND (after the lights): 2 nodes, A -> [B], B -> []; FLYING and SPECIAL_ENEMY: 0 nodes.
+				FindTwoNodeGroups(saved, null, 1, 1, 0, 0, 0);
+			}
+		}
+
+		private static byte[] Unzip(string path)
+		{
+			using (var file = File.OpenRead(path))
+			using (var gzip = new GZipStream(file, CompressionMode.Decompress))
+			using (var memory = new MemoryStream())
+			{
+				gzip.CopyTo(memory);
+				return memory.ToArray();
+			}
+		}
+
+		[Fact]
+		public void ScriptPanelPlacesDeletesUndoesAndClonesNotes()
+		{
+			using (var folders = new TestFolders())
+			{
+				// Ctrl and a left click on the workspace open the creation menu; the note lands up and left of the click.
+				string output = Run(folders, OpenEditor,
+					new[] { "click Script", "wait 2", "press LeftControl", "mouse 700 360 0 down", "mouse 700 360 0 up", "release LeftControl", "wait 2",
+						"click Note", "wait 2", "mouse 650 420 0 down", "mouse 650 420 0 up", "wait 2", "set 2 hello", "wait 20", "dump",
+						"click Delete node", "wait 20", "dump", "click Undo", "wait 2", "dump", "click Clone", "wait 20", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Equal(new[] { 1, 0, 1, 2 }, dumps.Select(d => Count(d, "gui Label \"hello\"")).ToArray());
+			}
+		}
+
+		/// <summary>The undo history is shared with the level: a script step is undone from another panel too.</summary>
+		[Fact]
+		public void AScriptStepIsUndoneAfterLeavingTheScriptPanel()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor,
+					new[] { "click Script", "wait 2", "press LeftControl", "mouse 700 360 0 down", "mouse 700 360 0 up", "release LeftControl", "wait 2",
+						"click Note", "wait 2", "dump", "click File", "wait 2", "click Undo", "wait 2", "click Script", "wait 2", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Equal(new[] { 1, 0 }, dumps.Select(d => Count(d, "gui Label \"Note:\"")).ToArray());
+			}
+		}
+
+		[Fact]
+		public void UploadedPackageIsInTheWorkshopAndInTheLevelBrowser()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor, CreatePackageAndSave("lvl1"),
+					new[] { "click Submit selected package", "wait 3", "set 6 My package", "click Upload as new item", "wait 5", "dump",
+						"click OK", "wait 2", "click Exit", "wait 2", "click Yes", "wait 30",
+						"click LEVEL BROWSER", "wait 10", "tap RightArrow", "wait 5", "tap RightArrow", "wait 5", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Contains("gui Label \"Level package updated!\"", dumps[0]);
+				string item = Path.Combine(folders.PersistentData, "Steam", "Workshop", "1");
+				Assert.True(File.Exists(Path.Combine(item, "Levels", "lvl1.blv")));
+				Assert.Contains("<title>My package</title>", File.ReadAllText(Path.Combine(item, "item.xml")));
+				Assert.Contains("text: My package", dumps[1]);
+			}
+		}
+
+		[Fact]
+		public void PlayingANamelessLevelAndSavingABadNameAreRefused()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor, new[] { "tap F2", "wait 3", "dump", "click OK", "wait 2" },
+					new[] { "click File", "wait 2", "set 2 mypkg", "click Create", "wait 2", "set 3 bad name", "click Save", "wait 3", "dump" });
+
+				string[] dumps = Dumps(output);
+				Assert.Contains("gui Label \"Error: Please save the level before playing it.\"", dumps[0]);
+				Assert.Contains("gui Label \"Error: Invalid level name\"", dumps[1]);
+				Assert.Empty(Directory.GetFiles(Levels(folders)));
+			}
+		}
+
+		[Fact]
+		public void UndoAndRedoTakeAPlacedSpawnerAwayAndBack()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor,
+					new[] { "click Spawn", "wait 2", "press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up", "release LeftControl", "wait 3", "dump",
+						"click Undo", "wait 3", "dump", "click Redo", "wait 3", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Equal(new[] { 1, 0, 1 }, dumps.Select(d => Count(d, "gui Label \"New spawner\"")).ToArray());
+				Assert.Contains("gui Button \"Init stage.\"", dumps[1]);
+			}
+		}
+
+		[Fact]
+		public void ASecondUploadUpdatesTheSameWorkshopItem()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor, CreatePackageAndSave("lvl1"),
+					new[] { "click Submit selected package", "wait 3", "set 6 First", "click Upload as new item", "wait 5", "click OK", "wait 2",
+						"click Submit selected package", "wait 3", "dump", "set 6 Second", "click Update existing item", "wait 5" });
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Contains("gui Button \"Update existing item\"", Dumps(output)[0]);
+				string workshop = Path.Combine(folders.PersistentData, "Steam", "Workshop");
+				Assert.Equal(new[] { "1" }, Directory.GetDirectories(workshop).Select(Path.GetFileName).ToArray());
+				Assert.Contains("<title>Second</title>", File.ReadAllText(Path.Combine(workshop, "1", "item.xml")));
+			}
+		}
+	}
+}
