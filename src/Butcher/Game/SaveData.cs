@@ -40,15 +40,16 @@ namespace Butcher.Game {
 		private Dictionary<Guid,bool>   skullsTaken       = new Dictionary<Guid,bool>();
 
 		/// serialized data
-		public List<KeyValuePair<string,bool>>           savedCompletedHideouts = new List<KeyValuePair<string,bool>>();
-		public List<KeyValuePair<string,bool>>           savedEnabledHideouts   = new List<KeyValuePair<string,bool>>();
-		public List<KeyValuePair<Guid,bool>>             savedSkullsTaken       = new List<KeyValuePair<Guid,bool>>();
+		public List<Utils.SerializablePair<string,bool>>           savedCompletedHideouts = new List<Utils.SerializablePair<string,bool>>();
+		public List<Utils.SerializablePair<string,bool>>           savedEnabledHideouts   = new List<Utils.SerializablePair<string,bool>>();
+		public List<Utils.SerializablePair<Guid,bool>>             savedSkullsTaken       = new List<Utils.SerializablePair<Guid,bool>>();
 		/// <summary>
 		/// These lists mirror the private dictionaries because XmlSerializer cannot write a
-		/// Dictionary; they are filled only by BeforeSerialize and emptied after AfterDeserialize.
+		/// Dictionary (nor KeyValuePair's read-only Key and Value on .NET); they are filled only by
+		/// BeforeSerialize and emptied after AfterDeserialize.
 		/// </summary>
-		public List<KeyValuePair<string, LevelStats>> savedLevelStats           = new List<KeyValuePair<string, LevelStats>>();
-		public List<KeyValuePair<string,SpeedrunRecord>> savedLevelScores		= new List<KeyValuePair<string, SpeedrunRecord>>();
+		public List<Utils.SerializablePair<string, LevelStats>> savedLevelStats           = new List<Utils.SerializablePair<string, LevelStats>>();
+		public List<Utils.SerializablePair<string,SpeedrunRecord>> savedLevelScores		= new List<Utils.SerializablePair<string, SpeedrunRecord>>();
 
 		private Dictionary<string, LevelStats>     levelStats     = new Dictionary<string, LevelStats>();
 		private Dictionary<string, SpeedrunRecord> levelScores    = new Dictionary<string, SpeedrunRecord>();

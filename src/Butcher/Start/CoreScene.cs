@@ -51,7 +51,9 @@ namespace Butcher.Start
 			SceneFields.Set(game, "skullsUnlockPopup", gameMenu.transform.Find("SkullsUnlockPopup").gameObject);
 			game.palettes = new Texture[] { new Texture2D(16, 1) };
 
-			return new List<GameObject> { settings, music, manager, EditorScene.Build() };
+			// GameManager wakes first: its Awake hooks the settings handlers that ConstSettingsManager's
+			// load then fires.
+			return new List<GameObject> { manager, settings, music, EditorScene.Build() };
 		}
 
 		private static GameObject Inactive(string name)

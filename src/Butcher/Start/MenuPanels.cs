@@ -200,7 +200,7 @@ namespace Butcher.Start
 			GameObject go = MenuParts.Child(parent, "LowFPSWarning", new Vector2(80f, 12f), new Vector2(110f, 80f));
 			Image image = go.AddComponent<Image>();
 			image.enabled = false;
-			GameObject message = MenuParts.AddImage(go.transform, "Message", new Vector2(80f, 12f), Vector2.zero).gameObject;
+			GameObject message = MenuParts.AddText(go.transform, "Message", "LOW FPS", new Vector2(80f, 12f), Vector2.zero).gameObject;
 			message.SetActive(false);
 			LowFPSWarning warning = go.AddComponent<LowFPSWarning>();
 			SceneFields.Set(warning, "messageText", message);

@@ -343,12 +343,18 @@ namespace UnityShared.Common
 			return containsKey;
 		}
 
-		public static List<KeyValuePair<T, K>> DictionaryToList<T, K>(Dictionary<T, K> dict)
+		/// <summary>
+		/// A dictionary entry that XmlSerializer writes and reads back; it skips KeyValuePair's
+		/// read-only Key and Value on .NET.
+		/// </summary>
+		public struct SerializablePair<T, K> { public T Key; public K Value; }
+
+		public static List<SerializablePair<T, K>> DictionaryToList<T, K>(Dictionary<T, K> dict)
 		{
-			List<KeyValuePair<T, K>> list = new List<KeyValuePair<T, K>>();
+			List<SerializablePair<T, K>> list = new List<SerializablePair<T, K>>();
 
 			foreach (KeyValuePair<T, K> kvp in dict) {
-				list.Add(kvp);
+				list.Add(new SerializablePair<T, K> { Key = kvp.Key, Value = kvp.Value });
 			}
 
 			return list;
@@ -357,11 +363,11 @@ namespace UnityShared.Common
 		/// <summary>
 		/// Dictionary.Add throws on a duplicate key.
 		/// </summary>
-		public static Dictionary<T, K> ListToDictionary<T, K>(List<KeyValuePair<T, K>> list)
+		public static Dictionary<T, K> ListToDictionary<T, K>(List<SerializablePair<T, K>> list)
 		{
 			Dictionary<T, K> dict = new Dictionary<T, K>();
 
-			foreach (KeyValuePair<T, K> kvp in list) {
+			foreach (SerializablePair<T, K> kvp in list) {
 				dict.Add(kvp.Key, kvp.Value);
 			}
 

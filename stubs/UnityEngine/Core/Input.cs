@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input (Unity is not available here): key, mouse, axis and joystick state set by the start's commands.
+// Stand-in for UnityEngine's Input (Unity is not available here): key, mouse, axis and joystick state set by the start's commands; the plugged joysticks from GAME_JOYSTICKS.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +10,7 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> pressedThisFrame = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> releasedThisFrame = new HashSet<KeyCode>();
 		private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-		private static string[] joystickNames = new string[0];
+		private static string[] joystickNames = PluggedJoysticks();
 		private static Vector3 mousePositionValue = Vector3.zero;
 		private static Vector2 scrollDelta = Vector2.zero;
 
@@ -136,6 +136,13 @@ namespace UnityEngine
 			joystickNames = names == null ? new string[0] : (string[])names.Clone();
 		}
 
+		/// <summary>The pads plugged in at start: GAME_JOYSTICKS, names separated by ';' (none when unset).</summary>
+		private static string[] PluggedJoysticks()
+		{
+			string names = Environment.GetEnvironmentVariable("GAME_JOYSTICKS");
+			return string.IsNullOrEmpty(names) ? new string[0] : names.Split(';');
+		}
+
 		internal static void EndFrame()
 		{
 			pressedThisFrame.Clear();
@@ -148,7 +155,7 @@ namespace UnityEngine
 			held.Clear();
 			EndFrame();
 			axes.Clear();
-			joystickNames = new string[0];
+			joystickNames = PluggedJoysticks();
 			mousePositionValue = Vector3.zero;
 		}
 	}
