@@ -286,9 +286,19 @@ def on_generate_menu():
 			config.hideoutDisplayName = name.upper()
 			config.levels = Array[LevelBrowser.LevelDisplayParameters](shown)
 			browser.AddHideout(config)
-	browser.Initialize()
 	Config.windowed.onChange += apply_windowed
 
 
+def on_load_dlc(packages):
+	# Each DLC's own menu script adds its hideouts before the browser is initialized.
+	data = ButcherMenuRunner.DLCConfigData()
+	data.levelBrowser = browser
+	data.mainMenu = top
+	for package in packages:
+		package.RunScript("menu", data)
+	browser.Initialize()
+
+
 callbacks.onGenerateMenu = Action(on_generate_menu)
+callbacks.onLoadDLC = Action[Array[GamePackage]](on_load_dlc)
 callbacks.onShowMenu = Action[object](on_show_menu)
