@@ -7,6 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityShared.Sound;
 
+using static Butcher.Start.SceneObjects;
+
 namespace Butcher.Start
 {
 	/// <summary>
@@ -54,34 +56,6 @@ namespace Butcher.Start
 			// GameManager wakes first: its Awake hooks the settings handlers that ConstSettingsManager's
 			// load then fires.
 			return new List<GameObject> { manager, settings, music, EditorScene.Build() };
-		}
-
-		private static GameObject Inactive(string name)
-		{
-			GameObject go = new GameObject(name);
-			go.SetActive(false);
-			return go;
-		}
-
-		private static GameObject Child(GameObject parent, string name)
-		{
-			GameObject child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child;
-		}
-
-		private static GameObject Prefab(string name)
-		{
-			GameObject prefab = new GameObject(name);
-			prefab.MarkAsPrefabStandIn();
-			return prefab;
-		}
-
-		private static FMODAudioSource Sound(GameObject parent, string name, string path)
-		{
-			FMODAudioSource source = Child(parent, name).AddComponent<FMODAudioSource>();
-			SceneFields.Set(source, "path", path);
-			return source;
 		}
 
 		private static Text Label(GameObject parent, string name)

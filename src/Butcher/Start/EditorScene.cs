@@ -2,6 +2,8 @@ using Butcher.InGameEditor;
 using Butcher.InGameEditor.Panels;
 using UnityEngine;
 
+using static Butcher.Start.SceneObjects;
+
 namespace Butcher.Start
 {
 	/// <summary>
@@ -70,11 +72,5 @@ namespace Butcher.Start
 			return panel;
 		}
 
-		private static GameObject Child(GameObject parent, string name)
-		{
-			GameObject child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child;
-		}
 	}
 }

@@ -10,6 +10,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityShared.Sound;
 
+using static Butcher.Start.SceneObjects;
+
 namespace Butcher.Start
 {
 	/// <summary>
@@ -191,27 +193,6 @@ namespace Butcher.Start
 			Text text = Child(parent, name).AddComponent<Text>();
 			text.text = caption;
 			return text;
-		}
-
-		private static FMODAudioSource Sound(GameObject parent, string name, string path)
-		{
-			FMODAudioSource source = Child(parent, name).AddComponent<FMODAudioSource>();
-			SceneFields.Set(source, "path", path);
-			return source;
-		}
-
-		private static GameObject Inactive(string name)
-		{
-			GameObject go = new GameObject(name);
-			go.SetActive(false);
-			return go;
-		}
-
-		private static GameObject Child(GameObject parent, string name)
-		{
-			GameObject child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child;
 		}
 	}
 }
