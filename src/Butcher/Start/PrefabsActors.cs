@@ -154,6 +154,10 @@ namespace Butcher.Start
 			actor.deathSounds = deathSounds;
 			SceneFields.Set(actor, "meleeSounds", meleeSounds);
 			actor.DefaultWeapon = WeaponName.ASSAULT_RIFLE;
+			// The body's landing speed after a fall of h pixels is sqrt(2 * 0.035 * h): falls of up to
+			// 128 pixels (16 tiles) are safe, from 228 pixels (the body's top fall speed) they kill.
+			actor.minUnsafeFallSpeed = 3f;
+			actor.maxUnsafeFallSpeed = 4f;
 			return actor;
 		}
 
@@ -218,7 +222,8 @@ namespace Butcher.Start
 			engine.SetActive(false);
 			Transform[] seats = { PrefabAssets.Child(rotation, "Seat0", new Vector2(8f, 8f)).transform, PrefabAssets.Child(rotation, "Seat1", new Vector2(-8f, 8f)).transform };
 			Transform door = PrefabAssets.Child(go, "Door", new Vector2(0f, -2f)).transform;
-			Transform weaponAim = PrefabAssets.Child(rotation, "WeaponAim", new Vector2(12f, 20f)).transform;
+			// Above the hull (its top is at 20), so the gun's shots do not start inside the vehicle.
+			Transform weaponAim = PrefabAssets.Child(rotation, "WeaponAim", new Vector2(12f, 24f)).transform;
 
 			GameObject gunObject = PrefabAssets.Child(weaponAim.gameObject, "Gun", Vector2.zero);
 			PrefabAssets.Art(gunObject, 12, 4, 0f, 0.5f);

@@ -8,6 +8,21 @@ namespace UnityEngine
 	{
 		private static double fixedAccumulator;
 
+		/// <summary>The project's script execution order: scripts of a lower value run first in each phase.</summary>
+		private static readonly Dictionary<System.Type, int> executionOrder = new Dictionary<System.Type, int>();
+
+		/// <summary>Stand-in only: sets a script's place in the project's script execution order (default 0).</summary>
+		public static void SetExecutionOrderStandIn(System.Type script, int order)
+		{
+			executionOrder[script] = order;
+		}
+
+		private static int ExecutionOrder(MonoBehaviour mb)
+		{
+			int order;
+			return executionOrder.TryGetValue(mb.GetType(), out order) ? order : 0;
+		}
+
 		/// <summary>Set by Application.Quit(); the start ends its loop when it sees it.</summary>
 		public static bool QuitRequested { get; internal set; }
 
@@ -86,6 +101,10 @@ namespace UnityEngine
 		private static void RunPhase(Phase phase)
 		{
 			List<MonoBehaviour> all = Object.AllLive<MonoBehaviour>();
+			if (executionOrder.Count > 0)
+			{
+				all = System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(all, ExecutionOrder));
+			}
 			for (int i = 0; i < all.Count; i++)
 			{
 				MonoBehaviour mb = all[i];
