@@ -16,8 +16,6 @@ namespace ScoreServer
 		/// <summary>The histogram has as many buckets as the game's leaderboard draws bars.</summary>
 		private const int histogramBuckets = 75;
 
-		private static readonly object fileLock = new object();
-
 		private class Record
 		{
 			public string level { get; set; }
@@ -40,23 +38,20 @@ namespace ScoreServer
 			{
 				return Error("missing level");
 			}
-			lock (fileLock)
+			List<Record> records = Load();
+			List<Record> levelRecords = records.Where(r => r.level == level).ToList();
+			switch (mode)
 			{
-				List<Record> records = Load();
-				List<Record> levelRecords = records.Where(r => r.level == level).ToList();
-				switch (mode)
-				{
-					case "store_record":
-						return StoreRecord(form, level, records);
-					case "compare_score":
-						return CompareScore(form, levelRecords);
-					case "get_records":
-						return GetRecords(levelRecords);
-					case "get_friend_records":
-						return GetFriendRecords(form, levelRecords);
-					default:
-						return Error("unknown mode");
-				}
+				case "store_record":
+					return StoreRecord(form, level, records);
+				case "compare_score":
+					return CompareScore(form, levelRecords);
+				case "get_records":
+					return GetRecords(levelRecords);
+				case "get_friend_records":
+					return GetFriendRecords(form, levelRecords);
+				default:
+					return Error("unknown mode");
 			}
 		}
 

@@ -1,44 +1,36 @@
 // Stand-in for SimpleJSON, the old API with JSONClass (the package is not part of this project): a
-// JSON tree (JSONClass objects, JSONArray arrays, JSONData values) with its own reader and writer.
-// Reading a missing key gives a placeholder that equals null and, when assigned into, creates the key.
+// JSON tree (JSONClass objects, JSONArray arrays, text/literal/null values) with its own reader and
+// writer. Reading a missing key gives the read-only null value, which compares equal to null.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.CompilerServices;
 using System.Text;
 
 namespace SimpleJSON
 {
 	public static class JSON
 	{
-		/// <summary>Reads one JSON value; empty text gives null, malformed text throws a FormatException.</summary>
+		/// <summary>Reads one JSON value; blank text gives null, malformed text throws a FormatException.</summary>
 		public static JSONNode Parse(string text)
 		{
-			return new JSONReader(text).ReadDocument();
+			return new JSONParser(text ?? string.Empty).ParseDocument();
 		}
 	}
 
 	public abstract class JSONNode
 	{
-		public virtual JSONNode this[int index]
-		{
-			get { return null; }
-		}
-
+		/// <summary>A member of an object; anything else has no members and gives the null value.</summary>
 		public virtual JSONNode this[string key]
 		{
-			get { return null; }
-			set { }
+			get { return JSONNull.Instance; }
+			set { throw new InvalidOperationException("Only a JSON object has members to set."); }
 		}
 
+		/// <summary>The text of a string, number or boolean; empty for null, objects and arrays.</summary>
 		public virtual string Value
 		{
 			get { return string.Empty; }
-			set { }
-		}
-
-		public virtual int Count
-		{
-			get { return 0; }
 		}
 
 		/// <summary>The value as an integer (a fractional number is truncated); 0 when it is not a number.</summary>
@@ -46,530 +38,468 @@ namespace SimpleJSON
 		{
 			get
 			{
-				int i;
-				if (int.TryParse(Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
-				{
-					return i;
-				}
-				double d;
-				return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : 0;
+				double number = ToDouble();
+				return double.IsNaN(number) ? 0 : (int)number;
 			}
 		}
 
+		/// <summary>The value as a float; 0 when it is not a number.</summary>
 		public float AsFloat
 		{
 			get
 			{
-				float f;
-				return float.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : 0f;
+				double number = ToDouble();
+				return double.IsNaN(number) ? 0f : (float)number;
 			}
 		}
 
-		/// <summary>Compact JSON.</summary>
-		public override string ToString()
-		{
-			var sb = new StringBuilder();
-			Write(sb, null);
-			return sb.ToString();
-		}
-
-		/// <summary>Indented JSON, one member a line, every line after the first starting with prefix.</summary>
+		/// <summary>Indented JSON: each member or element on its own line, indented one tab deeper than prefix.</summary>
 		public string ToString(string prefix)
 		{
-			var sb = new StringBuilder();
-			Write(sb, prefix ?? string.Empty);
-			return sb.ToString();
+			var output = new StringBuilder();
+			WriteTo(output, prefix ?? string.Empty);
+			return output.ToString();
 		}
 
-		/// <summary>Writes the node; a null prefix writes compact JSON.</summary>
-		internal abstract void Write(StringBuilder sb, string prefix);
+		internal abstract void WriteTo(StringBuilder output, string indent);
 
-		/// <summary>True for the placeholder of a missing key and for a JSON null.</summary>
-		internal virtual bool IsNullLike
+		private double ToDouble()
 		{
-			get { return false; }
+			double number;
+			return double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number) ? number : double.NaN;
 		}
 
-		public static implicit operator JSONNode(string value)
+		private static bool IsNothing(JSONNode node)
 		{
-			return value == null ? null : new JSONData(value);
+			return node is null || node is JSONNull;
 		}
 
-		public static implicit operator string(JSONNode node)
+		public static implicit operator JSONNode(string text)
 		{
-			return ReferenceEquals(node, null) ? null : node.Value;
+			return text == null ? JSONNull.Instance : new JSONValue(text, true);
 		}
 
-		public static bool operator ==(JSONNode a, object b)
+		/// <summary>The null value (a missing key or a JSON null) and a null reference are equal; other nodes by identity.</summary>
+		public static bool operator ==(JSONNode a, JSONNode b)
 		{
-			if (ReferenceEquals(a, b))
-			{
-				return true;
-			}
-			bool aNull = ReferenceEquals(a, null) || a.IsNullLike;
-			bool bNull = ReferenceEquals(b, null) || (b is JSONNode && ((JSONNode)b).IsNullLike);
-			return aNull && bNull;
+			return IsNothing(a) ? IsNothing(b) : ReferenceEquals(a, b);
 		}
 
-		public static bool operator !=(JSONNode a, object b)
+		public static bool operator !=(JSONNode a, JSONNode b)
 		{
 			return !(a == b);
 		}
 
 		public override bool Equals(object obj)
 		{
-			return this == obj;
+			return obj == null ? IsNothing(this) : obj is JSONNode && this == (JSONNode)obj;
 		}
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
-		}
-
-		internal static void WriteString(StringBuilder sb, string s)
-		{
-			sb.Append('"');
-			foreach (char c in s)
-			{
-				switch (c)
-				{
-					case '"': sb.Append("\\\""); break;
-					case '\\': sb.Append("\\\\"); break;
-					case '\n': sb.Append("\\n"); break;
-					case '\r': sb.Append("\\r"); break;
-					case '\t': sb.Append("\\t"); break;
-					case '\b': sb.Append("\\b"); break;
-					case '\f': sb.Append("\\f"); break;
-					default:
-						if (c < ' ')
-						{
-							sb.Append("\\u").Append(((int)c).ToString("x4"));
-						}
-						else
-						{
-							sb.Append(c);
-						}
-						break;
-				}
-			}
-			sb.Append('"');
+			return IsNothing(this) ? 0 : RuntimeHelpers.GetHashCode(this);
 		}
 	}
 
-	/// <summary>A JSON object; keys keep the order they were added in.</summary>
+	/// <summary>A JSON object; members keep the order they were first set in.</summary>
 	public class JSONClass : JSONNode
 	{
-		private readonly List<string> keys = new List<string>();
+		private readonly List<string> order = new List<string>();
 		private readonly Dictionary<string, JSONNode> members = new Dictionary<string, JSONNode>();
 
 		public override JSONNode this[string key]
 		{
 			get
 			{
-				JSONNode node;
-				return members.TryGetValue(key, out node) ? node : new JSONLazyCreator(this, key);
+				JSONNode member;
+				return members.TryGetValue(key, out member) ? member : JSONNull.Instance;
 			}
 			set
 			{
 				if (!members.ContainsKey(key))
 				{
-					keys.Add(key);
+					order.Add(key);
 				}
-				members[key] = value ?? new JSONData(null);
+				members[key] = value ?? JSONNull.Instance;
 			}
 		}
 
-		public override int Count
+		internal override void WriteTo(StringBuilder output, string indent)
 		{
-			get { return keys.Count; }
-		}
-
-		internal override void Write(StringBuilder sb, string prefix)
-		{
-			if (keys.Count == 0)
+			if (order.Count == 0)
 			{
-				sb.Append("{}");
+				output.Append("{}");
 				return;
 			}
-			string inner = prefix == null ? null : prefix + "\t";
-			sb.Append('{');
-			for (int i = 0; i < keys.Count; i++)
+			string inner = indent + "\t";
+			output.Append('{');
+			for (int i = 0; i < order.Count; i++)
 			{
-				if (i > 0)
-				{
-					sb.Append(',');
-				}
-				if (inner != null)
-				{
-					sb.Append('\n').Append(inner);
-				}
-				WriteString(sb, keys[i]);
-				sb.Append(inner != null ? ": " : ":");
-				members[keys[i]].Write(sb, inner);
+				output.Append(i == 0 ? "\n" : ",\n").Append(inner);
+				JSONValue.WriteQuoted(output, order[i]);
+				output.Append(": ");
+				members[order[i]].WriteTo(output, inner);
 			}
-			if (prefix != null)
-			{
-				sb.Append('\n').Append(prefix);
-			}
-			sb.Append('}');
+			output.Append('\n').Append(indent).Append('}');
 		}
 	}
 
+	/// <summary>A JSON array.</summary>
 	public class JSONArray : JSONNode
 	{
-		private readonly List<JSONNode> items = new List<JSONNode>();
+		private readonly List<JSONNode> elements = new List<JSONNode>();
 
-		/// <summary>Past the end, a placeholder that appends when assigned into.</summary>
-		public override JSONNode this[int index]
+		public int Count
 		{
-			get { return index >= 0 && index < items.Count ? items[index] : new JSONLazyCreator(this, null); }
+			get { return elements.Count; }
 		}
 
-		public override int Count
+		public JSONNode this[int index]
 		{
-			get { return items.Count; }
+			get { return elements[index]; }
 		}
 
-		internal void Append(JSONNode node)
+		internal void Add(JSONNode element)
 		{
-			items.Add(node);
+			elements.Add(element);
 		}
 
-		internal override void Write(StringBuilder sb, string prefix)
+		internal override void WriteTo(StringBuilder output, string indent)
 		{
-			if (items.Count == 0)
+			if (elements.Count == 0)
 			{
-				sb.Append("[]");
+				output.Append("[]");
 				return;
 			}
-			string inner = prefix == null ? null : prefix + "\t";
-			sb.Append('[');
-			for (int i = 0; i < items.Count; i++)
+			string inner = indent + "\t";
+			output.Append('[');
+			for (int i = 0; i < elements.Count; i++)
 			{
-				if (i > 0)
-				{
-					sb.Append(',');
-				}
-				if (inner != null)
-				{
-					sb.Append('\n').Append(inner);
-				}
-				items[i].Write(sb, inner);
+				output.Append(i == 0 ? "\n" : ",\n").Append(inner);
+				elements[i].WriteTo(output, inner);
 			}
-			if (prefix != null)
-			{
-				sb.Append('\n').Append(prefix);
-			}
-			sb.Append(']');
+			output.Append('\n').Append(indent).Append(']');
 		}
 	}
 
-	/// <summary>A string, number, boolean or null value, kept as its text; it is written back as it was read.</summary>
-	public class JSONData : JSONNode
+	/// <summary>A string (written quoted) or a number or boolean (written as read).</summary>
+	internal sealed class JSONValue : JSONNode
 	{
-		internal enum Kind
-		{
-			String,
-			Literal,
-			Null,
-		}
+		private readonly string text;
+		private readonly bool quoted;
 
-		private string value;
-		private Kind kind;
-
-		public JSONData(string value)
+		internal JSONValue(string text, bool quoted)
 		{
-			this.value = value;
-			kind = value == null ? Kind.Null : Kind.String;
-		}
-
-		internal JSONData(string literal, Kind kind)
-		{
-			value = literal;
-			this.kind = kind;
+			this.text = text;
+			this.quoted = quoted;
 		}
 
 		public override string Value
 		{
-			get { return kind == Kind.Null ? "null" : value; }
-			set
+			get { return text; }
+		}
+
+		internal override void WriteTo(StringBuilder output, string indent)
+		{
+			if (quoted)
 			{
-				this.value = value;
-				kind = value == null ? Kind.Null : Kind.String;
-			}
-		}
-
-		internal override bool IsNullLike
-		{
-			get { return kind == Kind.Null; }
-		}
-
-		internal override void Write(StringBuilder sb, string prefix)
-		{
-			switch (kind)
-			{
-				case Kind.String: WriteString(sb, value); break;
-				case Kind.Literal: sb.Append(value); break;
-				default: sb.Append("null"); break;
-			}
-		}
-	}
-
-	/// <summary>Stands for a missing member or index; assigning into it adds it to its parent.</summary>
-	internal class JSONLazyCreator : JSONNode
-	{
-		private readonly JSONNode parent;
-		private readonly string key;
-
-		internal JSONLazyCreator(JSONNode parent, string key)
-		{
-			this.parent = parent;
-			this.key = key;
-		}
-
-		private void Set(JSONNode node)
-		{
-			if (parent is JSONArray)
-			{
-				((JSONArray)parent).Append(node);
+				WriteQuoted(output, text);
 			}
 			else
 			{
-				parent[key] = node;
+				output.Append(text);
 			}
 		}
 
-		public override JSONNode this[string key]
+		internal static void WriteQuoted(StringBuilder output, string text)
 		{
-			get { return new JSONLazyCreator(this, key); }
-			set
+			output.Append('"');
+			foreach (char c in text)
 			{
-				var created = new JSONClass();
-				created[key] = value;
-				Set(created);
+				if (c == '"' || c == '\\')
+				{
+					output.Append('\\').Append(c);
+				}
+				else if (c == '\n')
+				{
+					output.Append("\\n");
+				}
+				else if (c == '\r')
+				{
+					output.Append("\\r");
+				}
+				else if (c == '\t')
+				{
+					output.Append("\\t");
+				}
+				else if (c < ' ')
+				{
+					output.Append("\\u").Append(((int)c).ToString("x4", CultureInfo.InvariantCulture));
+				}
+				else
+				{
+					output.Append(c);
+				}
 			}
-		}
-
-		public override string Value
-		{
-			get { return string.Empty; }
-			set { Set(new JSONData(value)); }
-		}
-
-		internal override bool IsNullLike
-		{
-			get { return true; }
-		}
-
-		public override string ToString()
-		{
-			return string.Empty;
-		}
-
-		internal override void Write(StringBuilder sb, string prefix)
-		{
-			sb.Append("null");
+			output.Append('"');
 		}
 	}
 
-	internal class JSONReader
+	/// <summary>JSON null, also given for a missing key; it cannot be assigned into.</summary>
+	internal sealed class JSONNull : JSONNode
 	{
-		private readonly string text;
-		private int pos;
+		internal static readonly JSONNull Instance = new JSONNull();
 
-		internal JSONReader(string text)
+		private JSONNull()
 		{
-			this.text = text ?? string.Empty;
 		}
 
-		internal JSONNode ReadDocument()
+		internal override void WriteTo(StringBuilder output, string indent)
 		{
-			SkipWhitespace();
-			if (pos == text.Length)
+			output.Append("null");
+		}
+	}
+
+	/// <summary>Reads JSON text (RFC 8259) into JSON nodes.</summary>
+	internal sealed class JSONParser
+	{
+		private readonly string text;
+		private int at;
+
+		internal JSONParser(string text)
+		{
+			this.text = text;
+		}
+
+		internal JSONNode ParseDocument()
+		{
+			SkipSpace();
+			if (at == text.Length)
 			{
 				return null;
 			}
-			JSONNode node = ReadValue();
-			SkipWhitespace();
-			if (pos != text.Length)
+			JSONNode root = ParseValue();
+			SkipSpace();
+			if (at < text.Length)
 			{
-				throw Error("unexpected text after the value");
+				throw Fail("text after the value");
 			}
-			return node;
+			return root;
 		}
 
-		private FormatException Error(string message)
+		private JSONNode ParseValue()
 		{
-			return new FormatException("JSON Parse: " + message + " at character " + pos + ".");
+			SkipSpace();
+			if (at == text.Length)
+			{
+				throw Fail("end of text where a value was expected");
+			}
+			char c = text[at];
+			if (c == '{')
+			{
+				return ParseObject();
+			}
+			if (c == '[')
+			{
+				return ParseArray();
+			}
+			if (c == '"')
+			{
+				return new JSONValue(ParseString(), true);
+			}
+			if (c == '-' || (c >= '0' && c <= '9'))
+			{
+				return new JSONValue(ParseNumber(), false);
+			}
+			if (TryWord("true"))
+			{
+				return new JSONValue("true", false);
+			}
+			if (TryWord("false"))
+			{
+				return new JSONValue("false", false);
+			}
+			if (TryWord("null"))
+			{
+				return JSONNull.Instance;
+			}
+			throw Fail("unexpected character '" + c + "'");
 		}
 
-		private void SkipWhitespace()
+		private JSONClass ParseObject()
 		{
-			while (pos < text.Length && char.IsWhiteSpace(text[pos]))
+			var result = new JSONClass();
+			at++;
+			SkipSpace();
+			if (TryChar('}'))
 			{
-				pos++;
+				return result;
 			}
-		}
-
-		private char Peek()
-		{
-			if (pos == text.Length)
+			do
 			{
-				throw Error("unexpected end of text");
-			}
-			return text[pos];
-		}
-
-		private void Expect(char c)
-		{
-			if (Peek() != c)
-			{
-				throw Error("expected '" + c + "'");
-			}
-			pos++;
-		}
-
-		private JSONNode ReadValue()
-		{
-			SkipWhitespace();
-			char c = Peek();
-			switch (c)
-			{
-				case '{': return ReadObject();
-				case '[': return ReadArray();
-				case '"': return new JSONData(ReadString());
-				case 't': return ReadWord("true", JSONData.Kind.Literal);
-				case 'f': return ReadWord("false", JSONData.Kind.Literal);
-				case 'n': return ReadWord("null", JSONData.Kind.Null);
-				default:
-					if (c == '-' || (c >= '0' && c <= '9'))
-					{
-						return ReadNumber();
-					}
-					throw Error("unexpected character '" + c + "'");
-			}
-		}
-
-		private JSONNode ReadObject()
-		{
-			var node = new JSONClass();
-			Expect('{');
-			SkipWhitespace();
-			if (Peek() == '}')
-			{
-				pos++;
-				return node;
-			}
-			while (true)
-			{
-				SkipWhitespace();
-				string key = ReadString();
-				SkipWhitespace();
-				Expect(':');
-				node[key] = ReadValue();
-				SkipWhitespace();
-				if (Peek() == ',')
+				SkipSpace();
+				if (at == text.Length || text[at] != '"')
 				{
-					pos++;
-					continue;
+					throw Fail("a member name was expected");
 				}
-				Expect('}');
-				return node;
+				string key = ParseString();
+				SkipSpace();
+				Require(':');
+				result[key] = ParseValue();
+				SkipSpace();
 			}
+			while (TryChar(','));
+			Require('}');
+			return result;
 		}
 
-		private JSONNode ReadArray()
+		private JSONArray ParseArray()
 		{
-			var node = new JSONArray();
-			Expect('[');
-			SkipWhitespace();
-			if (Peek() == ']')
+			var result = new JSONArray();
+			at++;
+			SkipSpace();
+			if (TryChar(']'))
 			{
-				pos++;
-				return node;
+				return result;
 			}
+			do
+			{
+				result.Add(ParseValue());
+				SkipSpace();
+			}
+			while (TryChar(','));
+			Require(']');
+			return result;
+		}
+
+		/// <summary>Reads a quoted string at the cursor and gives its unescaped contents.</summary>
+		private string ParseString()
+		{
+			at++;
+			var result = new StringBuilder();
 			while (true)
 			{
-				node.Append(ReadValue());
-				SkipWhitespace();
-				if (Peek() == ',')
+				if (at == text.Length)
 				{
-					pos++;
-					continue;
+					throw Fail("unterminated string");
 				}
-				Expect(']');
-				return node;
-			}
-		}
-
-		private string ReadString()
-		{
-			Expect('"');
-			var sb = new StringBuilder();
-			while (true)
-			{
-				char c = Peek();
-				pos++;
+				char c = text[at++];
 				if (c == '"')
 				{
-					return sb.ToString();
+					return result.ToString();
+				}
+				if (c < ' ')
+				{
+					throw Fail("control character in a string");
 				}
 				if (c != '\\')
 				{
-					sb.Append(c);
+					result.Append(c);
 					continue;
 				}
-				char e = Peek();
-				pos++;
-				switch (e)
+				if (at == text.Length)
 				{
-					case '"': sb.Append('"'); break;
-					case '\\': sb.Append('\\'); break;
-					case '/': sb.Append('/'); break;
-					case 'b': sb.Append('\b'); break;
-					case 'f': sb.Append('\f'); break;
-					case 'n': sb.Append('\n'); break;
-					case 'r': sb.Append('\r'); break;
-					case 't': sb.Append('\t'); break;
-					case 'u':
-						int code;
-						if (pos + 4 > text.Length || !int.TryParse(text.Substring(pos, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out code))
-						{
-							throw Error("bad \\u escape");
-						}
-						sb.Append((char)code);
-						pos += 4;
-						break;
-					default:
-						throw Error("bad escape '\\" + e + "'");
+					throw Fail("unterminated string");
+				}
+				char escape = text[at++];
+				int simple = "\"\\/bfnrt".IndexOf(escape);
+				if (simple >= 0)
+				{
+					result.Append("\"\\/\b\f\n\r\t"[simple]);
+				}
+				else if (escape == 'u')
+				{
+					int code;
+					if (at + 4 > text.Length || !int.TryParse(text.AsSpan(at, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out code))
+					{
+						throw Fail("\\u needs four hex digits");
+					}
+					result.Append((char)code);
+					at += 4;
+				}
+				else
+				{
+					throw Fail("unknown escape \\" + escape);
 				}
 			}
 		}
 
-		private JSONNode ReadWord(string word, JSONData.Kind kind)
+		/// <summary>Checks the number grammar (-, integer part, fraction, exponent) and gives its text.</summary>
+		private string ParseNumber()
 		{
-			if (string.CompareOrdinal(text, pos, word, 0, word.Length) != 0)
+			int start = at;
+			TryChar('-');
+			if (!TryChar('0') && SkipDigits() == 0)
 			{
-				throw Error("unexpected word");
+				throw Fail("a digit was expected");
 			}
-			pos += word.Length;
-			return new JSONData(word, kind);
+			if (TryChar('.') && SkipDigits() == 0)
+			{
+				throw Fail("a digit was expected after '.'");
+			}
+			if (TryChar('e') || TryChar('E'))
+			{
+				if (!TryChar('+'))
+				{
+					TryChar('-');
+				}
+				if (SkipDigits() == 0)
+				{
+					throw Fail("a digit was expected in the exponent");
+				}
+			}
+			return text.Substring(start, at - start);
 		}
 
-		private JSONNode ReadNumber()
+		private int SkipDigits()
 		{
-			int start = pos;
-			while (pos < text.Length && "+-0123456789.eE".IndexOf(text[pos]) >= 0)
+			int start = at;
+			while (at < text.Length && text[at] >= '0' && text[at] <= '9')
 			{
-				pos++;
+				at++;
 			}
-			string number = text.Substring(start, pos - start);
-			double ignored;
-			if (!double.TryParse(number, NumberStyles.Float, CultureInfo.InvariantCulture, out ignored))
+			return at - start;
+		}
+
+		private void SkipSpace()
+		{
+			while (at < text.Length && (text[at] == ' ' || text[at] == '\t' || text[at] == '\n' || text[at] == '\r'))
 			{
-				throw Error("bad number '" + number + "'");
+				at++;
 			}
-			return new JSONData(number, JSONData.Kind.Literal);
+		}
+
+		private bool TryChar(char c)
+		{
+			if (at < text.Length && text[at] == c)
+			{
+				at++;
+				return true;
+			}
+			return false;
+		}
+
+		private bool TryWord(string word)
+		{
+			if (string.CompareOrdinal(text, at, word, 0, word.Length) != 0)
+			{
+				return false;
+			}
+			at += word.Length;
+			return true;
+		}
+
+		private void Require(char c)
+		{
+			if (!TryChar(c))
+			{
+				throw Fail("'" + c + "' was expected");
+			}
+		}
+
+		private FormatException Fail(string problem)
+		{
+			return new FormatException("JSON: " + problem + " at character " + at + ".");
 		}
 	}
 }

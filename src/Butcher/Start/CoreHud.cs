@@ -10,8 +10,8 @@ namespace Butcher.Start
 {
 	/// <summary>
 	/// The player's HUD prefab "player1", which Pixelation instantiates under the pixel camera: a
-	/// text for each value the game sends, weapon slots and items that show while held, and the
-	/// message boxes.
+	/// labelled text for each value the game sends, the current weapon's name, weapon slots and
+	/// items that show while held, the selected slot's marker, and the message boxes.
 	/// </summary>
 	public static class CoreHud
 	{
@@ -24,14 +24,25 @@ namespace Butcher.Start
 			hud.hudName = "player1";
 
 			List<HUD.HUDEntry> entries = new List<HUD.HUDEntry>();
-			foreach (string field in new[] { "health", "armor", "ammo", "ammo_cap", "locked_ammo", "wpn_type" })
+			foreach (string field in new[] { "health", "armor", "ammo", "ammo_cap", "locked_ammo" })
 			{
 				entries.Add(Entry(field, Number(root, field)));
 			}
 
-			// Weapon slots: the slot's number shows while the weapon is held, the marker while selected.
+			// The current weapon's name, by WeaponName; one at a time.
+			HUDEnableList type = Child(root, "wpn_type").AddComponent<HUDEnableList>();
+			string[] names = System.Enum.GetNames(typeof(WeaponName));
+			type.values = new HUDValue[names.Length];
+			for (int i = 0; i < names.Length; i++)
+			{
+				type.values[i] = Shown(root, "wpn_type " + names[i], "weapon: " + names[i]);
+			}
+			entries.Add(Entry("wpn_type", type));
+
+			// Weapon slots: the slot's number shows while the weapon is held, the marker of the
+			// selected one only.
 			HUDList available = Child(root, "wpn_avail").AddComponent<HUDList>();
-			HUDList selected = Child(root, "wpn_select").AddComponent<HUDList>();
+			HUDEnableList selected = Child(root, "wpn_select").AddComponent<HUDEnableList>();
 			available.values = new HUDValue[WeaponManager.MaxHUDIndex + 1];
 			selected.values = new HUDValue[WeaponManager.MaxHUDIndex + 1];
 			for (int slot = 0; slot <= WeaponManager.MaxHUDIndex; slot++)
@@ -84,8 +95,12 @@ namespace Butcher.Start
 			return new HUD.HUDEntry { fieldName = field, values = new[] { value } };
 		}
 
+		/// <summary>
+		/// A number after its label, e.g. "health:" then "100".
+		/// </summary>
 		private static HUDTextValue Number(GameObject parent, string name)
 		{
+			Child(parent, name + " label").AddComponent<Text>().text = name + ":";
 			GameObject child = Child(parent, name);
 			child.AddComponent<Text>();
 			HUDTextValue value = child.AddComponent<HUDTextValue>();

@@ -5,7 +5,8 @@ namespace Butcher.Start
 {
 	/// <summary>
 	/// Does what the Unity player and the game's scene would do: the project settings, the assets,
-	/// the main scene, then frames while it reads typed commands from standard input.
+	/// the main scene, then frames while it reads typed commands from standard input; at the end
+	/// the scripts hear that the application quits.
 	/// </summary>
 	public static class Program
 	{
@@ -13,6 +14,7 @@ namespace Butcher.Start
 		{
 			MainScene.Load();
 			new TypedCommands(Console.Out).Run(Console.In);
+			EngineLoop.SendApplicationQuit();
 		}
 	}
 }
