@@ -125,8 +125,10 @@ namespace Game.Tests
 			using (var folders = new TestFolders())
 			{
 				// A save written by the game's own SaveGame, as a finished gate1 leaves it.
+				// Only the LIVE context writes; a game run earlier in this test process may have left another.
 				Guid skull = Guid.NewGuid();
 				SaveGame.InitCrypto();
+				SaveGame.SetSaveContext(SaveContextMode.LIVE);
 				SaveGame.SetSlot(0);
 				SaveGame.Load();
 				SaveGame.saveData.currentLevel = "gate1";

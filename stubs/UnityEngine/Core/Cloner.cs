@@ -18,7 +18,7 @@ namespace UnityEngine
 		{
 			if (ReferenceEquals(original, null) || original.isDestroyed)
 			{
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate: original is null.");
 			}
 			GameObject srcRoot = original as GameObject;
 			Component srcComponent = original as Component;

@@ -67,11 +67,6 @@ namespace UnityEngine
 			gameObjectRef.GetComponents(results);
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return gameObjectRef.GetComponents(type);
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return gameObjectRef.GetComponentInChildren<T>(false);
@@ -80,16 +75,6 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive)
 		{
 			return gameObjectRef.GetComponentInChildren<T>(includeInactive);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return gameObjectRef.GetComponentInChildren(type, false);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			return gameObjectRef.GetComponentInChildren(type, includeInactive);
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -102,29 +87,9 @@ namespace UnityEngine
 			return gameObjectRef.GetComponentsInChildren<T>(includeInactive);
 		}
 
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			gameObjectRef.GetComponentsInChildren(false, results);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			gameObjectRef.GetComponentsInChildren(includeInactive, results);
-		}
-
 		public T GetComponentInParent<T>()
 		{
 			return gameObjectRef.GetComponentInParent<T>();
-		}
-
-		public T[] GetComponentsInParent<T>()
-		{
-			return gameObjectRef.GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			return gameObjectRef.GetComponentsInParent<T>(includeInactive);
 		}
 
 		public void SendMessage(string methodName)
@@ -147,34 +112,9 @@ namespace UnityEngine
 			gameObjectRef.SendMessage(methodName, value, options);
 		}
 
-		public void SendMessageUpwards(string methodName)
-		{
-			gameObjectRef.SendMessageUpwards(methodName);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			gameObjectRef.SendMessageUpwards(methodName, value);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			gameObjectRef.SendMessageUpwards(methodName, options);
-		}
-
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
 			gameObjectRef.SendMessageUpwards(methodName, value, options);
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			gameObjectRef.BroadcastMessage(methodName);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			gameObjectRef.BroadcastMessage(methodName, parameter);
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
@@ -196,7 +136,7 @@ namespace UnityEngine
 			}
 			if (this is Transform)
 			{
-				Debug.LogError("Destroying the transform component is not allowed.");
+				Debug.LogError("Destroy: a Transform goes only with its GameObject.");
 				return;
 			}
 			MonoBehaviour mb = this as MonoBehaviour;

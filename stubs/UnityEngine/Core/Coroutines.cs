@@ -34,21 +34,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class WaitForSecondsRealtime : YieldInstruction
-	{
-		public float waitTime;
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitTime = time;
-		}
-	}
-
 	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction
 	{
 	}
 
@@ -59,9 +45,7 @@ namespace UnityEngine
 		{
 			NextFrame,
 			Seconds,
-			RealSeconds,
 			EndOfFrame,
-			FixedUpdate,
 			Other
 		}
 
@@ -110,18 +94,9 @@ namespace UnityEngine
 					c.wait = WaitKind.Seconds;
 					c.waitUntil = Time.time + ((WaitForSeconds)y).seconds;
 				}
-				else if (y is WaitForSecondsRealtime)
-				{
-					c.wait = WaitKind.RealSeconds;
-					c.waitUntil = Time.realtimeSinceStartup + ((WaitForSecondsRealtime)y).waitTime;
-				}
 				else if (y is WaitForEndOfFrame)
 				{
 					c.wait = WaitKind.EndOfFrame;
-				}
-				else if (y is WaitForFixedUpdate)
-				{
-					c.wait = WaitKind.FixedUpdate;
 				}
 				else if (y is Coroutine || y is IEnumerator)
 				{
@@ -167,18 +142,6 @@ namespace UnityEngine
 		public static void Stop(Coroutine c)
 		{
 			Finish(c);
-		}
-
-		public static void StopByRoutine(MonoBehaviour owner, IEnumerator routine)
-		{
-			Coroutine[] all = running.ToArray();
-			for (int i = 0; i < all.Length; i++)
-			{
-				if (ReferenceEquals(all[i].owner, owner) && ReferenceEquals(all[i].routine, routine))
-				{
-					Finish(all[i]);
-				}
-			}
 		}
 
 		public static void StopAll(MonoBehaviour owner)
@@ -236,12 +199,8 @@ namespace UnityEngine
 					return point == WaitKind.NextFrame && c.waitFrame < Time.frameCount;
 				case WaitKind.Seconds:
 					return point == WaitKind.NextFrame && c.waitFrame < Time.frameCount && Time.time >= c.waitUntil;
-				case WaitKind.RealSeconds:
-					return point == WaitKind.NextFrame && c.waitFrame < Time.frameCount && Time.realtimeSinceStartup >= c.waitUntil;
 				case WaitKind.EndOfFrame:
 					return point == WaitKind.EndOfFrame;
-				case WaitKind.FixedUpdate:
-					return point == WaitKind.FixedUpdate;
 				default:
 					return false;
 			}

@@ -14,11 +14,6 @@ namespace UnityEngine
 
 	public static class Debug
 	{
-		/// <summary>Stand-in only: raised for every message logged, after it is written.</summary>
-		public static event Action<string, LogType> LogMessageStandIn;
-
-		private static bool writing;
-
 		public static void Log(object message)
 		{
 			Write(message, LogType.Log, "");
@@ -57,24 +52,7 @@ namespace UnityEngine
 					Console.Out.WriteLine(text);
 					break;
 			}
-			if (writing)
-			{
-				return;
-			}
-			writing = true;
-			try
-			{
-				Action<string, LogType> handler = LogMessageStandIn;
-				if (handler != null)
-				{
-					handler(text, type);
-				}
-				Application.RaiseLog(text, stackTrace, type);
-			}
-			finally
-			{
-				writing = false;
-			}
+			Application.RaiseLog(text, stackTrace, type);
 		}
 	}
 }

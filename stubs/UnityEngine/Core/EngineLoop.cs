@@ -47,7 +47,6 @@ namespace UnityEngine
 				{
 					RunPhase(Phase.FixedUpdate);
 					Guard(() => Physics.Simulate(step));
-					Coroutines.Resume(Coroutines.WaitKind.FixedUpdate);
 				}
 				finally
 				{
@@ -148,18 +147,10 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Other stand-ins (same assembly) clear their own static state here, after every object is destroyed.</summary>
-		internal static event System.Action Resetting;
-
 		/// <summary>Stand-in only: destroys every object (no callbacks) and clears time, input, coroutines, Invokes, Resources and Application.logMessageReceived listeners.</summary>
 		public static void Reset()
 		{
 			Object.ResetAll();
-			System.Action hooks = Resetting;
-			if (hooks != null)
-			{
-				hooks();
-			}
 			Lifecycle.Reset();
 			Coroutines.Reset();
 			Invokes.Reset();

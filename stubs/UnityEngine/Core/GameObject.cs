@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's GameObject (Unity is not available here): components, active state, tag, layer, Find, messages.
+// Stand-in for UnityEngine's GameObject (Unity is not available here): components, active state, tag, layer, find by tag, messages.
 using System;
 using System.Collections.Generic;
 
@@ -16,7 +16,7 @@ namespace UnityEngine
 		public int layer;
 		public bool isStatic;
 
-		public GameObject() : this("New Game Object")
+		public GameObject() : this("GameObject")
 		{
 		}
 
@@ -25,14 +25,6 @@ namespace UnityEngine
 			objectName = name;
 			ownTransform = new Transform();
 			AttachComponent(ownTransform);
-		}
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			for (int i = 0; i < components.Length; i++)
-			{
-				AddComponent(components[i]);
-			}
 		}
 
 		internal override string GetNameInternal()
@@ -157,9 +149,7 @@ namespace UnityEngine
 			for (int i = 0; i < requires.Length; i++)
 			{
 				RequireComponent r = (RequireComponent)requires[i];
-				AddRequired(r.m_Type0);
-				AddRequired(r.m_Type1);
-				AddRequired(r.m_Type2);
+				AddRequired(r.requiredType);
 			}
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			AttachComponent(c);
@@ -248,20 +238,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			List<Component> result = new List<Component>();
-			for (int i = 0; i < components.Count; i++)
-			{
-				Component c = components[i];
-				if (!c.isDestroyed && type.IsInstanceOfType(c))
-				{
-					result.Add(c);
-				}
-			}
-			return result.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -288,53 +264,11 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponentInChildren(Type type)
-		{
-			return GetComponentInChildren(type, false);
-		}
-
-		public Component GetComponentInChildren(Type type, bool includeInactive)
-		{
-			if (includeInactive || activeInHierarchy)
-			{
-				Component own = GetComponent(type);
-				if (own != null)
-				{
-					return own;
-				}
-			}
-			for (int i = 0; i < ownTransform.children.Count; i++)
-			{
-				Component found = ownTransform.children[i].gameObject.GetComponentInChildren(type, includeInactive);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
-
-		public T[] GetComponentsInChildren<T>()
-		{
-			return GetComponentsInChildren<T>(false);
-		}
-
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> result = new List<T>();
-			GetComponentsInChildren(includeInactive, result);
+			CollectInChildren(includeInactive, result);
 			return result.ToArray();
-		}
-
-		public void GetComponentsInChildren<T>(List<T> results)
-		{
-			GetComponentsInChildren(false, results);
-		}
-
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-		{
-			results.Clear();
-			CollectInChildren(includeInactive, results);
 		}
 
 		private void CollectInChildren<T>(bool includeInactive, List<T> results)
@@ -372,24 +306,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public T[] GetComponentsInParent<T>()
-		{
-			return GetComponentsInParent<T>(false);
-		}
-
-		public T[] GetComponentsInParent<T>(bool includeInactive)
-		{
-			List<T> result = new List<T>();
-			for (Transform t = ownTransform; t != null; t = t.parent)
-			{
-				if (includeInactive || t.gameObject.activeInHierarchy)
-				{
-					result.AddRange(t.gameObject.GetComponents<T>());
-				}
-			}
-			return result.ToArray();
-		}
-
 		// ---- Messages ----
 
 		public void SendMessage(string methodName)
@@ -412,34 +328,9 @@ namespace UnityEngine
 			Messages.Send(this, methodName, true, value, options);
 		}
 
-		public void SendMessageUpwards(string methodName)
-		{
-			Messages.SendUpwards(this, methodName, false, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, object value)
-		{
-			Messages.SendUpwards(this, methodName, true, value, SendMessageOptions.RequireReceiver);
-		}
-
-		public void SendMessageUpwards(string methodName, SendMessageOptions options)
-		{
-			Messages.SendUpwards(this, methodName, false, null, options);
-		}
-
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
 			Messages.SendUpwards(this, methodName, true, value, options);
-		}
-
-		public void BroadcastMessage(string methodName)
-		{
-			Messages.Broadcast(this, methodName, false, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			Messages.Broadcast(this, methodName, true, parameter, SendMessageOptions.RequireReceiver);
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)
@@ -453,41 +344,6 @@ namespace UnityEngine
 		}
 
 		// ---- Find ----
-
-		public static GameObject Find(string name)
-		{
-			if (name == null)
-			{
-				return null;
-			}
-			bool rooted = name.StartsWith("/");
-			string[] parts = name.Trim('/').Split('/');
-			List<GameObject> all = AllLive<GameObject>();
-			for (int i = 0; i < all.Count; i++)
-			{
-				GameObject go = all[i];
-				if (!go.activeInHierarchy || go.objectName != parts[parts.Length - 1])
-				{
-					continue;
-				}
-				Transform t = go.transform;
-				bool match = true;
-				for (int k = parts.Length - 2; k >= 0; k--)
-				{
-					t = t.parent;
-					if (t == null || t.gameObject.objectName != parts[k])
-					{
-						match = false;
-						break;
-					}
-				}
-				if (match && (!rooted || t.parent == null))
-				{
-					return go;
-				}
-			}
-			return null;
-		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)
 		{
@@ -507,11 +363,6 @@ namespace UnityEngine
 		{
 			GameObject[] found = FindGameObjectsWithTag(tag);
 			return found.Length > 0 ? found[0] : null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			return FindWithTag(tag);
 		}
 
 		// ---- Destroy ----

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input (Unity is not available here): key, mouse, axis and joystick state set by the start's commands; the plugged joysticks from GAME_JOYSTICKS.
+// Stand-in for UnityEngine's Input (Unity is not available here): key and mouse state set by the start's commands; the plugged joysticks from GAME_JOYSTICKS.
 using System;
 using System.Collections.Generic;
 
@@ -9,10 +9,8 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> pressedThisFrame = new HashSet<KeyCode>();
 		private static readonly HashSet<KeyCode> releasedThisFrame = new HashSet<KeyCode>();
-		private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 		private static string[] joystickNames = PluggedJoysticks();
 		private static Vector3 mousePositionValue = Vector3.zero;
-		private static Vector2 scrollDelta = Vector2.zero;
 
 		public static bool GetKey(KeyCode key)
 		{
@@ -29,36 +27,6 @@ namespace UnityEngine
 			return releasedThisFrame.Contains(key);
 		}
 
-		public static bool GetKey(string name)
-		{
-			return GetKey(KeyFromName(name));
-		}
-
-		public static bool GetKeyDown(string name)
-		{
-			return GetKeyDown(KeyFromName(name));
-		}
-
-		public static bool GetKeyUp(string name)
-		{
-			return GetKeyUp(KeyFromName(name));
-		}
-
-		private static KeyCode KeyFromName(string name)
-		{
-			KeyCode key;
-			if (Enum.TryParse(name.Replace(" ", ""), true, out key))
-			{
-				return key;
-			}
-			throw new ArgumentException("Input Key named: " + name + " is unknown");
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return held.Contains(KeyCode.Mouse0 + button);
-		}
-
 		public static bool GetMouseButtonDown(int button)
 		{
 			return pressedThisFrame.Contains(KeyCode.Mouse0 + button);
@@ -69,11 +37,10 @@ namespace UnityEngine
 			return releasedThisFrame.Contains(KeyCode.Mouse0 + button);
 		}
 
-		/// <summary>The axis value the start set; an axis never set reads 0.</summary>
+		/// <summary>No axis input reaches the stand-in (the start types keys and mouse only), so every axis reads 0.</summary>
 		public static float GetAxisRaw(string axisName)
 		{
-			float v;
-			return axes.TryGetValue(axisName, out v) ? v : 0f;
+			return 0f;
 		}
 
 		public static Vector3 mousePosition
@@ -81,9 +48,10 @@ namespace UnityEngine
 			get { return mousePositionValue; }
 		}
 
+		/// <summary>No scroll wheel reaches the stand-in (the start types keys and mouse only).</summary>
 		public static Vector2 mouseScrollDelta
 		{
-			get { return scrollDelta; }
+			get { return Vector2.zero; }
 		}
 
 		public static string[] GetJoystickNames()
@@ -118,24 +86,6 @@ namespace UnityEngine
 			mousePositionValue = position;
 		}
 
-		/// <summary>Stand-in only: the scroll of this frame (cleared at the end of the frame).</summary>
-		public static void SetMouseScrollStandIn(Vector2 delta)
-		{
-			scrollDelta = delta;
-		}
-
-		/// <summary>Stand-in only: the raw value (-1..1) of a named axis, kept until set again.</summary>
-		public static void SetAxisStandIn(string axisName, float value)
-		{
-			axes[axisName] = value;
-		}
-
-		/// <summary>Stand-in only: the names of the connected joysticks.</summary>
-		public static void SetJoystickNamesStandIn(string[] names)
-		{
-			joystickNames = names == null ? new string[0] : (string[])names.Clone();
-		}
-
 		/// <summary>The pads plugged in at start: GAME_JOYSTICKS, names separated by ';' (none when unset).</summary>
 		private static string[] PluggedJoysticks()
 		{
@@ -147,14 +97,12 @@ namespace UnityEngine
 		{
 			pressedThisFrame.Clear();
 			releasedThisFrame.Clear();
-			scrollDelta = Vector2.zero;
 		}
 
 		internal static void Reset()
 		{
 			held.Clear();
 			EndFrame();
-			axes.Clear();
 			joystickNames = PluggedJoysticks();
 			mousePositionValue = Vector3.zero;
 		}

@@ -300,7 +300,7 @@ namespace UnityEngine
 		{
 			if (options == SendMessageOptions.RequireReceiver)
 			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver! (" + go.name + ")");
+				Debug.LogError("SendMessage: no method " + methodName + " on " + go.name);
 			}
 		}
 

@@ -16,11 +16,11 @@ namespace UnityEngine
 		{
 			if (routine == null)
 			{
-				throw new NullReferenceException("routine is null");
+				throw new NullReferenceException("StartCoroutine: routine is null");
 			}
 			if (isDestroyed || gameObjectRef == null || !gameObjectRef.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				Debug.LogError("StartCoroutine: " + name + " is inactive or destroyed.");
 				return null;
 			}
 			return Coroutines.Start(this, routine);
@@ -32,11 +32,6 @@ namespace UnityEngine
 			{
 				Coroutines.Stop(routine);
 			}
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			Coroutines.StopByRoutine(this, routine);
 		}
 
 		public void StopAllCoroutines()
@@ -54,29 +49,9 @@ namespace UnityEngine
 			Invokes.Add(this, methodName, time, repeatRate);
 		}
 
-		public void CancelInvoke()
-		{
-			Invokes.Cancel(this, null);
-		}
-
 		public void CancelInvoke(string methodName)
 		{
 			Invokes.Cancel(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return Invokes.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return Invokes.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 
 		internal override void StandInDestroyed()
@@ -119,18 +94,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool IsInvoking(MonoBehaviour owner, string method)
-		{
-			for (int i = 0; i < entries.Count; i++)
-			{
-				if (ReferenceEquals(entries[i].owner, owner) && (method == null || entries[i].method == method))
-				{
-					return true;
-				}
-			}
-			return false;
-		}
-
 		public static void Run()
 		{
 			Entry[] snapshot = entries.ToArray();
@@ -161,7 +124,7 @@ namespace UnityEngine
 				MethodInfo m = MessageTable.FindMethod(e.owner.GetType(), e.method, 0);
 				if (m == null)
 				{
-					Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
+					Debug.LogError("Invoke: no method " + e.owner.GetType().Name + "." + e.method + ".");
 					continue;
 				}
 				Lifecycle.Call(e.owner, m, null);

@@ -52,14 +52,9 @@ namespace UnityEngine
 			objectName = value;
 		}
 
-		public int GetInstanceID()
-		{
-			return instanceId;
-		}
-
 		public override string ToString()
 		{
-			return name + " (" + GetType().FullName + ")";
+			return GetType().Name + " '" + name + "'";
 		}
 
 		public override bool Equals(object other)
@@ -110,16 +105,6 @@ namespace UnityEngine
 			return Cloner.Clone(original, null, true, false, default(Vector3), default(Quaternion));
 		}
 
-		public static Object Instantiate(Object original, Transform parent)
-		{
-			return Cloner.Clone(original, parent, false, false, default(Vector3), default(Quaternion));
-		}
-
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Cloner.Clone(original, parent, instantiateInWorldSpace, false, default(Vector3), default(Quaternion));
-		}
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			return Cloner.Clone(original, null, true, true, position, rotation);
@@ -133,16 +118,6 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object
 		{
 			return (T)Instantiate((Object)original);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent);
-		}
-
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
 		}
 
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object

@@ -119,36 +119,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Lower left corner relative to the lower left anchor.</summary>
-		public Vector2 offsetMin
-		{
-			get
-			{
-				return new Vector2(anchoredPositionValue.x - sizeDeltaValue.x * pivotValue.x, anchoredPositionValue.y - sizeDeltaValue.y * pivotValue.y);
-			}
-			set
-			{
-				Vector2 change = value - offsetMin;
-				sizeDeltaValue -= change;
-				anchoredPositionValue += new Vector2(change.x * (1f - pivotValue.x), change.y * (1f - pivotValue.y));
-			}
-		}
-
-		/// <summary>Upper right corner relative to the upper right anchor.</summary>
-		public Vector2 offsetMax
-		{
-			get
-			{
-				return new Vector2(anchoredPositionValue.x + sizeDeltaValue.x * (1f - pivotValue.x), anchoredPositionValue.y + sizeDeltaValue.y * (1f - pivotValue.y));
-			}
-			set
-			{
-				Vector2 change = value - offsetMax;
-				sizeDeltaValue += change;
-				anchoredPositionValue += new Vector2(change.x * pivotValue.x, change.y * pivotValue.y);
-			}
-		}
-
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			Vector2 ps = ParentSize();

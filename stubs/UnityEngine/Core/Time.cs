@@ -32,11 +32,6 @@ namespace UnityEngine
 			get { return currentUnscaledDelta; }
 		}
 
-		public static float realtimeSinceStartup
-		{
-			get { return (float)unscaledTimeValue; }
-		}
-
 		public static float fixedDeltaTime { get; set; } = FrameSeconds;
 
 		public static float maximumDeltaTime { get; set; } = 1f / 3f;

@@ -1,11 +1,9 @@
 // Stand-in for UnityEngine's Transform (Unity is not available here): the parent/child tree and local and world placement.
-using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentRef;
 		internal readonly List<Transform> children = new List<Transform>();
@@ -62,12 +60,6 @@ namespace UnityEngine
 			set { localScaleValue = value; }
 		}
 
-		public Vector3 localEulerAngles
-		{
-			get { return localRotationValue.eulerAngles; }
-			set { localRotationValue = Quaternion.Euler(value); }
-		}
-
 		public Vector3 position
 		{
 			get { return parentRef == null ? LocalPositionInternal : parentRef.TransformPoint(LocalPositionInternal); }
@@ -83,27 +75,11 @@ namespace UnityEngine
 		public Vector3 eulerAngles
 		{
 			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
 		}
 
-		public Vector3 lossyScale
+		private Vector3 lossyScale
 		{
 			get { return parentRef == null ? localScaleValue : Vector3.Scale(parentRef.lossyScale, localScaleValue); }
-		}
-
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
-		}
-
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-		}
-
-		public Vector3 forward
-		{
-			get { return rotation * Vector3.forward; }
 		}
 
 		/// <summary>Turns by the Euler angles (degrees) about the object's own axes.</summary>
@@ -118,37 +94,10 @@ namespace UnityEngine
 			return parentRef == null ? p : parentRef.TransformPoint(p);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z)
-		{
-			return TransformPoint(new Vector3(x, y, z));
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 point)
 		{
 			Vector3 p = parentRef == null ? point : parentRef.InverseTransformPoint(point);
 			return DivideScale(Quaternion.Inverse(localRotationValue) * (p - LocalPositionInternal), localScaleValue);
-		}
-
-		public Vector3 TransformDirection(Vector3 direction)
-		{
-			return rotation * direction;
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 direction)
-		{
-			return Quaternion.Inverse(rotation) * direction;
-		}
-
-		public Vector3 TransformVector(Vector3 vector)
-		{
-			Vector3 v = localRotationValue * Vector3.Scale(localScaleValue, vector);
-			return parentRef == null ? v : parentRef.TransformVector(v);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 vector)
-		{
-			Vector3 v = parentRef == null ? vector : parentRef.InverseTransformVector(vector);
-			return DivideScale(Quaternion.Inverse(localRotationValue) * v, localScaleValue);
 		}
 
 		private static Vector3 DivideScale(Vector3 v, Vector3 s)
@@ -177,7 +126,7 @@ namespace UnityEngine
 			}
 			if (p != null && (ReferenceEquals(p, this) || p.IsChildOf(this)))
 			{
-				Debug.LogError("Cannot make a transform a child of itself or of one of its children.");
+				Debug.LogError("SetParent: the new parent is this transform or lies under it.");
 				return;
 			}
 			GameObject go = gameObject;
@@ -203,19 +152,6 @@ namespace UnityEngine
 			Lifecycle.ActiveChanged(go, wasActive);
 		}
 
-		public Transform root
-		{
-			get
-			{
-				Transform t = this;
-				while (t.parentRef != null)
-				{
-					t = t.parentRef;
-				}
-				return t;
-			}
-		}
-
 		public int childCount
 		{
 			get { return children.Count; }
@@ -226,7 +162,7 @@ namespace UnityEngine
 			return children[index];
 		}
 
-		public bool IsChildOf(Transform p)
+		private bool IsChildOf(Transform p)
 		{
 			for (Transform t = this; t != null; t = t.parentRef)
 			{
@@ -259,39 +195,6 @@ namespace UnityEngine
 				t = next;
 			}
 			return t;
-		}
-
-		public int GetSiblingIndex()
-		{
-			return parentRef == null ? 0 : parentRef.children.IndexOf(this);
-		}
-
-		public void SetSiblingIndex(int index)
-		{
-			if (parentRef == null)
-			{
-				return;
-			}
-			parentRef.children.Remove(this);
-			parentRef.children.Insert(Math.Max(0, Math.Min(index, parentRef.children.Count)), this);
-		}
-
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
-		public void SetAsLastSibling()
-		{
-			SetSiblingIndex(int.MaxValue);
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			for (int i = 0; i < children.Count; i++)
-			{
-				yield return children[i];
-			}
 		}
 
 		internal override void StandInDestroyed()

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's IMGUI Event (Unity is not available here): the one event of the current OnGUI pass,
 // made by GUIUtility.BeginPassStandIn from the queued mouse events, the keys pressed this frame, or a repaint.
-using System;
 
 namespace UnityEngine
 {
@@ -17,15 +16,6 @@ namespace UnityEngine
 		Layout = 8,
 		Ignore = 11,
 		Used = 12
-	}
-
-	[Flags]
-	public enum EventModifiers
-	{
-		None = 0,
-		Shift = 1,
-		Control = 2,
-		Alt = 4
 	}
 
 	public sealed class Event
@@ -51,22 +41,8 @@ namespace UnityEngine
 
 		public KeyCode keyCode { get; set; }
 
-		public EventModifiers modifiers { get; set; }
-
-		public bool shift
-		{
-			get { return (modifiers & EventModifiers.Shift) != 0; }
-		}
-
-		public bool control
-		{
-			get { return (modifiers & EventModifiers.Control) != 0; }
-		}
-
-		public bool alt
-		{
-			get { return (modifiers & EventModifiers.Alt) != 0; }
-		}
+		/// <summary>A Ctrl key was held when the event was made.</summary>
+		public bool control { get; set; }
 
 		public void Use()
 		{

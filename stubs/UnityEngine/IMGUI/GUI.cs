@@ -85,11 +85,6 @@ namespace UnityEngine
 			return clientRect;
 		}
 
-		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)
-		{
-			return BeginScrollView(position, scrollPosition, viewRect, false, false);
-		}
-
 		/// <summary>The scroll position kept within the view; contents are then placed relative to it.</summary>
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
 		{

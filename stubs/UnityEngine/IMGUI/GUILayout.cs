@@ -235,11 +235,6 @@ namespace UnityEngine
 			GUIUtility.DoLabel(Next(TextWidth(text), LineHeight, options, true), text, "Label");
 		}
 
-		public static void Label(string text, GUIStyle style, params GUILayoutOption[] options)
-		{
-			Label(text, options);
-		}
-
 		/// <summary>A box showing a texture: it takes the texture's size and is not recorded.</summary>
 		public static void Box(Texture image, params GUILayoutOption[] options)
 		{

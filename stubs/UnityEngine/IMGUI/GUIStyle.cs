@@ -35,12 +35,12 @@ namespace UnityEngine
 	public class GUISkin : ScriptableObject
 	{
 		[SerializeField]
-		private GUIStyle m_label = new GUIStyle();
+		private GUIStyle labelStyle = new GUIStyle();
 
 		public GUIStyle label
 		{
-			get { return m_label; }
-			set { m_label = value; }
+			get { return labelStyle; }
+			set { labelStyle = value; }
 		}
 	}
 

@@ -178,24 +178,6 @@ namespace UnityEngine
 			clipStack.Clear();
 		}
 
-		/// <summary>Stand-in only: forgets queued input, focus and the last pass (for a fresh run).</summary>
-		public static void ResetStandIn()
-		{
-			mouseQueue.Clear();
-			Array.Clear(mouseHeld, 0, MouseButtons);
-			lastMouse = Vector2.zero;
-			queuedClick = null;
-			queuedSets = new Dictionary<int, string>();
-			passClick = null;
-			passSets = new Dictionary<int, string>();
-			controls = new List<GUIControlStandIn>();
-			lastControls = controls.AsReadOnly();
-			hotControl = 0;
-			keyboardControl = 0;
-			modalLastPass = false;
-			Event.current = null;
-		}
-
 		private static Vector2 ToGui(Vector2 screen)
 		{
 			return new Vector2(screen.x, Screen.height - screen.y);
@@ -255,20 +237,7 @@ namespace UnityEngine
 				}
 			}
 			e.SetScreenMousePosition(position);
-			EventModifiers modifiers = EventModifiers.None;
-			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
-			{
-				modifiers |= EventModifiers.Shift;
-			}
-			if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
-			{
-				modifiers |= EventModifiers.Control;
-			}
-			if (Input.GetKey(KeyCode.LeftAlt) || Input.GetKey(KeyCode.RightAlt))
-			{
-				modifiers |= EventModifiers.Alt;
-			}
-			e.modifiers = modifiers;
+			e.control = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
 			return e;
 		}
 

@@ -6,25 +6,25 @@ namespace UnityEngine
 {
 	public struct Bounds : IEquatable<Bounds>
 	{
-		private Vector3 m_Center;
-		private Vector3 m_Extents;
+		private Vector3 centre;
+		private Vector3 halfSize;
 
 		public Bounds(Vector3 center, Vector3 size)
 		{
-			m_Center = center;
-			m_Extents = size * 0.5f;
+			centre = center;
+			halfSize = size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-		public Vector3 min { get { return m_Center - m_Extents; } set { SetMinMax(value, max); } }
-		public Vector3 max { get { return m_Center + m_Extents; } set { SetMinMax(min, value); } }
+		public Vector3 center { get { return centre; } set { centre = value; } }
+		public Vector3 size { get { return halfSize * 2f; } set { halfSize = value * 0.5f; } }
+		public Vector3 extents { get { return halfSize; } }
+		public Vector3 min { get { return centre - halfSize; } set { SetMinMax(value, max); } }
+		public Vector3 max { get { return centre + halfSize; } set { SetMinMax(min, value); } }
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
-			m_Extents = (max - min) * 0.5f;
-			m_Center = min + m_Extents;
+			halfSize = (max - min) * 0.5f;
+			centre = min + halfSize;
 		}
 
 		public void Encapsulate(Vector3 point)
@@ -38,12 +38,6 @@ namespace UnityEngine
 			Encapsulate(bounds.max);
 		}
 
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
 		public bool Intersects(Bounds bounds)
 		{
 			Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
@@ -54,12 +48,6 @@ namespace UnityEngine
 		{
 			Vector3 lo = min, hi = max;
 			return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-		}
-
-		public bool IntersectRay(Ray ray)
-		{
-			float distance;
-			return IntersectRay(ray, out distance);
 		}
 
 		/// <summary>Slab test; distance is where the ray enters the box (0 when it starts inside).</summary>
@@ -95,12 +83,12 @@ namespace UnityEngine
 		public static bool operator ==(Bounds a, Bounds b) { return a.center == b.center && a.extents == b.extents; }
 		public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
 
-		public bool Equals(Bounds other) { return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents); }
+		public bool Equals(Bounds other) { return centre.Equals(other.centre) && halfSize.Equals(other.halfSize); }
 		public override bool Equals(object other) { return other is Bounds b && Equals(b); }
-		public override int GetHashCode() { return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2); }
+		public override int GetHashCode() { return centre.GetHashCode() ^ (halfSize.GetHashCode() << 2); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
+			return string.Format(CultureInfo.InvariantCulture, "centre {0} half size {1}", centre, halfSize);
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace UnityEngine
 		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
 		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f, 1f); } }
+		public static Color yellow { get { return new Color(1f, 0.92f, 0.016f, 1f); } }
 		public static Color cyan { get { return new Color(0f, 1f, 1f, 1f); } }
 		public static Color magenta { get { return new Color(1f, 0f, 1f, 1f); } }
 		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
@@ -36,18 +36,19 @@ namespace UnityEngine
 		public static Color operator *(Color a, float f) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
 		public static Color operator *(float f, Color a) { return new Color(a.r * f, a.g * f, a.b * f, a.a * f); }
 		public static Color operator /(Color a, float f) { return new Color(a.r / f, a.g / f, a.b / f, a.a / f); }
-		public static bool operator ==(Color a, Color b) { return (Vector4)a == (Vector4)b; }
+		public static bool operator ==(Color a, Color b)
+		{
+			float dr = a.r - b.r, dg = a.g - b.g, db = a.b - b.b, da = a.a - b.a;
+			return dr * dr + dg * dg + db * db + da * da < 1e-10f;
+		}
 		public static bool operator !=(Color a, Color b) { return !(a == b); }
-
-		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
 
 		public bool Equals(Color other) { return r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a); }
 		public override bool Equals(object other) { return other is Color c && Equals(c); }
-		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
+		public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+			return string.Format(CultureInfo.InvariantCulture, "r={0} g={1} b={2} a={3}", r, g, b, a);
 		}
 	}
 }

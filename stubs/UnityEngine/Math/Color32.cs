@@ -29,7 +29,7 @@ namespace UnityEngine
 
 		public override string ToString()
 		{
-			return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
+			return string.Format("r={0} g={1} b={2} a={3}", r, g, b, a);
 		}
 	}
 }

@@ -5,23 +5,17 @@ namespace UnityEngine
 	{
 		private static readonly string[] layerNames = new string[32];
 
-		private int m_Mask;
+		private int bits;
 
-		public int value { get { return m_Mask; } set { m_Mask = value; } }
+		public int value { get { return bits; } set { bits = value; } }
 
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask mask = default; mask.m_Mask = intVal; return mask; }
+		public static implicit operator int(LayerMask mask) { return mask.bits; }
+		public static implicit operator LayerMask(int intVal) { LayerMask mask = default; mask.bits = intVal; return mask; }
 
 		/// <summary>Stand-in only: sets the project's name for a layer (0..31), as Unity's Tags and Layers settings would.</summary>
 		public static void SetLayerNameStandIn(int layer, string name)
 		{
 			layerNames[layer] = name;
-		}
-
-		public static string LayerToName(int layer)
-		{
-			if (layer < 0 || layer > 31) return "";
-			return layerNames[layer] ?? "";
 		}
 
 		public static int NameToLayer(string layerName)

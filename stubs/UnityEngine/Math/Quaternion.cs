@@ -112,7 +112,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+			return string.Format(CultureInfo.InvariantCulture, "x={0} y={1} z={2} w={3}", x, y, z, w);
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Seeds the generator; the same seed gives the same sequence.</summary>
-		public static void InitState(int seed)
+		private static void InitState(int seed)
 		{
 			uint s = (uint)seed;
 			s0 = s;

@@ -3,21 +3,21 @@ namespace UnityEngine
 {
 	public struct Ray
 	{
-		private Vector3 m_Origin;
-		private Vector3 m_Direction;
+		private Vector3 start;
+		private Vector3 dir;
 
 		public Ray(Vector3 origin, Vector3 direction)
 		{
-			m_Origin = origin;
-			m_Direction = direction.normalized;
+			start = origin;
+			dir = direction.normalized;
 		}
 
-		public Vector3 origin { get { return m_Origin; } set { m_Origin = value; } }
-		public Vector3 direction { get { return m_Direction; } set { m_Direction = value.normalized; } }
+		public Vector3 origin { get { return start; } set { start = value; } }
+		public Vector3 direction { get { return dir; } set { dir = value.normalized; } }
 
 		public override string ToString()
 		{
-			return "Origin: " + m_Origin + ", Dir: " + m_Direction;
+			return "from " + start + " towards " + dir;
 		}
 	}
 }

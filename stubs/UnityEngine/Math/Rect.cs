@@ -6,48 +6,47 @@ namespace UnityEngine
 {
 	public struct Rect : IEquatable<Rect>
 	{
-		private float m_XMin;
-		private float m_YMin;
-		private float m_Width;
-		private float m_Height;
+		private float xPos;
+		private float yPos;
+		private float w;
+		private float h;
 
 		public Rect(float x, float y, float width, float height)
 		{
-			m_XMin = x;
-			m_YMin = y;
-			m_Width = width;
-			m_Height = height;
+			xPos = x;
+			yPos = y;
+			w = width;
+			h = height;
 		}
 
 		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-		public Rect(Rect source) : this(source.m_XMin, source.m_YMin, source.m_Width, source.m_Height) { }
 
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
 		{
 			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 		}
 
-		public float x { get { return m_XMin; } set { m_XMin = value; } }
-		public float y { get { return m_YMin; } set { m_YMin = value; } }
-		public float width { get { return m_Width; } set { m_Width = value; } }
-		public float height { get { return m_Height; } set { m_Height = value; } }
+		public float x { get { return xPos; } set { xPos = value; } }
+		public float y { get { return yPos; } set { yPos = value; } }
+		public float width { get { return w; } set { w = value; } }
+		public float height { get { return h; } set { h = value; } }
 
 		public Vector2 position
 		{
-			get { return new Vector2(m_XMin, m_YMin); }
-			set { m_XMin = value.x; m_YMin = value.y; }
+			get { return new Vector2(xPos, yPos); }
+			set { xPos = value.x; yPos = value.y; }
 		}
 
 		public Vector2 size
 		{
-			get { return new Vector2(m_Width, m_Height); }
-			set { m_Width = value.x; m_Height = value.y; }
+			get { return new Vector2(w, h); }
+			set { w = value.x; h = value.y; }
 		}
 
 		public Vector2 center
 		{
-			get { return new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f); }
-			set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
+			get { return new Vector2(xPos + w / 2f, yPos + h / 2f); }
+			set { xPos = value.x - w / 2f; yPos = value.y - h / 2f; }
 		}
 
 		public Vector2 min
@@ -64,26 +63,26 @@ namespace UnityEngine
 
 		public float xMin
 		{
-			get { return m_XMin; }
-			set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; }
+			get { return xPos; }
+			set { float oldXMax = xMax; xPos = value; w = oldXMax - xPos; }
 		}
 
 		public float yMin
 		{
-			get { return m_YMin; }
-			set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; }
+			get { return yPos; }
+			set { float oldYMax = yMax; yPos = value; h = oldYMax - yPos; }
 		}
 
 		public float xMax
 		{
-			get { return m_Width + m_XMin; }
-			set { m_Width = value - m_XMin; }
+			get { return w + xPos; }
+			set { w = value - xPos; }
 		}
 
 		public float yMax
 		{
-			get { return m_Height + m_YMin; }
-			set { m_Height = value - m_YMin; }
+			get { return h + yPos; }
+			set { h = value - yPos; }
 		}
 
 		public bool Contains(Vector2 point)
@@ -94,11 +93,6 @@ namespace UnityEngine
 		public bool Contains(Vector3 point)
 		{
 			return Contains(new Vector2(point.x, point.y));
-		}
-
-		public bool Overlaps(Rect other)
-		{
-			return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 		}
 
 		public static bool operator ==(Rect a, Rect b)
@@ -113,7 +107,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+			return string.Format(CultureInfo.InvariantCulture, "x={0} y={1} w={2} h={3}", x, y, width, height);
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace UnityEngine
 					case 0: return x;
 					case 1: return y;
 					case 2: return z;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+					default: throw new IndexOutOfRangeException("Vector3 index must be 0, 1 or 2.");
 				}
 			}
 			set
@@ -32,7 +32,7 @@ namespace UnityEngine
 					case 0: x = value; break;
 					case 1: y = value; break;
 					case 2: z = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+					default: throw new IndexOutOfRangeException("Vector3 index must be 0, 1 or 2.");
 				}
 			}
 		}
@@ -76,7 +76,7 @@ namespace UnityEngine
 		public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
+		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-10f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
 		public bool Equals(Vector3 other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z); }
@@ -84,7 +84,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
+			return string.Format(CultureInfo.InvariantCulture, "x={0} y={1} z={2}", x, y, z);
 		}
 	}
 }

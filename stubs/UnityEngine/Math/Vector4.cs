@@ -14,13 +14,11 @@ namespace UnityEngine
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
 		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
-		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
 		public static implicit operator Vector4(Vector2 v) { return new Vector4(v.x, v.y, 0f, 0f); }
-		public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
 		public static bool operator ==(Vector4 a, Vector4 b)
 		{
 			float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z, dw = a.w - b.w;
-			return dx * dx + dy * dy + dz * dz + dw * dw < 9.99999944E-11f;
+			return dx * dx + dy * dy + dz * dz + dw * dw < 1e-10f;
 		}
 		public static bool operator !=(Vector4 a, Vector4 b) { return !(a == b); }
 
@@ -29,7 +27,7 @@ namespace UnityEngine
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString()
 		{
-			return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+			return string.Format(CultureInfo.InvariantCulture, "x={0} y={1} z={2} w={3}", x, y, z, w);
 		}
 	}
 }

@@ -1,21 +1,16 @@
-// Stand-in for UnityEngine's Animator (Unity is not available here): parameters are kept and read back; no animation clips play.
-using System;
-using System.Collections.Generic;
+// Stand-in for UnityEngine's Animator (Unity is not available here): no controller or clips, so parameters drive nothing.
 using System.Text;
 
 namespace UnityEngine
 {
 	public class Animator : Behaviour
 	{
-		[NonSerialized] private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		[NonSerialized] private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-
-		[SerializeField] private float m_Speed = 1f;
+		[SerializeField] private float playSpeed = 1f;
 
 		public float speed
 		{
-			get { return m_Speed; }
-			set { m_Speed = value; }
+			get { return playSpeed; }
+			set { playSpeed = value; }
 		}
 
 		/// <summary>Unity's Animator is initialized while its object is active; there is no controller to load here.</summary>
@@ -39,18 +34,12 @@ namespace UnityEngine
 			return (int)(crc ^ 0xFFFFFFFFu);
 		}
 
-		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-		public void SetFloat(int id, float value) { floats[id] = value; }
-		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-		public float GetFloat(int id) { float v; floats.TryGetValue(id, out v); return v; }
+		// There is no controller here for parameters to drive, so setting one keeps nothing.
+		public void SetFloat(int id, float value) { }
 
-		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-		public void SetBool(int id, bool value) { bools[id] = value; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public bool GetBool(int id) { bool v; bools.TryGetValue(id, out v); return v; }
+		public void SetBool(string name, bool value) { }
+		public void SetBool(int id, bool value) { }
 
-		/// <summary>A trigger is a bool that stays set (no state machine consumes it here).</summary>
-		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-		public void SetTrigger(int id) { bools[id] = true; }
+		public void SetTrigger(int id) { }
 	}
 }

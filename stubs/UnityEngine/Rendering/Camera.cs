@@ -7,14 +7,14 @@ namespace UnityEngine
 {
 	public sealed class Camera : Behaviour
 	{
-		[SerializeField] private bool m_Orthographic;
-		[SerializeField] private float m_OrthographicSize = 5f;
-		[SerializeField] private float m_FieldOfView = 60f;
-		[SerializeField] private float m_NearClipPlane = 0.3f;
-		[SerializeField] private float m_FarClipPlane = 1000f;
-		[SerializeField] private Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-		[SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-		[SerializeField] private RenderTexture m_TargetTexture;
+		[SerializeField] private bool isOrthographic;
+		[SerializeField] private float orthoHalfHeight = 5f;
+		[SerializeField] private float verticalAngle = 60f;
+		[SerializeField] private float nearDistance = 0.3f;
+		[SerializeField] private float farDistance = 1000f;
+		[SerializeField] private Color clearColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+		[SerializeField] private Rect viewportRect = new Rect(0f, 0f, 1f, 1f);
+		[SerializeField] private RenderTexture renderTarget;
 
 		/// <summary>The first enabled camera tagged "MainCamera", or null.</summary>
 		public static Camera main
@@ -29,13 +29,13 @@ namespace UnityEngine
 			}
 		}
 
-		public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
-		public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
-		public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-		public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
+		public bool orthographic { get { return isOrthographic; } set { isOrthographic = value; } }
+		public float orthographicSize { get { return orthoHalfHeight; } set { orthoHalfHeight = value; } }
+		public Color backgroundColor { get { return clearColor; } set { clearColor = value; } }
+		public RenderTexture targetTexture { get { return renderTarget; } set { renderTarget = value; } }
 
-		private float TargetWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
-		private float TargetHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
+		private float TargetWidth { get { return renderTarget != null ? renderTarget.width : Screen.width; } }
+		private float TargetHeight { get { return renderTarget != null ? renderTarget.height : Screen.height; } }
 
 		/// <summary>The viewport rectangle in pixels of the target (the target texture, else the screen).</summary>
 		public Rect pixelRect
@@ -49,7 +49,7 @@ namespace UnityEngine
 			{
 				float w = TargetWidth, h = TargetHeight;
 				if (w <= 0f || h <= 0f) return;
-				m_Rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
+				viewportRect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
 			}
 		}
 
@@ -57,8 +57,8 @@ namespace UnityEngine
 		{
 			get
 			{
-				float xMin = Mathf.Clamp01(m_Rect.xMin), yMin = Mathf.Clamp01(m_Rect.yMin);
-				float xMax = Mathf.Clamp01(m_Rect.xMax), yMax = Mathf.Clamp01(m_Rect.yMax);
+				float xMin = Mathf.Clamp01(viewportRect.xMin), yMin = Mathf.Clamp01(viewportRect.yMin);
+				float xMax = Mathf.Clamp01(viewportRect.xMax), yMax = Mathf.Clamp01(viewportRect.yMax);
 				return Rect.MinMaxRect(xMin, yMin, Math.Max(xMin, xMax), Math.Max(yMin, yMax));
 			}
 		}
@@ -108,8 +108,8 @@ namespace UnityEngine
 		/// <summary>Half the view height at distance z: constant when orthographic, growing with z in perspective.</summary>
 		private float HalfHeightAt(float z)
 		{
-			if (m_Orthographic) return m_OrthographicSize;
-			return z * (float)Math.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
+			if (isOrthographic) return orthoHalfHeight;
+			return z * (float)Math.Tan(verticalAngle * 0.5f * Mathf.Deg2Rad);
 		}
 
 		/// <summary>Whether a world box is inside this camera's view volume (between the clip planes).</summary>
@@ -125,14 +125,14 @@ namespace UnityEngine
 				Vector3 local = inverse * (corner - transform.position);
 				zMin = Math.Min(zMin, local.z);
 				zMax = Math.Max(zMax, local.z);
-				if (!m_Orthographic && local.z <= 0f) continue;
+				if (!isOrthographic && local.z <= 0f) continue;
 				Vector3 v = LocalToViewport(local);
 				vxMin = Math.Min(vxMin, v.x);
 				vyMin = Math.Min(vyMin, v.y);
 				vxMax = Math.Max(vxMax, v.x);
 				vyMax = Math.Max(vyMax, v.y);
 			}
-			if (zMax < m_NearClipPlane || zMin > m_FarClipPlane) return false;
+			if (zMax < nearDistance || zMin > farDistance) return false;
 			return vxMax >= 0f && vxMin <= 1f && vyMax >= 0f && vyMin <= 1f;
 		}
 
@@ -199,7 +199,7 @@ namespace UnityEngine
 			{
 				if (mb == null || !mb.isActiveAndEnabled || FindMessage(mb.GetType(), "OnRenderImage", signature) == null) continue;
 				RenderTexture source = RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24);
-				Invoke(mb, "OnRenderImage", signature, new object[] { source, m_TargetTexture });
+				Invoke(mb, "OnRenderImage", signature, new object[] { source, renderTarget });
 				RenderTexture.ReleaseTemporary(source);
 			}
 		}

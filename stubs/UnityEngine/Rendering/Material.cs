@@ -84,10 +84,8 @@ namespace UnityEngine
 		public float GetFloat(string name) { return ShaderProperties.Get(properties.floats, name); }
 
 		public void SetColor(string name, Color value) { properties.colors[name] = value; }
-		public Color GetColor(string name) { return ShaderProperties.Get(properties.colors, name); }
 
 		public void SetVector(string name, Vector4 value) { properties.vectors[name] = value; }
-		public Vector4 GetVector(string name) { return ShaderProperties.Get(properties.vectors, name); }
 
 		public void SetTexture(string name, Texture value) { properties.textures[name] = value; }
 		public Texture GetTexture(string name) { return ShaderProperties.Get(properties.textures, name); }

@@ -10,13 +10,13 @@ namespace UnityEngine
 
 	public sealed class Mesh : Object
 	{
-		private Vector3[] m_Vertices = new Vector3[0];
-		private Vector3[] m_Normals = new Vector3[0];
-		private Vector4[] m_Tangents = new Vector4[0];
-		private Vector2[] m_UV = new Vector2[0];
-		private Color32[] m_Colors32 = new Color32[0];
-		private int[] m_Indices = new int[0];
-		private MeshTopology m_Topology = MeshTopology.Triangles;
+		private Vector3[] vertexList = new Vector3[0];
+		private Vector3[] normalList = new Vector3[0];
+		private Vector4[] tangentList = new Vector4[0];
+		private Vector2[] uvList = new Vector2[0];
+		private Color32[] vertexColors = new Color32[0];
+		private int[] indexList = new int[0];
+		private MeshTopology topologyKind = MeshTopology.Triangles;
 
 		public Mesh()
 		{
@@ -26,32 +26,32 @@ namespace UnityEngine
 
 		public Vector3[] vertices
 		{
-			get { return (Vector3[])m_Vertices.Clone(); }
-			set { m_Vertices = Copy(value); }
+			get { return (Vector3[])vertexList.Clone(); }
+			set { vertexList = Copy(value); }
 		}
 
 		public Vector3[] normals
 		{
-			get { return (Vector3[])m_Normals.Clone(); }
-			set { m_Normals = Copy(value); }
+			get { return (Vector3[])normalList.Clone(); }
+			set { normalList = Copy(value); }
 		}
 
 		public Vector4[] tangents
 		{
-			get { return (Vector4[])m_Tangents.Clone(); }
-			set { m_Tangents = Copy(value); }
+			get { return (Vector4[])tangentList.Clone(); }
+			set { tangentList = Copy(value); }
 		}
 
 		public Vector2[] uv
 		{
-			get { return (Vector2[])m_UV.Clone(); }
-			set { m_UV = Copy(value); }
+			get { return (Vector2[])uvList.Clone(); }
+			set { uvList = Copy(value); }
 		}
 
 		public Color32[] colors32
 		{
-			get { return (Color32[])m_Colors32.Clone(); }
-			set { m_Colors32 = Copy(value); }
+			get { return (Color32[])vertexColors.Clone(); }
+			set { vertexColors = Copy(value); }
 		}
 
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh)
@@ -60,37 +60,37 @@ namespace UnityEngine
 			int[] copy = Copy(indices);
 			foreach (int index in copy)
 			{
-				if (index < 0 || index >= m_Vertices.Length)
+				if (index < 0 || index >= vertexList.Length)
 				{
 					Debug.LogError("Failed setting indices: some indices reference out of bounds vertices.");
 					return;
 				}
 			}
-			m_Indices = copy;
-			m_Topology = topology;
+			indexList = copy;
+			topologyKind = topology;
 			RecalculateBounds();
 		}
 
 		public void Clear()
 		{
-			m_Vertices = new Vector3[0];
-			m_Normals = new Vector3[0];
-			m_Tangents = new Vector4[0];
-			m_UV = new Vector2[0];
-			m_Colors32 = new Color32[0];
-			m_Indices = new int[0];
+			vertexList = new Vector3[0];
+			normalList = new Vector3[0];
+			tangentList = new Vector4[0];
+			uvList = new Vector2[0];
+			vertexColors = new Color32[0];
+			indexList = new int[0];
 			bounds = default(Bounds);
 		}
 
 		public void RecalculateBounds()
 		{
-			if (m_Vertices.Length == 0)
+			if (vertexList.Length == 0)
 			{
 				bounds = default(Bounds);
 				return;
 			}
-			Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
-			for (int i = 1; i < m_Vertices.Length; i++) b.Encapsulate(m_Vertices[i]);
+			Bounds b = new Bounds(vertexList[0], Vector3.zero);
+			for (int i = 1; i < vertexList.Length; i++) b.Encapsulate(vertexList[i]);
 			bounds = b;
 		}
 

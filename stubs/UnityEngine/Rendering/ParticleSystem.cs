@@ -9,10 +9,10 @@ namespace UnityEngine
 
 	public sealed class ParticleSystem : Component
 	{
-		[SerializeField] private bool m_EmissionEnabled = true;
-		[SerializeField] private MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
-		[SerializeField] private MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-		[SerializeField] private ParticleSystemSimulationSpace m_SimulationSpace = ParticleSystemSimulationSpace.Local;
+		[SerializeField] private bool emitting = true;
+		[SerializeField] private MinMaxCurve rate = new MinMaxCurve(10f);
+		[SerializeField] private MinMaxGradient initialColor = new MinMaxGradient(Color.white);
+		[SerializeField] private ParticleSystemSimulationSpace space = ParticleSystemSimulationSpace.Local;
 
 		public MainModule main { get { return new MainModule(this); } }
 		public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -33,14 +33,14 @@ namespace UnityEngine
 
 			public MinMaxGradient startColor
 			{
-				get { return system.m_StartColor; }
-				set { system.m_StartColor = value; }
+				get { return system.initialColor; }
+				set { system.initialColor = value; }
 			}
 
 			public ParticleSystemSimulationSpace simulationSpace
 			{
-				get { return system.m_SimulationSpace; }
-				set { system.m_SimulationSpace = value; }
+				get { return system.space; }
+				set { system.space = value; }
 			}
 		}
 
@@ -55,32 +55,32 @@ namespace UnityEngine
 
 			public bool enabled
 			{
-				get { return system.m_EmissionEnabled; }
-				set { system.m_EmissionEnabled = value; }
+				get { return system.emitting; }
+				set { system.emitting = value; }
 			}
 
 			public MinMaxCurve rateOverTime
 			{
-				get { return system.m_RateOverTime; }
-				set { system.m_RateOverTime = value; }
+				get { return system.rate; }
+				set { system.rate = value; }
 			}
 		}
 
 		public struct MinMaxCurve
 		{
-			[SerializeField] private float m_ConstantMin;
-			[SerializeField] private float m_ConstantMax;
+			[SerializeField] private float minValue;
+			[SerializeField] private float maxValue;
 
 			public MinMaxCurve(float constant)
 			{
-				m_ConstantMin = constant;
-				m_ConstantMax = constant;
+				minValue = constant;
+				maxValue = constant;
 			}
 
 			public float constantMax
 			{
-				get { return m_ConstantMax; }
-				set { m_ConstantMax = value; }
+				get { return maxValue; }
+				set { maxValue = value; }
 			}
 
 			public static implicit operator MinMaxCurve(float constant)
@@ -91,17 +91,17 @@ namespace UnityEngine
 
 		public struct MinMaxGradient
 		{
-			[SerializeField] private Color m_Color;
+			[SerializeField] private Color tint;
 
 			public MinMaxGradient(Color color)
 			{
-				m_Color = color;
+				tint = color;
 			}
 
 			public Color color
 			{
-				get { return m_Color; }
-				set { m_Color = value; }
+				get { return tint; }
+				set { tint = value; }
 			}
 
 			public static implicit operator MinMaxGradient(Color color)

@@ -3,10 +3,10 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		[SerializeField] private bool m_Enabled = true;
-		[SerializeField] private Material[] m_Materials = new Material[1];
-		[SerializeField] private string m_SortingLayerName = "Default";
-		[SerializeField] private int m_SortingOrder;
+		[SerializeField] private bool isEnabled = true;
+		[SerializeField] private Material[] materialList = new Material[1];
+		[SerializeField] private string layerName = "Default";
+		[SerializeField] private int order;
 
 		[System.NonSerialized] private bool materialIsInstance;
 		[System.NonSerialized] private ShaderProperties propertyBlock;
@@ -14,17 +14,17 @@ namespace UnityEngine
 
 		public bool enabled
 		{
-			get { return m_Enabled; }
-			set { m_Enabled = value; }
+			get { return isEnabled; }
+			set { isEnabled = value; }
 		}
 
 		public Material sharedMaterial
 		{
-			get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+			get { return materialList.Length > 0 ? materialList[0] : null; }
 			set
 			{
-				if (m_Materials.Length == 0) m_Materials = new Material[1];
-				m_Materials[0] = value;
+				if (materialList.Length == 0) materialList = new Material[1];
+				materialList[0] = value;
 				materialIsInstance = false;
 			}
 		}
@@ -43,7 +43,7 @@ namespace UnityEngine
 					sharedMaterial = instance;
 					materialIsInstance = true;
 				}
-				return m_Materials[0];
+				return materialList[0];
 			}
 			set
 			{
@@ -54,14 +54,14 @@ namespace UnityEngine
 
 		public string sortingLayerName
 		{
-			get { return m_SortingLayerName; }
-			set { m_SortingLayerName = value; }
+			get { return layerName; }
+			set { layerName = value; }
 		}
 
 		public int sortingOrder
 		{
-			get { return m_SortingOrder; }
-			set { m_SortingOrder = value; }
+			get { return order; }
+			set { order = value; }
 		}
 
 		/// <summary>Keeps a copy of the block's values, as Unity does.</summary>
@@ -99,26 +99,26 @@ namespace UnityEngine
 
 	public sealed class SpriteRenderer : Renderer
 	{
-		[SerializeField] private Sprite m_Sprite;
-		[SerializeField] private Color m_Color = Color.white;
+		[SerializeField] private Sprite spriteShown;
+		[SerializeField] private Color tint = Color.white;
 
 		public Sprite sprite
 		{
-			get { return m_Sprite; }
-			set { m_Sprite = value; }
+			get { return spriteShown; }
+			set { spriteShown = value; }
 		}
 
 		public Color color
 		{
-			get { return m_Color; }
-			set { m_Color = value; }
+			get { return tint; }
+			set { tint = value; }
 		}
 
 		internal override bool GetLocalBounds(out Bounds local)
 		{
 			local = default(Bounds);
-			if (m_Sprite == null) return false;
-			local = m_Sprite.bounds;
+			if (spriteShown == null) return false;
+			local = spriteShown.bounds;
 			return true;
 		}
 	}
@@ -137,12 +137,12 @@ namespace UnityEngine
 
 	public sealed class MeshFilter : Component
 	{
-		[SerializeField] private Mesh m_Mesh;
+		[SerializeField] private Mesh meshShown;
 
 		public Mesh mesh
 		{
-			get { return m_Mesh; }
-			set { m_Mesh = value; }
+			get { return meshShown; }
+			set { meshShown = value; }
 		}
 	}
 }

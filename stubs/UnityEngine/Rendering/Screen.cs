@@ -58,11 +58,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			SetResolution(width, height, fullscreen, 0);
-		}
-
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			if (width <= 0 || height <= 0) return;

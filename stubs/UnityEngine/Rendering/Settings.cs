@@ -28,13 +28,9 @@ namespace UnityEngine
 		public static bool visible { get; set; } = true;
 		public static CursorLockMode lockState { get; set; }
 
-		internal static Texture2D texture;
-		internal static Vector2 hotspot;
-
+		/// <summary>Nothing here draws a cursor, so its image is not kept.</summary>
 		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
 		{
-			Cursor.texture = texture;
-			Cursor.hotspot = hotspot;
 		}
 	}
 }

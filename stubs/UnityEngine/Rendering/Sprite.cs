@@ -3,10 +3,10 @@ namespace UnityEngine
 {
 	public sealed class Sprite : Object
 	{
-		private Texture2D m_Texture;
-		private Rect m_Rect;
-		private Vector2 m_Pivot;
-		private float m_PixelsPerUnit;
+		private Texture2D sourceTexture;
+		private Rect areaInTexture;
+		private Vector2 pivotPoint;
+		private float unitPixels;
 
 		private Sprite()
 		{
@@ -22,29 +22,29 @@ namespace UnityEngine
 				return null;
 			}
 			Sprite sprite = new Sprite();
-			sprite.m_Texture = texture;
-			sprite.m_Rect = rect;
-			sprite.m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-			sprite.m_PixelsPerUnit = pixelsPerUnit;
+			sprite.sourceTexture = texture;
+			sprite.areaInTexture = rect;
+			sprite.pivotPoint = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
+			sprite.unitPixels = pixelsPerUnit;
 			return sprite;
 		}
 
-		public Texture2D texture { get { return m_Texture; } }
-		public Rect rect { get { return m_Rect; } }
+		public Texture2D texture { get { return sourceTexture; } }
+		public Rect rect { get { return areaInTexture; } }
 
 		/// <summary>Where the sprite sits in its texture; sprites are not packed here, so this is rect.</summary>
-		public Rect textureRect { get { return m_Rect; } }
+		public Rect textureRect { get { return areaInTexture; } }
 
-		public Vector2 pivot { get { return m_Pivot; } }
-		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
+		public Vector2 pivot { get { return pivotPoint; } }
+		public float pixelsPerUnit { get { return unitPixels; } }
 
 		/// <summary>Local box in world units around the pivot, 0.2 deep as Unity gives it.</summary>
 		public Bounds bounds
 		{
 			get
 			{
-				Vector2 size = m_Rect.size / m_PixelsPerUnit;
-				Vector2 center = (m_Rect.size * 0.5f - m_Pivot) / m_PixelsPerUnit;
+				Vector2 size = areaInTexture.size / unitPixels;
+				Vector2 center = (areaInTexture.size * 0.5f - pivotPoint) / unitPixels;
 				return new Bounds(new Vector3(center.x, center.y, 0f), new Vector3(size.x, size.y, 0.2f));
 			}
 		}

@@ -15,33 +15,33 @@ namespace UnityEngine
 	public class Canvas : Behaviour
 	{
 		[SerializeField]
-		private RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
+		private RenderMode mode = RenderMode.ScreenSpaceOverlay;
 
 		[SerializeField]
-		private Camera m_Camera;
+		private Camera cameraForEvents;
 
 		public RenderMode renderMode
 		{
-			get { return m_RenderMode; }
-			set { m_RenderMode = value; }
+			get { return mode; }
+			set { mode = value; }
 		}
 
 		public Camera worldCamera
 		{
-			get { return m_Camera; }
-			set { m_Camera = value; }
+			get { return cameraForEvents; }
+			set { cameraForEvents = value; }
 		}
 	}
 
 	public class CanvasGroup : Behaviour
 	{
 		[SerializeField]
-		private bool m_Interactable = true;
+		private bool allowsInteraction = true;
 
 		public bool interactable
 		{
-			get { return m_Interactable; }
-			set { m_Interactable = value; }
+			get { return allowsInteraction; }
+			set { allowsInteraction = value; }
 		}
 	}
 }

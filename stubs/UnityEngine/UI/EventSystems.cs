@@ -46,21 +46,10 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData
 	{
 		private readonly EventSystem eventSystem;
-		private bool isUsed;
 
 		public BaseEventData(EventSystem eventSystem)
 		{
 			this.eventSystem = eventSystem;
-		}
-
-		public bool used
-		{
-			get { return isUsed; }
-		}
-
-		public void Use()
-		{
-			isUsed = true;
 		}
 
 		public GameObject selectedObject
@@ -82,8 +71,6 @@ namespace UnityEngine.EventSystems
 		{
 		}
 
-		public Vector2 moveVector { get; set; }
-
 		public MoveDirection moveDir { get; set; }
 	}
 
@@ -101,9 +88,6 @@ namespace UnityEngine.EventSystems
 		}
 
 		public InputButton button { get; set; }
-
-		/// <summary>Screen position of the pointer, in pixels from the bottom left.</summary>
-		public Vector2 position { get; set; }
 	}
 
 	public interface IEventSystemHandler
@@ -230,17 +214,14 @@ namespace UnityEngine.EventSystems
 		private static readonly List<EventSystem> systems = new List<EventSystem>();
 
 		[SerializeField]
-		private GameObject m_FirstSelected;
+		private bool navigate = true;
 
-		[SerializeField]
-		private bool m_sendNavigationEvents = true;
-
-		private GameObject m_CurrentSelected;
+		private GameObject selection;
 		private bool selecting;
 		private MoveDirection heldDirection = MoveDirection.None;
 		private float nextMoveTime;
 
-		/// <summary>The first enabled event system; setting one moves it to the front.</summary>
+		/// <summary>The first enabled event system.</summary>
 		public static EventSystem current
 		{
 			get
@@ -249,30 +230,17 @@ namespace UnityEngine.EventSystems
 				systems.RemoveAll(s => s == null);
 				return systems.Count > 0 ? systems[0] : null;
 			}
-			set
-			{
-				if (systems.Remove(value))
-				{
-					systems.Insert(0, value);
-				}
-			}
 		}
 
 		public GameObject currentSelectedGameObject
 		{
-			get { return m_CurrentSelected; }
-		}
-
-		public GameObject firstSelectedGameObject
-		{
-			get { return m_FirstSelected; }
-			set { m_FirstSelected = value; }
+			get { return selection; }
 		}
 
 		public bool sendNavigationEvents
 		{
-			get { return m_sendNavigationEvents; }
-			set { m_sendNavigationEvents = value; }
+			get { return navigate; }
+			set { navigate = value; }
 		}
 
 		public bool alreadySelecting
@@ -287,25 +255,24 @@ namespace UnityEngine.EventSystems
 
 		/// <summary>
 		/// Sends deselect to the old object and select to the new one. A selection made from inside
-		/// one of those handlers is refused.
+		/// one of those handlers is ignored.
 		/// </summary>
 		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
 		{
 			if (selecting)
 			{
-				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
 				return;
 			}
 			selecting = true;
 			try
 			{
-				if (selected == m_CurrentSelected)
+				if (selected == selection)
 				{
 					return;
 				}
-				UIEventDispatch.Execute<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(pointer));
-				m_CurrentSelected = selected;
-				UIEventDispatch.Execute<ISelectHandler>(m_CurrentSelected, h => h.OnSelect(pointer));
+				UIEventDispatch.Execute<IDeselectHandler>(selection, h => h.OnDeselect(pointer));
+				selection = selected;
+				UIEventDispatch.Execute<ISelectHandler>(selection, h => h.OnSelect(pointer));
 			}
 			finally
 			{
@@ -328,35 +295,26 @@ namespace UnityEngine.EventSystems
 			base.OnDisable();
 		}
 
-		protected override void Start()
-		{
-			base.Start();
-			if (m_CurrentSelected == null && m_FirstSelected != null)
-			{
-				SetSelectedGameObject(m_FirstSelected);
-			}
-		}
-
 		protected virtual void Update()
 		{
 			if (current != this)
 			{
 				return;
 			}
-			if (m_sendNavigationEvents)
+			if (navigate)
 			{
-				bool moveUsed = SendMove();
-				if (!moveUsed && m_CurrentSelected != null)
+				SendMove();
+				if (selection != null)
 				{
 					if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
 					{
 						BaseEventData data = new BaseEventData(this);
-						UIEventDispatch.Execute<ISubmitHandler>(m_CurrentSelected, h => h.OnSubmit(data));
+						UIEventDispatch.Execute<ISubmitHandler>(selection, h => h.OnSubmit(data));
 					}
 					if (Input.GetKeyDown(KeyCode.Escape))
 					{
 						BaseEventData data = new BaseEventData(this);
-						UIEventDispatch.Execute<ICancelHandler>(m_CurrentSelected, h => h.OnCancel(data));
+						UIEventDispatch.Execute<ICancelHandler>(selection, h => h.OnCancel(data));
 					}
 				}
 			}
@@ -365,9 +323,9 @@ namespace UnityEngine.EventSystems
 
 		/// <summary>
 		/// An arrow key sends Move to the selected object when pressed, and again while held after
-		/// RepeatDelay, every RepeatInterval. Returns whether a handler used the event.
+		/// RepeatDelay, every RepeatInterval.
 		/// </summary>
-		private bool SendMove()
+		private void SendMove()
 		{
 			float now = Time.unscaledTime;
 			MoveDirection pressed = ArrowDirection(true);
@@ -392,15 +350,13 @@ namespace UnityEngine.EventSystems
 					nextMoveTime = now + RepeatInterval;
 				}
 			}
-			if (direction == MoveDirection.None || m_CurrentSelected == null)
+			if (direction == MoveDirection.None || selection == null)
 			{
-				return false;
+				return;
 			}
 			AxisEventData data = new AxisEventData(this);
 			data.moveDir = direction;
-			data.moveVector = DirectionVector(direction);
-			UIEventDispatch.Execute<IMoveHandler>(m_CurrentSelected, h => h.OnMove(data));
-			return data.used;
+			UIEventDispatch.Execute<IMoveHandler>(selection, h => h.OnMove(data));
 		}
 
 		private static MoveDirection ArrowDirection(bool pressedThisFrame)
@@ -417,22 +373,6 @@ namespace UnityEngine.EventSystems
 				return x > 0f ? MoveDirection.Right : MoveDirection.Left;
 			}
 			return y > 0f ? MoveDirection.Up : MoveDirection.Down;
-		}
-
-		private static Vector2 DirectionVector(MoveDirection direction)
-		{
-			switch (direction)
-			{
-				case MoveDirection.Left:
-					return new Vector2(-1f, 0f);
-				case MoveDirection.Right:
-					return new Vector2(1f, 0f);
-				case MoveDirection.Up:
-					return new Vector2(0f, 1f);
-				case MoveDirection.Down:
-					return new Vector2(0f, -1f);
-			}
-			return Vector2.zero;
 		}
 	}
 }

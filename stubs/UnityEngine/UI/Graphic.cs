@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI's Graphic, MaskableGraphic, Text, Image, RawImage and LayoutUtility (Unity is not
+// Stand-in for UnityEngine.UI's Graphic, Text, Image, RawImage and LayoutUtility (Unity is not
 // available here): they keep what they show (colour, text, sprite, texture, material) and draw nothing.
 using System.Collections;
 using UnityEngine.EventSystems;
@@ -11,13 +11,13 @@ namespace UnityEngine.UI
 		private static Material defaultMaterial;
 
 		[SerializeField]
-		private Material m_Material;
+		private Material assignedMaterial;
 
 		[SerializeField]
-		private Color m_Color = Color.white;
+		private Color baseColor = Color.white;
 
 		[SerializeField]
-		private bool m_RaycastTarget = true;
+		private bool hitByRaycast = true;
 
 		/// <summary>The tint that cross-fades drive; it multiplies color where the graphic is shown.</summary>
 		private Color fadeTint = Color.white;
@@ -40,32 +40,32 @@ namespace UnityEngine.UI
 
 		public virtual Color color
 		{
-			get { return m_Color; }
+			get { return baseColor; }
 			set
 			{
-				if (m_Color == value)
+				if (baseColor == value)
 				{
 					return;
 				}
-				m_Color = value;
+				baseColor = value;
 				SetVerticesDirty();
 			}
 		}
 
 		public virtual Material material
 		{
-			get { return m_Material != null ? m_Material : defaultGraphicMaterial; }
+			get { return assignedMaterial != null ? assignedMaterial : defaultGraphicMaterial; }
 			set
 			{
-				m_Material = value;
+				assignedMaterial = value;
 				SetMaterialDirty();
 			}
 		}
 
 		public bool raycastTarget
 		{
-			get { return m_RaycastTarget; }
-			set { m_RaycastTarget = value; }
+			get { return hitByRaycast; }
+			set { hitByRaycast = value; }
 		}
 
 		public RectTransform rectTransform
@@ -188,32 +188,28 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic
-	{
-	}
-
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		/// <summary>Advance of one character as a share of the font size, in place of font metrics.</summary>
 		private const float CharacterWidth = 0.6f;
 
 		[SerializeField]
-		private string m_Text = string.Empty;
+		private string shownText = string.Empty;
 
 		[SerializeField]
-		private int m_FontSize = 14;
+		private int size = 14;
 
 		public virtual string text
 		{
-			get { return m_Text; }
+			get { return shownText; }
 			set
 			{
 				string newText = value ?? string.Empty;
-				if (m_Text == newText)
+				if (shownText == newText)
 				{
 					return;
 				}
-				m_Text = newText;
+				shownText = newText;
 				SetVerticesDirty();
 				SetLayoutDirty();
 			}
@@ -221,10 +217,10 @@ namespace UnityEngine.UI
 
 		public int fontSize
 		{
-			get { return m_FontSize; }
+			get { return size; }
 			set
 			{
-				m_FontSize = value;
+				size = value;
 				SetVerticesDirty();
 				SetLayoutDirty();
 			}
@@ -236,43 +232,43 @@ namespace UnityEngine.UI
 			get
 			{
 				int longest = 0;
-				foreach (string line in m_Text.Split('\n'))
+				foreach (string line in shownText.Split('\n'))
 				{
 					longest = Mathf.Max(longest, line.Length);
 				}
-				return longest * m_FontSize * CharacterWidth;
+				return longest * size * CharacterWidth;
 			}
 		}
 	}
 
-	public class Image : MaskableGraphic
+	public class Image : Graphic
 	{
 		[SerializeField]
-		private Sprite m_Sprite;
+		private Sprite shownSprite;
 
 		[SerializeField]
-		private bool m_PreserveAspect;
+		private bool keepAspect;
 
 		public Sprite sprite
 		{
-			get { return m_Sprite; }
+			get { return shownSprite; }
 			set
 			{
-				if (m_Sprite == value)
+				if (shownSprite == value)
 				{
 					return;
 				}
-				m_Sprite = value;
+				shownSprite = value;
 				SetAllDirty();
 			}
 		}
 
 		public bool preserveAspect
 		{
-			get { return m_PreserveAspect; }
+			get { return keepAspect; }
 			set
 			{
-				m_PreserveAspect = value;
+				keepAspect = value;
 				SetVerticesDirty();
 			}
 		}
@@ -281,31 +277,31 @@ namespace UnityEngine.UI
 		public override void SetNativeSize()
 		{
 			RectTransform rt = rectTransform;
-			if (m_Sprite == null || rt == null)
+			if (shownSprite == null || rt == null)
 			{
 				return;
 			}
 			rt.anchorMax = rt.anchorMin;
-			rt.sizeDelta = new Vector2(m_Sprite.rect.width, m_Sprite.rect.height);
+			rt.sizeDelta = new Vector2(shownSprite.rect.width, shownSprite.rect.height);
 			SetAllDirty();
 		}
 	}
 
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
 		[SerializeField]
-		private Texture m_Texture;
+		private Texture shownTexture;
 
 		public Texture texture
 		{
-			get { return m_Texture; }
+			get { return shownTexture; }
 			set
 			{
-				if (m_Texture == value)
+				if (shownTexture == value)
 				{
 					return;
 				}
-				m_Texture = value;
+				shownTexture = value;
 				SetVerticesDirty();
 				SetMaterialDirty();
 			}

@@ -37,16 +37,16 @@ namespace UnityEngine.EventSystems
 			}
 			Vector2 position = new Vector2(mouse.x, mouse.y);
 			GameObject hit = Raycast(position);
-			UpdateHover(system, hit, position);
+			UpdateHover(system, hit);
 			for (int b = 0; b < ButtonCount; b++)
 			{
 				if (Input.GetMouseButtonDown(b))
 				{
-					Press(system, hit, b, position);
+					Press(system, hit, b);
 				}
 				if (Input.GetMouseButtonUp(b))
 				{
-					Release(system, hit, b, position);
+					Release(system, hit, b);
 				}
 			}
 		}
@@ -55,29 +55,27 @@ namespace UnityEngine.EventSystems
 		internal static void Click(GameObject target)
 		{
 			EventSystem system = EventSystem.current;
-			Vector2 position = ScreenCentre(target);
-			UpdateHover(system, target, position);
-			Press(system, target, 0, position);
-			Release(system, target, 0, position);
+			UpdateHover(system, target);
+			Press(system, target, 0);
+			Release(system, target, 0);
 		}
 
-		private static PointerEventData Data(EventSystem system, int button, Vector2 position)
+		private static PointerEventData Data(EventSystem system, int button)
 		{
 			PointerEventData data = new PointerEventData(system);
 			data.button = (PointerEventData.InputButton)button;
-			data.position = position;
 			return data;
 		}
 
 		/// <summary>Exit to the objects the pointer left, enter to those it is now over (the hit and its parents).</summary>
-		private static void UpdateHover(EventSystem system, GameObject hit, Vector2 position)
+		private static void UpdateHover(EventSystem system, GameObject hit)
 		{
 			List<GameObject> chain = new List<GameObject>();
 			for (Transform t = hit != null ? hit.transform : null; t != null; t = t.parent)
 			{
 				chain.Add(t.gameObject);
 			}
-			PointerEventData data = Data(system, 0, position);
+			PointerEventData data = Data(system, 0);
 			foreach (GameObject go in entered.ToArray())
 			{
 				if (go != null && !chain.Contains(go))
@@ -96,9 +94,9 @@ namespace UnityEngine.EventSystems
 			entered.AddRange(chain);
 		}
 
-		private static void Press(EventSystem system, GameObject hit, int button, Vector2 position)
+		private static void Press(EventSystem system, GameObject hit, int button)
 		{
-			PointerEventData data = Data(system, button, position);
+			PointerEventData data = Data(system, button);
 			// Pressing outside the selected object's handler clears the selection.
 			if (system != null && UIEventDispatch.HandlerObject<ISelectHandler>(hit) != system.currentSelectedGameObject)
 			{
@@ -113,9 +111,9 @@ namespace UnityEngine.EventSystems
 		}
 
 		/// <summary>Up goes to the pressed object; a click only when released over the same click handler.</summary>
-		private static void Release(EventSystem system, GameObject hit, int button, Vector2 position)
+		private static void Release(EventSystem system, GameObject hit, int button)
 		{
-			PointerEventData data = Data(system, button, position);
+			PointerEventData data = Data(system, button);
 			GameObject press = pressed[button];
 			pressed[button] = null;
 			if (press == null)
@@ -164,18 +162,6 @@ namespace UnityEngine.EventSystems
 				}
 			}
 			return result;
-		}
-
-		private static Vector2 ScreenCentre(GameObject go)
-		{
-			Canvas canvas = go.GetComponentInParent<Canvas>();
-			Rect screen;
-			if (canvas != null && ScreenRect(go.transform as RectTransform, canvas, out screen))
-			{
-				return screen.center;
-			}
-			Vector3 mouse = Input.mousePosition;
-			return new Vector2(mouse.x, mouse.y);
 		}
 
 		/// <summary>The screen rectangle the rect covers: overlay canvases are in screen pixels, others go through their camera.</summary>

@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.Events (Unity is not available here): runtime listener lists that Button and Toggle invoke.
+// Stand-in for UnityEngine.Events (Unity is not available here): the runtime listener list that Button invokes.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
-
-	public delegate void UnityAction<T0>(T0 arg0);
 
 	public class UnityEvent
 	{
@@ -16,50 +14,12 @@ namespace UnityEngine.Events
 			listeners.Add(call);
 		}
 
-		public void RemoveListener(UnityAction call)
-		{
-			listeners.Remove(call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
-		}
-
 		public void Invoke()
 		{
-			// A copy, so listeners may add or remove listeners while being called.
+			// A copy, so a listener may add listeners while being called.
 			foreach (UnityAction call in listeners.ToArray())
 			{
 				call();
-			}
-		}
-	}
-
-	public abstract class UnityEvent<T0>
-	{
-		private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-
-		public void AddListener(UnityAction<T0> call)
-		{
-			listeners.Add(call);
-		}
-
-		public void RemoveListener(UnityAction<T0> call)
-		{
-			listeners.Remove(call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			listeners.Clear();
-		}
-
-		public void Invoke(T0 arg0)
-		{
-			foreach (UnityAction<T0> call in listeners.ToArray())
-			{
-				call(arg0);
 			}
 		}
 	}
