@@ -3,9 +3,9 @@ namespace UnityEngine
 {
 	public class Rigidbody : Component
 	{
-		[SerializeField] private bool m_UseGravity = true;
-		[SerializeField] private bool m_IsKinematic;
-		[SerializeField] private RigidbodyConstraints m_Constraints;
+		[SerializeField] private bool gravityOn = true;
+		[SerializeField] private bool kinematic;
+		[SerializeField] private RigidbodyConstraints frozen;
 
 		private Vector3 linearVelocity;
 		private Vector3 spin;
@@ -35,20 +35,20 @@ namespace UnityEngine
 
 		public bool useGravity
 		{
-			get { return m_UseGravity; }
-			set { m_UseGravity = value; }
+			get { return gravityOn; }
+			set { gravityOn = value; }
 		}
 
 		public bool isKinematic
 		{
-			get { return m_IsKinematic; }
-			set { m_IsKinematic = value; }
+			get { return kinematic; }
+			set { kinematic = value; }
 		}
 
 		public RigidbodyConstraints constraints
 		{
-			get { return m_Constraints; }
-			set { m_Constraints = value; }
+			get { return frozen; }
+			set { frozen = value; }
 		}
 
 		/// <summary>Setting it puts the body there at once (a teleport, no sweep).</summary>
@@ -67,7 +67,7 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
-			if (m_IsKinematic)
+			if (kinematic)
 			{
 				return;
 			}
@@ -86,7 +86,7 @@ namespace UnityEngine
 		internal bool IsFrozen(int axis, bool rotation)
 		{
 			int bit = (rotation ? 16 : 2) << axis;
-			return ((int)m_Constraints & bit) != 0;
+			return ((int)frozen & bit) != 0;
 		}
 
 		/// <summary>
@@ -104,11 +104,11 @@ namespace UnityEngine
 			Vector3 velocityChange = pendingVelocityChange;
 			pendingAcceleration = Vector3.zero;
 			pendingVelocityChange = Vector3.zero;
-			if (m_IsKinematic)
+			if (kinematic)
 			{
 				return Vector3.zero;
 			}
-			if (m_UseGravity)
+			if (gravityOn)
 			{
 				acceleration += gravity;
 			}

@@ -91,7 +91,7 @@ namespace Butcher.Game.Particles
 			}
 		}
 
-		public void Explode()
+		private void Explode()
 		{
 			GameManager.Instance.Explosion(physical.RealPosition, explosionStrength, explosionRadius, owner, false);
 			gameObject.SetActive(false);

@@ -93,16 +93,6 @@ namespace Butcher.Game.Particles
 			paint.Clear();
 		}
 
-		/// <summary>
-		/// Whether a stain covers the layer pixel at the world point.
-		/// </summary>
-		public bool IsPainted(LevelLayer layer, Vector2 point)
-		{
-			Dictionary<int, Color32> pixels;
-			int index;
-			return paint.TryGetValue(layer, out pixels) && PixelIndex(layer, (int)point.x, (int)(point.y + layer.TotalHeight), out index) && pixels.ContainsKey(index);
-		}
-
 		private void OnDecalEnable(bool value)
 		{
 			decalsEnabled = value;

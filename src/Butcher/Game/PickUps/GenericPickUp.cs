@@ -83,7 +83,7 @@ namespace Butcher.Game.PickUps
 		/// <summary>
 		/// Gives the actor what it can use; true when anything was given.
 		/// </summary>
-		public bool GiveTo(PlatformerActor actor)
+		private bool GiveTo(PlatformerActor actor)
 		{
 			bool taken = false;
 			List<string> names = new List<string>();
