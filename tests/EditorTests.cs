@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -72,11 +73,11 @@ namespace Game.Tests
 						"click lvl1", "wait 5", "click CASUAL", "wait 30", "dump", "tap F2", "wait 10",
 						"click General", "wait 2", "dump", "click Tile Maps", "wait 2", "dump", "click Textures", "wait 2", "dump",
 						"click Waypoints", "wait 2", "click GROUND", "wait 2", "click FLYING", "wait 2", "dump",
-						"click Lighting", "wait 2", "set 2 lamp", "dump" });
+						"click Lighting", "wait 2", "set 2 lamp", "dump", "set 7 64", "wait 2", "click General", "wait 2", "dump" });
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
-				Assert.Equal(6, dumps.Length);
+				Assert.Equal(7, dumps.Length);
 				Assert.Contains("Running level: lvl1", output);
 				Assert.DoesNotContain("gui Button \"File\"", dumps[0]);
 				Assert.Contains("gui Toggle #2 \"is gate\"", dumps[1]);
@@ -85,6 +86,8 @@ namespace Game.Tests
 				Assert.Contains("gui Button \"FLYING\"", dumps[4]);
 				Assert.DoesNotContain("gui Button \"GROUND\"", dumps[4]);
 				Assert.Contains("gui TextField #2 \"\" = lamp", dumps[5]);
+				// The radius typed in Lighting stays there: the sky colour's G (same number field index) keeps its value.
+				Assert.Contains("gui TextField #5 \"\" = 0.1", dumps[6]);
 			}
 		}
 
@@ -247,20 +250,54 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A spawner placed at (12, 8), undone and redone, is picked again (within the square root of 8 units),
+		/// made a Starter and cloned at (40, 8) as a Not; the Starter is connected to the Not and saved, then dragged
+		/// 20 units right, and the Not Alt-clicked away and saved again.
+		/// </summary>
 		[Fact]
-		public void UndoAndRedoTakeAPlacedSpawnerAwayAndBack()
+		public void PlacedSpawnersAreUndoneRedonePickedConnectedMovedAndDeleted()
 		{
 			using (var folders = new TestFolders())
 			{
+				string[] pickFirst = { "mouse 690 395 0 down", "mouse 690 395 0 up", "wait 3" };
 				string output = Run(folders, OpenEditor,
 					new[] { "click Spawn", "wait 2", "press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up", "release LeftControl", "wait 3", "dump",
-						"click Undo", "wait 3", "dump", "click Redo", "wait 3", "dump" });
+						"click Undo", "wait 3", "dump", "click Redo", "wait 3" }, pickFirst,
+					new[] { "dump", "click objects", "wait 2", "click circuit", "wait 2", "click (none)", "wait 2", "click Starter", "wait 2",
+						"press LeftControl", "mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftControl", "wait 3", "set 10 second",
+						"click Starter", "wait 2", "click Not", "wait 2" }, pickFirst,
+					new[] { "click Edit connections", "wait 2", "press LeftControl", "mouse 800 393 0 down", "mouse 800 393 0 up", "release LeftControl", "wait 2",
+						"click Edit connections", "wait 2" }, CreatePackageAndSave("sp1"),
+					new[] { "click Spawn", "wait 2", "mouse 690 395 0 down", "mouse 770 395", "mouse 770 395 0 up", "wait 2",
+						"press LeftAlt", "mouse 800 393 0 down", "mouse 800 393 0 up", "release LeftAlt", "wait 3",
+						"click File", "wait 2", "set 3 sp2", "click Save", "wait 3" });
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
 				Assert.Equal(new[] { 1, 0, 1 }, dumps.Select(d => Count(d, "gui Label \"New spawner\"")).ToArray());
 				Assert.Contains("gui Button \"Init stage.\"", dumps[1]);
+				Assert.Contains("gui TextField #10 \"\" = New spawner", dumps[2]);
+				string first = Spawner("New spawner", 12f, 8f), moved = Spawner("New spawner", 32f, 8f);
+				string sp1 = Text(Path.Combine(Levels(folders), "sp1.blv")), sp2 = Text(Path.Combine(Levels(folders), "sp2.blv"));
+				Assert.Contains(first, sp1);
+				Assert.Contains("\u0007Starter\u0003Not", sp1);
+				Assert.Contains(Spawner("second", 40f, 8f), sp1);
+				Assert.Contains(moved, sp2);
+				Assert.DoesNotContain(first, sp2);
+				Assert.DoesNotContain("second", sp2);
 			}
+		}
+
+		/// <summary>A spawner's name and position as Spawner.Save writes them, read as Latin-1.</summary>
+		private static string Spawner(string name, float x, float y)
+		{
+			return (char)name.Length + name + Encoding.Latin1.GetString(BitConverter.GetBytes(x).Concat(BitConverter.GetBytes(y)).ToArray());
+		}
+
+		private static string Text(string level)
+		{
+			return Encoding.Latin1.GetString(Unzip(level));
 		}
 
 		[Fact]

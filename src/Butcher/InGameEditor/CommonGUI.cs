@@ -37,6 +37,7 @@ namespace Butcher.InGameEditor
 		private static int fieldIndex;
 		private static int editedField = -1;
 		private static string editedText;
+		private static string editedValue;
 
 		public static int GetNextContentID()
 		{
@@ -365,17 +366,19 @@ namespace Butcher.InGameEditor
 		private static string NumberField(string valueText, params GUILayoutOption[] options)
 		{
 			int index = fieldIndex++;
+			// The typed text stays while the field holds the value it gave (or, not a number, the
+			// value it had): another field with this index, or a value changed elsewhere, shows its own.
+			if (index == editedField && (IsNumber(editedText) ? ParseDouble(editedText) != ParseDouble(valueText) : valueText != editedValue))
+			{
+				editedField = -1;
+			}
 			string shown = index == editedField ? editedText : valueText;
 			string text = GUILayout.TextField(shown, options);
 			if (text != shown)
 			{
 				editedField = index;
 				editedText = text;
-			}
-			else if (index == editedField && IsNumber(shown) && ParseDouble(shown) != ParseDouble(valueText))
-			{
-				// The value was changed elsewhere: show it instead of the typed text.
-				editedField = -1;
+				editedValue = valueText;
 			}
 			return text;
 		}

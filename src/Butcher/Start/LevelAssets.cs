@@ -80,6 +80,9 @@ namespace Butcher.Start
 			GameObject editorInfo = new GameObject("EditorInfo");
 			editorInfo.transform.SetParent(prefab.transform, false);
 			editorInfo.AddComponent<SpawnerEditorInfo>();
+			// SpawnPanel.ProbeSpawnPoint picks a spawner by a ray (default layers) hitting its marker
+			// and takes it within the square root of 8 units: the marker's box covers that circle.
+			editorInfo.AddComponent<BoxCollider>().size = new Vector3(6f, 6f, 1f);
 			editorInfo.SetActive(false);
 			SceneFields.Set(spawner, "editorInfo", editorInfo);
 		}
