@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Playing levels: the story's first level, its end and the intermission, level scripts and their
+	/// Playing levels: the story's level, its end with the outro and the intermission, level scripts and their
 	/// circuits, the level browser with its leaderboard, the generated arena, music and DLC packages.
 	/// </summary>
 	public class LevelTests
@@ -45,20 +45,20 @@ namespace Game.Tests
 			File.WriteAllText(Path.Combine(folders.StreamingAssets, "Game", "Levels", "gate1.py"), script);
 		}
 
-		/// <summary>Level-script lines that place a static circuit element of the named prefab through a
-		/// new spawner, as a level file's spawner would.</summary>
+		/// <summary>Level-script lines that place a static object of the named prefab through a new
+		/// spawner, as a level file's spawner would, and give its circuit element (or the named kind).</summary>
 		private const string ElementHelper =
 			"from System import Action\n" +
 			"level = args[0]\n" +
 			"callbacks = args[1]\n" +
 			"prefabs = dict((s.name, s) for s in Resources.LoadAll[Spawn](\"\"))\n" +
-			"def element(name, x):\n" +
+			"def element(name, x, kind=CircuitElement):\n" +
 			"\tspawner = level.levelManager.AddNewSpawner()\n" +
 			"\tspawner.name = name\n" +
 			"\tspawner.transform.position = Vector3(x, -120, 0)\n" +
 			"\tspawner.Prefab = prefabs[name]\n" +
 			"\tspawner.Static = True\n" +
-			"\treturn spawner.GetStatic[Spawn]().GetComponent[CircuitElement]()\n";
+			"\treturn spawner.GetStatic[Spawn]().GetComponent[kind]()\n";
 
 		/// <summary>The base level gate1 as plain GZip, as a user-content or workshop package holds it.</summary>
 		private static byte[] PlainGate1(TestFolders folders)
@@ -89,8 +89,12 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// The starter's signal also runs the pump's job to its end; the player walked into the teleport
+		/// is pulled in and, at its end, put back at the target by the level script.
+		/// </summary>
 		[Fact]
-		public void StarterDelayAndNotPassTheSignalAlongTheirConnections()
+		public void StarterDelayAndNotPassTheSignalAndThePumpAndTheTeleportRunToTheirEnd()
 		{
 			using (var folders = new TestFolders())
 			{
@@ -100,6 +104,13 @@ namespace Game.Tests
 					"inverter = element('Not', 200)\n" +
 					"starter.ConnectTo(delay)\n" +
 					"delay.ConnectTo(inverter)\n" +
+					"pump = element('SmelterPump', 300)\n" +
+					"starter.ConnectTo(pump)\n" +
+					"pump.GetComponent[EventObject]().On('finished_job', lambda s, d: Debug.Log('pump finished'))\n" +
+					"def arrive(s, d):\n" +
+					"\tlevel.player.gameObject.SetActive(True)\n" +
+					"\tlevel.player.platformer.position = Vector2(400, -128)\n" +
+					"element('Teleport', 200, EventObject).On('teleport_end', arrive)\n" +
 					"def show(when):\n" +
 					"\tDebug.Log('circuit %s: %s %s %s' % (when, starter.State, delay.State, inverter.State))\n" +
 					"def run():\n" +
@@ -110,42 +121,48 @@ namespace Game.Tests
 					"\tshow('after 1.5 s')\n" +
 					"callbacks.start = Action(lambda: level.RunWave('circuit', run()))\n");
 
-				string output = GameProcess.Run(folders, With(newGame, "wait 120"));
+				string output = GameProcess.Run(folders, With(newGame, "press D", "wait 100", "release D", "wait 260", "dump"));
 
 				Assert.DoesNotContain("[exception]", output);
 				Assert.Contains("circuit at start: 0.0 0.0 1.0", output);
 				Assert.Contains("circuit after 0.5 s: 1.0 1.0 1.0", output);
 				Assert.Contains("circuit after 1.5 s: 1.0 1.0 0.0", output);
+				Assert.Contains("pump finished", output);
+				Assert.Matches(@"actor player at \(40\d", Dumps(output).Last());
 			}
 		}
 
 		/// <summary>
-		/// gate1's own script ends the level at the exit: the intermission shows the stats, the story's
-		/// level browser leads into the next level, and the completion is saved, so that the level
-		/// browser offers gate1 at the next start.
+		/// gate1's own script ends the story at the exit: the outro rolls the credits and leads to the main
+		/// menu, and the completion is saved, so that the level browser offers gate1 at the next start;
+		/// played from there, it ends with the intermission's stats.
 		/// </summary>
 		[Fact]
-		public void ReachingTheExitShowsTheIntermissionStartsTheNextLevelAndSavesTheCompletion()
+		public void ReachingTheExitEndsTheStoryWithTheOutroAndSavesTheCompletion()
 		{
 			using (var folders = new TestFolders())
 			{
 				string output = GameProcess.Run(folders, With(newGame,
-					"press D", "wait 330", "release D", "dump", "wait 150", "dump", "wait 150", "dump", "wait 200", "dump"));
+					"press D", "wait 330", "release D", "dump", "tap Return", "wait 5", "dump", "wait 60", "dump", "tap Return", "wait 30", "dump"));
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
-				Assert.Contains("text: LEVEL COMPLETED", dumps[0]);
-				Assert.Contains("text: KILLS\ntext: 0\n", dumps[1]);
-				Assert.Contains("text: TIME\ntext: 00:00:0", dumps[1]);
-				Assert.Contains("text: GATE 1", dumps[2]);
-				Assert.Equal(2, Count(output, "Running level: gate1"));
-				Assert.Contains("actor player at", dumps[3]);
+				Assert.Contains("state OUTRO", dumps[0]);
+				Assert.Contains("text: CREDITS", dumps[1]);
+				string[] scroll = dumps.Skip(1).Take(2).Select(d => Regex.Match(d, @"scroll at y (-?\d+)").Groups[1].Value).ToArray();
+				Assert.NotEqual(string.Empty, scroll[0]);
+				Assert.NotEqual(scroll[0], scroll[1]);
+				Assert.Contains("state MAIN_MENU", dumps[3]);
+				Assert.Contains("text: CONTINUE", dumps[3]);
 
-				string next = GameProcess.Run(folders, With(boot, "click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump"));
-				string browser = Dumps(next).Last();
-				Assert.DoesNotContain("text: LOCKED", browser);
-				Assert.Contains("text: CASUAL", browser);
-				Assert.Contains("text: SPEEDRUN", browser);
+				string next = GameProcess.Run(folders, With(boot, "click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump",
+					"click CASUAL", "wait 30", "press D", "wait 330", "release D", "dump", "wait 150", "dump"));
+				string[] browser = Dumps(next);
+				Assert.DoesNotContain("text: LOCKED", browser[0]);
+				Assert.Contains("text: SPEEDRUN", browser[0]);
+				Assert.Contains("text: LEVEL COMPLETED", browser[1]);
+				Assert.Contains("text: KILLS\ntext: 0\n", browser[2]);
+				Assert.Contains("text: TIME\ntext: 00:00:0", browser[2]);
 			}
 		}
 
@@ -172,23 +189,6 @@ namespace Game.Tests
 
 				Assert.DoesNotContain("[exception]", output);
 				Assert.Contains("text: SKULLS: 1/35", Dumps(output).Last());
-			}
-		}
-
-		[Fact]
-		public void TheOutroShowsTheCreditsAndEndsInTheMainMenu()
-		{
-			using (var folders = new TestFolders())
-			{
-				WriteGate1Script(folders, "from System import Action\ncallbacks = args[1]\ncallbacks.start = Action(lambda: GameManager.Instance.RunOutro())\n");
-
-				string output = GameProcess.Run(folders, With(newGame, "dump", "tap Return", "wait 5", "tap Return", "wait 30", "dump"));
-
-				Assert.DoesNotContain("[exception]", output);
-				string[] dumps = Dumps(output);
-				Assert.Contains("state OUTRO", dumps[dumps.Length - 2]);
-				Assert.Contains("state MAIN_MENU", dumps.Last());
-				Assert.Contains("text: NEW GAME", dumps.Last());
 			}
 		}
 

@@ -1,5 +1,5 @@
-# gate1, the first level of the story: the player walks from the start to the exit at the right
-# wall of the room, and the level ends there. Runs with args = [LevelAPI, ScriptCallbacks].
+# gate1, the story's only level: the player walks from the start to the exit at the right wall of
+# the room, and the level ends there. Runs with args = [LevelAPI, ScriptCallbacks].
 from System import Action
 
 level = args[0]
@@ -7,8 +7,6 @@ callbacks = args[1]
 
 # The exit, in pixels: the room's right wall stands at x 480.
 EXIT_X = 440
-# gate1 is the only level of the story so far, so the story goes on with it again.
-NEXT_LEVEL = "gate1"
 
 done = [False]
 
@@ -23,7 +21,14 @@ def update():
 		return
 	if player.transform.position.x >= EXIT_X:
 		done[0] = True
-		level.NextLevel(NEXT_LEVEL)
+		if SaveGame.GetContextMode() == SaveContextMode.LIVE:
+			# The story's last level: its stats are kept and saved, and the outro ends the story.
+			level.SaveLevelStatsManually()
+			SaveGame.Save()
+			GameManager.Instance.RunOutro()
+		else:
+			# Played from the level browser, as a speedrun or from the editor, it ends as any level does.
+			level.NextLevel("gate1")
 
 
 callbacks.start = Action(start)

@@ -111,7 +111,19 @@ namespace Butcher.Start
 			else if (sequence is OutroCredits)
 			{
 				SceneFields.Set(sequence, "part1", Child(prefab, "Part1"));
-				SceneFields.Set(sequence, "part2", Child(prefab, "Part2"));
+				// The credits part: a placeholder credits text that rolls up through the view over
+				// the part's 80 s. Inactive until shown, so the scroll starts where the text stands then.
+				GameObject part2 = Child(prefab, "Part2");
+				part2.SetActive(false);
+				part2.AddComponent<Canvas>();
+				Text credits = Child(part2, "Credits").AddComponent<Text>();
+				credits.text = "CREDITS\nTHANK YOU FOR PLAYING";
+				credits.transform.localPosition = new Vector3(0, -100, 0);
+				CreditsScroll scroll = part2.AddComponent<CreditsScroll>();
+				scroll.target = credits.transform;
+				scroll.distance = 200;
+				scroll.frames = 80 * 60;
+				SceneFields.Set(sequence, "part2", part2);
 			}
 			return cutscene;
 		}

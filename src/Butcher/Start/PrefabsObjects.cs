@@ -226,6 +226,7 @@ namespace Butcher.Start
 			SceneFields.Set(smelter, "pumpEngine", PrefabAssets.Sound(go, "PumpEngine", "event:/objects/pump_engine"));
 			SceneFields.Set(smelter, "steamSound", PrefabAssets.Sound(go, "SteamSound", "event:/objects/pump_steam"));
 			SceneFields.Set(smelter, "closeSound", PrefabAssets.Sound(go, "CloseSound", "event:/objects/pump_close"));
+			go.AddComponent<EventObject>();
 		}
 
 		/// <summary>
@@ -267,6 +268,7 @@ namespace Butcher.Start
 			SceneFields.Set(teleport, "gibParticle", PrefabsParticles.Gib);
 			SceneFields.Set(teleport, "inactiveColor", new Color(0.5f, 0.5f, 0.5f));
 			SceneFields.Set(teleport, "activeColor", Color.white);
+			go.AddComponent<EventObject>();
 		}
 
 		/// <summary>

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Text;
 using Butcher.Game;
 using Butcher.Game.Actors;
+using Butcher.Game.Cutscenes;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +10,7 @@ namespace Butcher.Start
 {
 	/// <summary>
 	/// What a player would see, as text: the UI texts and the selection, the IMGUI controls of the
-	/// last frame, the game state and the actors near the camera.
+	/// last frame, the game state, the scrolling credits and the actors near the camera.
 	/// </summary>
 	public static class ScreenDump
 	{
@@ -45,6 +46,10 @@ namespace Butcher.Start
 					text.Append(" = " + control.Value);
 				}
 				text.AppendLine(control.Enabled ? string.Empty : " (disabled)");
+			}
+			foreach (CreditsScroll scroll in Object.FindObjectsOfType<CreditsScroll>())
+			{
+				text.AppendLine(string.Format(CultureInfo.InvariantCulture, "scroll at y {0:0.##}", scroll.target.position.y));
 			}
 			Camera camera = Camera.main;
 			foreach (PlatformerActor actor in Object.FindObjectsOfType<PlatformerActor>())
