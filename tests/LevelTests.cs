@@ -399,8 +399,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// A package under Game/DLC: its menu script adds its hideout to the level browser, and its
-		/// level (encrypted as base levels are) is played from there.
+		/// A package under Game/DLC: its menu script adds its hideout to the level browser and a button
+		/// that opens its difficulty page made by the menu's DLC API; its level (encrypted as base levels
+		/// are) is played from there, and quitting it to the menu brings back the main menu's music.
 		/// </summary>
 		[Fact]
 		public void ADlcPackageRunsItsMenuScriptAndItsLevelIsPlayed()
@@ -410,8 +411,9 @@ namespace Game.Tests
 				string levels = Path.Combine(folders.StreamingAssets, "Game", "DLC", "testdlc", "Levels");
 				Directory.CreateDirectory(levels);
 				File.Copy(Path.Combine(folders.StreamingAssets, "Game", "Levels", "gate1.blv"), Path.Combine(levels, "dlc1.blv"));
+				File.Copy(Path.Combine(folders.StreamingAssets, "Game", "Levels", "gate1.py"), Path.Combine(levels, "dlc1.py"));
 				File.WriteAllText(Path.Combine(levels, "menu.py"),
-					"from System import Array\n" +
+					"from System import Action, Array\n" +
 					"data = args[0]\n" +
 					"package = [p for p in GamePackageCategory.dlcs.GetPackages() if p.ToString() == 'testdlc'][0]\n" +
 					"config = LevelBrowser.HideoutConfig()\n" +
@@ -420,17 +422,25 @@ namespace Game.Tests
 					"config.package = package\n" +
 					"config.alwaysCompleted = True\n" +
 					"config.levels = Array[LevelBrowser.LevelDisplayParameters]([LevelBrowser.LevelDisplayParameters(hideoutName='testdlc', levelName='dlc1', levelCaption='DLC ONE', canSpeedrun=False)])\n" +
-					"data.levelBrowser.AddHideout(config)\n");
+					"data.levelBrowser.AddHideout(config)\n" +
+					"page = data.mainMenu.transform.Find('Inside/LevelBrowserPage').GetComponent[SubMenu]()\n" +
+					"start = Action[Difficulty](lambda d: data.levelBrowser.StartLevel(d, package, 'testdlc', 'dlc1'))\n" +
+					"page.AddButton('DLC campaign', MenuCallback(Action(lambda: data.api.CreateDifficultySelect('DLC one', page, start, None))))\n");
 
 				string output = GameProcess.Run(folders, With(boot,
-					"click LEVEL BROWSER", "wait 5", "tap RightArrow", "wait 5", "dump", "click DLC ONE", "wait 5", "click CASUAL", "wait 30", "dump"));
+					"click LEVEL BROWSER", "wait 5", "tap RightArrow", "wait 5", "dump", "click DLC CAMPAIGN", "wait 5", "dump",
+					"click HARD", "wait 30", "dump", "tap Escape", "wait 2", "click QUIT TO MENU", "wait 5", "dump"));
 
 				Assert.DoesNotContain("[exception]", output);
+				Assert.DoesNotContain("Scripts for menu_demo not found", output);
 				Assert.Contains("Game package category: DLC, packages found:\ntestdlc", output);
 				string[] dumps = Dumps(output);
 				Assert.Contains("text: TEST DLC", dumps[0]);
+				Assert.Contains("text: DLC ONE\ntext: CASUAL\ntext: HARD\ntext: HARDER\ntext: THE HARDEST\ntext: BACK\n", dumps[1]);
 				Assert.Contains("Running level: dlc1", output);
-				Assert.Contains("actor player at (128, -128)", dumps[1]);
+				Assert.Contains("actor player at (128, -128)", dumps[2]);
+				Assert.Contains("music event:/levels/gate1 PLAYING", dumps[2]);
+				Assert.Contains("music event:/menu/main_menu PLAYING", dumps[3]);
 			}
 		}
 

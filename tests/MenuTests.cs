@@ -60,8 +60,21 @@ namespace Game.Tests
 		{
 			using (var folders = new TestFolders())
 			{
-				GameProcess.Run(folders, Boot("click OPTIONS", "wait 2", "click AUDIO", "wait 2", "tap DownArrow", "tap LeftArrow", "wait 2"));
+				Environment.SetEnvironmentVariable("GAME_DISPLAYS", "2");
+				string video;
+				try
+				{
+					video = GameProcess.Run(folders, Boot("click OPTIONS", "wait 2", "click AUDIO", "wait 2", "tap DownArrow", "tap LeftArrow", "wait 2",
+						"tap Escape", "wait 2", "click VIDEO", "wait 2", "click RESOLUTION", "click RESOLUTION", "click WINDOWED", "click DISPLAY", "wait 2", "dump"));
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("GAME_DISPLAYS", null);
+				}
 				Assert.Contains("\"musicVolume\": \"0.65\"", File.ReadAllText(Path.Combine(folders.PersistentData, "settings.json")));
+				// Windowed keeps the resolution chosen before it; the second display is activated.
+				Assert.Contains("screen 1600x900 windowed, active displays 0 1\n", video);
+				Assert.Contains("text: RESOLUTION\ntext: 1600X900@60\ntext: DISPLAY\ntext: 1\n", video);
 
 				string screen = GameProcess.Run(folders, Boot("click OPTIONS", "wait 2", "click AUDIO", "wait 2", "dump"));
 				Assert.Contains("text: MUSIC VOLUME\ntext: 65\n", screen);

@@ -3,7 +3,7 @@
 # The pages are SubMenus added under the top menu; adding a page under an existing name replaces it.
 # The level browser and the save slots are pages of the scene; the leaderboard, the skull trophies
 # and the controls help are widgets of the scene that the pages built here show inside them.
-from System import Action, Array
+from System import Action, Array, Int32
 from UnityShared.Menu import KeySetting
 
 top = args[0]
@@ -133,6 +133,7 @@ def build_options(parent):
 	video = add_page(options, "options_video", "Video")
 	if Screen.resolutions.Length > 0:
 		video.AddValueSetting("Resolution", ResolutionSetting(Action[Resolution](Config.ApplyVideoSettings)))
+	video.AddValueSetting("Display", DisplayNumberSetting(Action[Display, Int32](lambda display, index: display.Activate())))
 	add_checkbox(video, "Windowed", Config.windowed)
 	video.AddValueSetting("Screen shrink", IntRangeSetting(Config.screenShrink, 0, 5))
 	add_percent(video, "Contrast", Config.contrast)
@@ -273,7 +274,8 @@ def on_show_menu(data):
 
 
 def apply_windowed(value):
-	Config.ApplyVideoSettings(Screen.currentResolution)
+	# The resolution in use, not Screen.currentResolution (the desktop's mode).
+	Config.ApplyVideoSettings(Resolution(width=Screen.width, height=Screen.height, refreshRate=Screen.currentResolution.refreshRate))
 
 
 def on_generate_menu():
@@ -289,11 +291,24 @@ def on_generate_menu():
 	Config.windowed.onChange += apply_windowed
 
 
+def create_difficulty_select(name, parent, choose, back):
+	# For DLC menu scripts: the difficulty page under parent, shown at once; back, if given, is the
+	# page's back action.
+	page = add_page(parent, name, name)
+	add_difficulty_buttons(page, choose)
+	if back is not None:
+		page.SetAction("back", back)
+	add_back(page)
+	page.Activate()
+
+
 def on_load_dlc(packages):
 	# Each DLC's own menu script adds its hideouts before the browser is initialized.
 	data = ButcherMenuRunner.DLCConfigData()
 	data.levelBrowser = browser
 	data.mainMenu = top
+	data.api = ButcherMenuRunner.DLCMenuApi()
+	data.api.CreateDifficultySelect = Action[str, SubMenu, Action[Difficulty], Action](create_difficulty_select)
 	for package in packages:
 		package.RunScript("menu", data)
 	browser.Initialize()

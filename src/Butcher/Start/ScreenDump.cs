@@ -1,7 +1,10 @@
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using Butcher.Game;
 using Butcher.Game.Actors;
+using FMOD.Studio;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +12,7 @@ namespace Butcher.Start
 {
 	/// <summary>
 	/// What a player would see, as text: the UI texts and the selection, the IMGUI controls of the
-	/// last frame, the game state and the actors near the camera.
+	/// last frame, the game state, the window, the music and the actors near the camera.
 	/// </summary>
 	public static class ScreenDump
 	{
@@ -23,6 +26,9 @@ namespace Butcher.Start
 			StringBuilder text = new StringBuilder();
 			GameManager game = GameManager.Instance;
 			text.AppendLine("frame " + Time.frameCount + ", state " + (game != null ? game.State.ToString() : "none"));
+			text.AppendLine("screen " + Screen.width + "x" + Screen.height + (Screen.fullScreen ? " fullscreen" : " windowed") + ", active displays "
+				+ string.Join(" ", Enumerable.Range(0, Display.displays.Length).Where(i => Display.displays[i].active)));
+			text.AppendLine("music " + Music());
 			foreach (string label in UIStandIn.VisibleTextsStandIn())
 			{
 				text.AppendLine("text: " + label);
@@ -57,6 +63,24 @@ namespace Butcher.Start
 				}
 			}
 			return text.ToString();
+		}
+
+		/// <summary>The event that MusicSystem plays, with its playback state.</summary>
+		private static string Music()
+		{
+			FieldInfo field = typeof(MusicSystem).GetField("eventInstance", BindingFlags.Instance | BindingFlags.NonPublic);
+			EventInstance music = MusicSystem.Instance != null ? (EventInstance)field.GetValue(MusicSystem.Instance) : null;
+			if (music == null)
+			{
+				return "none";
+			}
+			EventDescription description;
+			string path;
+			PLAYBACK_STATE state;
+			music.getDescription(out description);
+			description.getPath(out path);
+			music.getPlaybackState(out state);
+			return path + " " + state;
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Screen and Resolution (Unity is not available here): a 1280x720 window whose mode the game may change.
+// Stand-in for UnityEngine's Screen, Resolution and Display (Unity is not available here): a 1280x720 window whose mode the game may change, on one display unless GAME_DISPLAYS gives a larger count.
 using System;
 
 namespace UnityEngine
@@ -67,11 +67,29 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>The monitors: as many as GAME_DISPLAYS says (one when unset); the first is the main one, always active.</summary>
 	public class Display
 	{
-		private static readonly Display primary = new Display();
+		public static Display[] displays { get; } = Connected();
+		public static Display main { get { return displays[0]; } }
 
-		public static Display[] displays { get; } = { primary };
-		public static Display main { get { return primary; } }
+		public bool active { get; private set; }
+
+		public void Activate()
+		{
+			active = true;
+		}
+
+		private static Display[] Connected()
+		{
+			int count;
+			int.TryParse(Environment.GetEnvironmentVariable("GAME_DISPLAYS"), out count);
+			Display[] all = new Display[Math.Max(1, count)];
+			for (int i = 0; i < all.Length; i++)
+			{
+				all[i] = new Display { active = i == 0 };
+			}
+			return all;
+		}
 	}
 }
