@@ -89,11 +89,13 @@ namespace Game.Tests
 		/// <summary>
 		/// The player, lifted into the air, falls and lands on the floor unhurt; melee aimed at a
 		/// body next to it knocks the body away; holding D walks it to the right wall, where it
-		/// stops; W jumps and it lands again.
+		/// stops; W jumps and it lands again. In gamepad mode, the pad's left stick walks it back and
+		/// the right trigger fires.
 		/// </summary>
 		[Fact]
 		public void ThePlayerFallsWalksToTheWallJumpsAndHitsATarget()
 		{
+			System.Environment.SetEnvironmentVariable("GAME_JOYSTICKS", "Test Pad");
 			string script = "place(\"Corpse\", 140, -128)\n" +
 				"lifted = []\n" +
 				"def lift():\n" +
@@ -105,9 +107,11 @@ namespace Game.Tests
 			string[] dumps = Dumps(Play(script, new[] { "wait 10", "dump", "wait 60", "dump" }
 				.Concat(Melee(2))
 				.Concat(new[] { "dump", "press D", "wait 420", "release D", "wait 10", "dump", "press W", "wait 12", "dump", "release W", "wait 60", "dump" })
+				.Concat(new[] { "tap Escape", "wait 2", "click OPTIONS", "wait 2", "click GAMEPLAY", "wait 2", "click GAMEPAD MODE", "wait 2", "tap Escape", "wait 2",
+					"tap Escape", "wait 2", "tap Escape", "wait 2", "axis j1_x -1", "wait 60", "axis j1_x 0", "axis j1_10 1", "wait 3", "axis j1_10 0", "wait 30", "dump" })
 				.ToArray()));
 
-			Assert.Equal(6, dumps.Length);
+			Assert.Equal(7, dumps.Length);
 			Assert.True(At(dumps[0], "player")[1] > -100f);
 			Assert.Equal(new[] { 128f, -128f }, At(dumps[1], "player"));
 			Assert.Equal(100, Health(dumps[1]));
@@ -115,6 +119,8 @@ namespace Game.Tests
 			Assert.Equal(new[] { 476f, -128f }, At(dumps[3], "player"));
 			Assert.True(At(dumps[4], "player")[1] > -120f);
 			Assert.Equal(new[] { 476f, -128f }, At(dumps[5], "player"));
+			Assert.True(At(dumps[6], "player")[0] < 440f);
+			Assert.True(Hud(dumps[6])[2] < Hud(dumps[5])[2]);
 		}
 
 		/// <summary>

@@ -38,20 +38,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void KeysMoveTheSelectionSubmitOpensAPageAndCancelGoesBack()
+		public void KeysAndAPadMoveTheSelectionSubmitOpensAPageAndCancelGoesBack()
 		{
 			using (var folders = new TestFolders())
 			{
+				Environment.SetEnvironmentVariable("GAME_JOYSTICKS", "Test Pad");
 				string screen = GameProcess.Run(folders, Boot(
 					"tap DownArrow", "tap DownArrow", "tap DownArrow", "tap DownArrow", "dump",
 					"tap Return", "wait 2", "dump",
-					"tap Escape", "wait 2", "dump"));
+					"tap Escape", "wait 2", "dump",
+					"axis j1_y 1", "wait 2", "axis j1_y 0", "tap Joystick1Button0", "wait 2", "dump"));
 				string[] frames = screen.Split("\nframe ");
 				Assert.Contains("selected: Options \"OPTIONS\"", frames[1]);
 				Assert.Contains("text: AUDIO", frames[2]);
 				Assert.Contains("selected: Video \"VIDEO\"", frames[2]);
 				Assert.Contains("text: NEW GAME", frames[3]);
 				Assert.Contains("selected: Options \"OPTIONS\"", frames[3]);
+				Assert.Contains("text: GAMEPAD ACTIONS", frames[4]);
 			}
 		}
 

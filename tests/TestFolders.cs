@@ -7,7 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// Points the game's streaming assets and persistent data at fresh temporary folders for one test.
+	/// Points the game's streaming assets and persistent data at fresh temporary folders for one test;
+	/// the pads a test plugs in (GAME_JOYSTICKS) are unplugged with them.
 	/// </summary>
 	public sealed class TestFolders : IDisposable
 	{
@@ -57,6 +58,7 @@ namespace Game.Tests
 		{
 			Environment.SetEnvironmentVariable("GAME_STREAMING_ASSETS", null);
 			Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA", null);
+			Environment.SetEnvironmentVariable("GAME_JOYSTICKS", null);
 			Directory.Delete(Root, true);
 		}
 	}

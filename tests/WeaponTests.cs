@@ -211,7 +211,8 @@ namespace Game.Tests
 		/// <summary>
 		/// The player stands at a switch that needs the red key, which refuses; he walks over the
 		/// assault rifle and the key, which the HUD then shows, back to the switch, which now opens
-		/// the door behind him, and through it; the weapon keys switch back to the shotgun.
+		/// the door behind him, and through it; the weapon keys switch back to the shotgun; the mouse
+		/// wheel changes the weapon until its option is turned off in the pause menu.
 		/// </summary>
 		[Fact]
 		public void PickupsGiveWeaponsAndKeysAKeySwitchNeedsItsKeyAndWeaponKeysSwitch()
@@ -221,7 +222,9 @@ namespace Game.Tests
 				WriteLevel(folders, "items", new[] { (1, 4) }, ("KeySwitch", 0, null), ("PickUpASSAULT_RIFLE", 3, null), ("REDKEY", 5, null), ("Door", -4, null));
 				string output = Play(folders, "items", "tap Space", "wait 5", "dump", "press D", "wait 30", "dump", "wait 30", "release D", "wait 10", "dump",
 					"press A", "wait 56", "release A", "wait 10", "tap Space", "wait 60", "press A", "wait 60", "release A", "dump", "tap Alpha2", "wait 5", "dump",
-					"tap Alpha3", "wait 5", "dump");
+					"tap Alpha3", "wait 5", "dump", "wheel 1", "wait 5", "dump",
+					"tap Escape", "wait 2", "click OPTIONS", "wait 2", "click GAMEPLAY", "wait 2", "click MOUSE WHEEL CHANGES WEAPON", "wait 2",
+					"tap Escape", "wait 2", "tap Escape", "wait 2", "tap Escape", "wait 2", "wheel -1", "wait 5", "dump");
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
@@ -238,6 +241,8 @@ namespace Game.Tests
 				Assert.Contains("text: [2]", dumps[4]);
 				Assert.DoesNotContain("text: [3]", dumps[4]);
 				Assert.Contains("text: weapon: ASSAULT_RIFLE", dumps[5]);
+				Assert.Contains("text: weapon: SHOTGUN", dumps[6]);
+				Assert.Contains("text: weapon: SHOTGUN", dumps[7]);
 			}
 		}
 

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 namespace Butcher.Start
 {
 	/// <summary>
-	/// The keyboard, mouse and screen of this host: one command a line (wait, press, release, tap,
-	/// mouse, click, set, dump, quit).
+	/// The keyboard, mouse, pads and screen of this host: one command a line (wait, press, release,
+	/// tap, axis, wheel, mouse, click, set, dump, quit).
 	/// </summary>
 	public class TypedCommands
 	{
@@ -59,6 +59,13 @@ namespace Butcher.Start
 					Input.SetKeyStandIn(ParseKey(words[1]), true);
 					Wait(1);
 					Input.SetKeyStandIn(ParseKey(words[1]), false);
+					Wait(1);
+					break;
+				case "axis":
+					Input.SetAxisStandIn(words[1], float.Parse(words[2], CultureInfo.InvariantCulture));
+					break;
+				case "wheel":
+					Input.SetWheelStandIn(float.Parse(words[1], CultureInfo.InvariantCulture));
 					Wait(1);
 					break;
 				case "mouse":

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input (Unity is not available here): key and mouse state set by the start's commands; the plugged joysticks from GAME_JOYSTICKS.
+// Stand-in for UnityEngine's Input (Unity is not available here): key, mouse, axis and wheel state set by the start's commands; the plugged joysticks from GAME_JOYSTICKS.
 using System;
 using System.Collections.Generic;
 
@@ -11,6 +11,8 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> releasedThisFrame = new HashSet<KeyCode>();
 		private static string[] joystickNames = PluggedJoysticks();
 		private static Vector3 mousePositionValue = Vector3.zero;
+		private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+		private static float wheel;
 
 		public static bool GetKey(KeyCode key)
 		{
@@ -37,10 +39,15 @@ namespace UnityEngine
 			return releasedThisFrame.Contains(KeyCode.Mouse0 + button);
 		}
 
-		/// <summary>No axis input reaches the stand-in (the start types keys and mouse only), so every axis reads 0.</summary>
+		/// <summary>The value the start's `axis` command gave the named axis (0 until then); "mouse_wheel" is the wheel's turn this frame.</summary>
 		public static float GetAxisRaw(string axisName)
 		{
-			return 0f;
+			if (axisName == "mouse_wheel")
+			{
+				return wheel;
+			}
+			float value;
+			return axes.TryGetValue(axisName, out value) ? value : 0f;
 		}
 
 		public static Vector3 mousePosition
@@ -48,10 +55,10 @@ namespace UnityEngine
 			get { return mousePositionValue; }
 		}
 
-		/// <summary>No scroll wheel reaches the stand-in (the start types keys and mouse only).</summary>
+		/// <summary>The wheel's turn this frame, in notches (up is positive).</summary>
 		public static Vector2 mouseScrollDelta
 		{
-			get { return Vector2.zero; }
+			get { return new Vector2(0f, wheel); }
 		}
 
 		public static string[] GetJoystickNames()
@@ -86,6 +93,18 @@ namespace UnityEngine
 			mousePositionValue = position;
 		}
 
+		/// <summary>Stand-in only: moves a pad's axis (e.g. "j1_x"), held until moved again.</summary>
+		public static void SetAxisStandIn(string axisName, float value)
+		{
+			axes[axisName] = value;
+		}
+
+		/// <summary>Stand-in only: turns the mouse wheel by some notches for the next frame.</summary>
+		public static void SetWheelStandIn(float notches)
+		{
+			wheel = notches;
+		}
+
 		/// <summary>The pads plugged in at start: GAME_JOYSTICKS, names separated by ';' (none when unset).</summary>
 		private static string[] PluggedJoysticks()
 		{
@@ -97,11 +116,13 @@ namespace UnityEngine
 		{
 			pressedThisFrame.Clear();
 			releasedThisFrame.Clear();
+			wheel = 0f;
 		}
 
 		internal static void Reset()
 		{
 			held.Clear();
+			axes.Clear();
 			EndFrame();
 			joystickNames = PluggedJoysticks();
 			mousePositionValue = Vector3.zero;

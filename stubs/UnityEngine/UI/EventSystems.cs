@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems (Unity is not available here): UIBehaviour, event data, handler
-// interfaces, and the EventSystem that does the standalone input module's work (navigation, submit,
-// cancel from the keyboard, pointer events from the mouse).
+// interfaces, and the EventSystem that does the standalone input module's work (navigation and submit
+// from the keyboard and the first pad's left stick and button 0, cancel from the keyboard, pointer
+// events from the mouse).
 using System;
 using System.Collections.Generic;
 
@@ -219,6 +220,7 @@ namespace UnityEngine.EventSystems
 		private GameObject selection;
 		private bool selecting;
 		private MoveDirection heldDirection = MoveDirection.None;
+		private MoveDirection stickDirection = MoveDirection.None;
 		private float nextMoveTime;
 
 		/// <summary>The first enabled event system.</summary>
@@ -306,7 +308,7 @@ namespace UnityEngine.EventSystems
 				SendMove();
 				if (selection != null)
 				{
-					if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+					if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Joystick1Button0))
 					{
 						BaseEventData data = new BaseEventData(this);
 						UIEventDispatch.Execute<ISubmitHandler>(selection, h => h.OnSubmit(data));
@@ -322,13 +324,19 @@ namespace UnityEngine.EventSystems
 		}
 
 		/// <summary>
-		/// An arrow key sends Move to the selected object when pressed, and again while held after
-		/// RepeatDelay, every RepeatInterval.
+		/// An arrow key, or the first pad's left stick (the axes j1_x and j1_y, y down), sends Move to
+		/// the selected object when pressed, and again while held after RepeatDelay, every RepeatInterval.
 		/// </summary>
 		private void SendMove()
 		{
 			float now = Time.unscaledTime;
+			MoveDirection stick = Direction(Input.GetAxisRaw("j1_x"), -Input.GetAxisRaw("j1_y"), 0.5f);
 			MoveDirection pressed = ArrowDirection(true);
+			if (pressed == MoveDirection.None && stick != stickDirection)
+			{
+				pressed = stick;
+			}
+			stickDirection = stick;
 			MoveDirection direction = MoveDirection.None;
 			if (pressed != MoveDirection.None)
 			{
@@ -339,6 +347,7 @@ namespace UnityEngine.EventSystems
 			else
 			{
 				MoveDirection held = ArrowDirection(false);
+				held = held == MoveDirection.None ? stick : held;
 				if (held == MoveDirection.None || held != heldDirection)
 				{
 					heldDirection = held;
@@ -364,7 +373,12 @@ namespace UnityEngine.EventSystems
 			Func<KeyCode, bool> key = pressedThisFrame ? (Func<KeyCode, bool>)Input.GetKeyDown : Input.GetKey;
 			float x = (key(KeyCode.RightArrow) ? 1f : 0f) - (key(KeyCode.LeftArrow) ? 1f : 0f);
 			float y = (key(KeyCode.UpArrow) ? 1f : 0f) - (key(KeyCode.DownArrow) ? 1f : 0f);
-			if (x == 0f && y == 0f)
+			return Direction(x, y, 0f);
+		}
+
+		private static MoveDirection Direction(float x, float y, float deadZone)
+		{
+			if (Mathf.Abs(x) <= deadZone && Mathf.Abs(y) <= deadZone)
 			{
 				return MoveDirection.None;
 			}
