@@ -229,6 +229,10 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A locked level is refused and a user-content level is played; a broken level file, clicked,
+		/// ends only its own start: the exception is logged and the game goes on.
+		/// </summary>
 		[Fact]
 		public void TheBrowserRefusesALockedLevelAndPlaysAUserContentLevel()
 		{
@@ -237,19 +241,24 @@ namespace Game.Tests
 				string levels = Path.Combine(folders.StreamingAssets, "Game", "UserContent", "mypkg", "Levels");
 				Directory.CreateDirectory(levels);
 				File.WriteAllBytes(Path.Combine(levels, "room.blv"), PlainGate1(folders));
+				File.WriteAllBytes(Path.Combine(levels, "broken.blv"), new byte[] { 1, 2, 3 });
 
 				string output = GameProcess.Run(folders, With(boot,
 					"click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump",
-					"tap RightArrow", "wait 5", "dump", "click room", "wait 5", "click CASUAL", "wait 30", "dump"));
+					"tap RightArrow", "wait 5", "dump", "click room", "wait 5", "click CASUAL", "wait 30", "dump",
+					"tap Escape", "wait 2", "click QUIT TO MENU", "wait 5", "click LEVEL BROWSER", "wait 5", "click broken", "wait 5", "click CASUAL", "wait 5",
+					"tap Escape", "wait 2", "dump"));
 
-				Assert.DoesNotContain("[exception]", output);
+				Assert.Equal(1, Count(output, "[exception]"));
+				Assert.Contains("[exception] ICSharpCode.SharpZipLib.GZip.GZipException", output);
 				string[] dumps = Dumps(output);
 				Assert.Contains("text: LOCKED", dumps[0]);
 				Assert.DoesNotContain("text: CASUAL", dumps[0]);
-				Assert.Contains("text: UserContent/mypkg\ntext: room\n", dumps[1]);
+				Assert.Contains("text: UserContent/mypkg\ntext: broken\ntext: room\n", dumps[1]);
 				Assert.Contains("Running level: room", output);
 				Assert.Contains("Package: UserContent/mypkg", output);
 				Assert.Contains("actor player at (128, -128)", dumps[2]);
+				Assert.Contains("text: PAUSED", dumps[3]);
 			}
 		}
 

@@ -180,12 +180,20 @@ namespace UnityEngine.EventSystems
 			return result;
 		}
 
+		/// <summary>Calls each handler of T on the object; an exception from one is logged and the others still run.</summary>
 		internal static bool Execute<T>(GameObject go, Action<T> call) where T : class
 		{
 			List<T> handlers = Handlers<T>(go);
 			foreach (T handler in handlers)
 			{
-				call(handler);
+				try
+				{
+					call(handler);
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
 			}
 			return handlers.Count > 0;
 		}
