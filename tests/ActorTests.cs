@@ -176,8 +176,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The player walks to a vehicle and gets in with the interact key, fires its gun at a
-		/// guard, which is knocked back, drives over the guard, which dies, and gets out again on the floor.
+		/// The player walks to a vehicle, whose health shows, and gets in with the interact key, fires
+		/// its gun at a guard, which is knocked back, drives over the guard, which dies, and gets out
+		/// again on the floor.
 		/// </summary>
 		[Fact]
 		public void ThePlayerGetsIntoAVehicleFiresFromItCrushesAGuardAndGetsOut()
@@ -197,6 +198,7 @@ namespace Game.Tests
 			string[] dumps = Dumps(output);
 
 			Assert.Equal(-120f, At(dumps[0], "player")[1]);
+			Assert.Contains("text: vehicle:\ntext: 100\n", dumps[0]);
 			Assert.True(At(dumps[1], "Target")[0] > 295f);
 			Assert.True(At(dumps[2], "player")[0] > 350f);
 			Assert.Null(At(dumps[2], "Target"));

@@ -242,17 +242,22 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The player walks over armour, shotgun shells, the blue key, a big health and the grenade
-		/// launcher: the HUD player1 shows each value as it changes, the new weapon's slot and the
-		/// selection moving to it, the key, and the latest pickup message.
+		/// A cougar bites the player twice: the face is shocked at each lower health level and the
+		/// hurt noise shows, then, with the cougar knocked back and shot, the face idles at half
+		/// health under the low-health warning. The player then walks over armour, shotgun shells,
+		/// the blue key, a big health and the grenade launcher: the HUD player1 shows each value as
+		/// it changes, the full face without the warning, the new weapon's slot and the selection
+		/// moving to it, the key, and the latest pickup message.
 		/// </summary>
 		[Fact]
 		public void HudFollowsHealthArmourAmmoWeaponSlotsItemsAndMessages()
 		{
 			using (var folders = new TestFolders())
 			{
-				WriteLevel(folders, "hud", null, ("Armor", 2, null), ("ShotgunShells", 3, null), ("BLUEKEY", 4, null), ("BigHealth", 5, null), ("PickUpGRENADE_LAUNCHER", 7, null));
-				string output = Play(folders, "hud", "dump", "press D", "wait 36", "dump", "wait 30", "release D", "wait 5", "dump");
+				WriteLevel(folders, "hud", null, ("Armor", 2, null), ("ShotgunShells", 3, null), ("BLUEKEY", 4, null), ("BigHealth", 5, null), ("PickUpGRENADE_LAUNCHER", 7, null), ("Cougar", -4, null));
+				string output = Play(folders, "hud", "dump", "wait 60", "dump", "mouse 200 360", "mouse 200 360 1 down", "wait 5", "mouse 200 360 1 up", "wait 10",
+					"mouse 200 360 1 down", "wait 5", "mouse 200 360 1 up", "wait 10", "dump", "wait 10", "mouse 200 360 0 down", "wait 2", "mouse 200 360 0 up", "wait 50",
+					"mouse 200 360 0 down", "wait 2", "mouse 200 360 0 up", "wait 50", "dump", "press D", "wait 36", "dump", "wait 30", "release D", "wait 5", "dump");
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
@@ -261,18 +266,32 @@ namespace Game.Tests
 				Assert.DoesNotContain("text: 5\n", dumps[0]);
 				Assert.DoesNotContain("text: BLUE KEY", dumps[0]);
 				Assert.Contains("text: You got the shotgun!", dumps[0]);
+				Assert.Contains("image: face 100 front", dumps[0]);
+				Assert.DoesNotContain("LOW HEALTH", dumps[0]);
 
-				Assert.True(Hud(dumps[1], "health:") > 100);
-				Assert.True(Hud(dumps[1], "armor:") > 0);
-				Assert.True(Hud(dumps[1], "ammo:") > 20);
-				Assert.Equal(Hud(dumps[1], "ammo:"), Hud(dumps[1], "SHOTGUN_SHELL:"));
-				Assert.Contains("text: BLUE KEY", dumps[1]);
+				Assert.Equal(75, Hud(dumps[1], "health:"));
+				Assert.Contains("image: face 75 shocked\nimage: hurt noise", dumps[1]);
+				Assert.DoesNotContain("LOW HEALTH", dumps[1]);
+				Assert.Equal(50, Hud(dumps[2], "health:"));
+				Assert.Contains("text: LOW HEALTH", dumps[2]);
+				Assert.Contains("image: face 50 shocked", dumps[2]);
+				Assert.Contains("text: LOW HEALTH", dumps[3]);
+				Assert.Contains("image: face 50 front", dumps[3]);
+				Assert.DoesNotContain("hurt noise", dumps[3]);
 
-				Assert.Contains("text: weapon: GRENADE_LAUNCHER", dumps[2]);
-				Assert.Contains("text: 5\ntext: [5]", dumps[2]);
-				Assert.DoesNotContain("text: [2]", dumps[2]);
-				Assert.Equal(Hud(dumps[2], "GRENADE:"), Hud(dumps[2], "ammo:"));
-				Assert.Contains("text: You got the grenade launcher!", dumps[2]);
+				Assert.True(Hud(dumps[4], "health:") > 100);
+				Assert.True(Hud(dumps[4], "armor:") > 0);
+				Assert.True(Hud(dumps[4], "ammo:") > 20);
+				Assert.Equal(Hud(dumps[4], "ammo:"), Hud(dumps[4], "SHOTGUN_SHELL:"));
+				Assert.Contains("text: BLUE KEY", dumps[4]);
+				Assert.Contains("image: face 100 front", dumps[4]);
+				Assert.DoesNotContain("LOW HEALTH", dumps[4]);
+
+				Assert.Contains("text: weapon: GRENADE_LAUNCHER", dumps[5]);
+				Assert.Contains("text: 5\ntext: [5]", dumps[5]);
+				Assert.DoesNotContain("text: [2]", dumps[5]);
+				Assert.Equal(Hud(dumps[5], "GRENADE:"), Hud(dumps[5], "ammo:"));
+				Assert.Contains("text: You got the grenade launcher!", dumps[5]);
 			}
 		}
 

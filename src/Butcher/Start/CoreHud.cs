@@ -11,7 +11,8 @@ namespace Butcher.Start
 	/// <summary>
 	/// The player's HUD prefab "player1", which Pixelation instantiates under the pixel camera: a
 	/// labelled text for each value the game sends, the current weapon's name, weapon slots and
-	/// items that show while held, the selected slot's marker, and the message boxes.
+	/// items that show while held, the selected slot's marker, the face, the hurt noise, the
+	/// low-health warning, and the message boxes.
 	/// </summary>
 	public static class CoreHud
 	{
@@ -73,14 +74,48 @@ namespace Butcher.Start
 			SceneFields.Set(items, "config", itemConfig.ToArray());
 			entries.Add(Entry("ammo_list", ammo));
 			entries.Add(Entry("item", items));
+
+			// The health also drives the face (100 at the start; a blank placeholder of each view
+			// for each level, and the dead face), the hurt noise, shown for a second after a drop,
+			// and the low-health warning, shown at a quarter of the most health or less as the
+			// actor's own low-health state is.
+			GameObject faceObject = Child(root, "Face");
+			faceObject.AddComponent<Image>();
+			HUDFace face = faceObject.AddComponent<HUDFace>();
+			SceneFields.Set(face, "faces", new[] { Face("face 1", 1), Face("face 25", 25), Face("face 50", 50), Face("face 75", 75), Face("face 100", 100) });
+			SceneFields.Set(face, "dead", Face("face dead", 0));
+			SceneFields.Set(hud, "face", face);
+			GameObject noise = Child(root, "HurtNoise");
+			noise.AddComponent<Image>().sprite = Art("hurt noise");
+			hud.hurtNoise = noise.AddComponent<HUDEnableTimeout>();
+			SceneFields.Set(hud.hurtNoise, "alwaysEnable", false);
+			SceneFields.Set(hud.hurtNoise, "enableOnPositive", false);
+			noise.SetActive(false);
+			hud.lowHPWarning = Shown(root, "LowHPWarning", "LOW HEALTH");
+			SceneFields.Set(hud.lowHPWarning, "enableCondition", HUDEnableObject.Comparison.LEQUAL);
+			SceneFields.Set(hud.lowHPWarning, "enableOnValue", 50f);
+			entries.Add(new HUD.HUDEntry { fieldName = "health", values = new HUDValue[] { face, hud.hurtNoise, hud.lowHPWarning } });
 			hud.entries = entries.ToArray();
 
 			hud.messageBox = Messages(root, "Messages");
 			hud.largeMessageBox = Messages(root, "LargeMessages");
 			SceneFields.Set(hud, "timer", Child(root, "Timer").AddComponent<Text>());
-			hud.hurtNoise = Shown(root, "HurtNoise", string.Empty);
-			hud.lowHPWarning = Shown(root, "LowHPWarning", "LOW HEALTH");
 			return hud;
+		}
+
+		/// <summary>
+		/// A blank placeholder sprite named for what it shows.
+		/// </summary>
+		private static Sprite Art(string name)
+		{
+			Sprite sprite = PrefabAssets.Blank(16, 16);
+			sprite.name = name;
+			return sprite;
+		}
+
+		private static HUDFace.FaceAnim Face(string name, int level)
+		{
+			return new HUDFace.FaceAnim { valueLevel = level, front = Art(name + " front"), left = Art(name + " left"), right = Art(name + " right"), shocked = Art(name + " shocked") };
 		}
 
 		private static GameObject Child(GameObject parent, string name)

@@ -281,13 +281,15 @@ namespace Butcher.Start
 		}
 
 		/// <summary>
-		/// The vehicle's own HUD above it: its health.
+		/// The vehicle's own HUD above it: its health, on a canvas of its own.
 		/// </summary>
 		private static HUD VehicleHud()
 		{
 			GameObject root = PrefabAssets.Asset("VehicleHUD");
+			root.AddComponent<Canvas>();
 			HUD hud = root.AddComponent<HUD>();
 			hud.hudName = string.Empty;
+			PrefabAssets.Child(root, "label", Vector2.zero).AddComponent<Text>().text = "vehicle:";
 			GameObject health = PrefabAssets.Child(root, "health", Vector2.zero);
 			health.AddComponent<Text>();
 			HUDTextValue value = health.AddComponent<HUDTextValue>();

@@ -8,8 +8,9 @@ using UnityEngine.UI;
 namespace Butcher.Start
 {
 	/// <summary>
-	/// What a player would see, as text: the UI texts and the selection, the IMGUI controls of the
-	/// last frame, the game state and the actors near the camera.
+	/// What a player would see, as text: the UI texts, the named sprites of the UI images and the
+	/// selection, the IMGUI controls of the last frame, the game state and the actors near the
+	/// camera.
 	/// </summary>
 	public static class ScreenDump
 	{
@@ -26,6 +27,10 @@ namespace Butcher.Start
 			foreach (string label in UIStandIn.VisibleTextsStandIn())
 			{
 				text.AppendLine("text: " + label);
+			}
+			foreach (string sprite in UIStandIn.VisibleImagesStandIn())
+			{
+				text.AppendLine("image: " + sprite);
 			}
 			string selected = UIStandIn.SelectedStandIn();
 			if (selected != null)

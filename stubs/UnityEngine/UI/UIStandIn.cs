@@ -235,6 +235,20 @@ namespace UnityEngine.UI
 		/// </summary>
 		public static IReadOnlyList<string> VisibleTextsStandIn()
 		{
+			return Visible<Text>(label => label.text);
+		}
+
+		/// <summary>
+		/// Stand-in only, for `dump`: the names of the sprites that active, enabled Images show, as
+		/// VisibleTextsStandIn finds texts; unnamed sprites are left out.
+		/// </summary>
+		public static IReadOnlyList<string> VisibleImagesStandIn()
+		{
+			return Visible<Image>(image => image.sprite != null ? image.sprite.name : string.Empty);
+		}
+
+		private static List<string> Visible<T>(Func<T, string> shown) where T : Graphic
+		{
 			List<string> texts = new List<string>();
 			foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>())
 			{
@@ -242,11 +256,12 @@ namespace UnityEngine.UI
 				{
 					continue;
 				}
-				foreach (Text label in canvas.GetComponentsInChildren<Text>())
+				foreach (T graphic in canvas.GetComponentsInChildren<T>())
 				{
-					if (label.isActiveAndEnabled && label.text.Length > 0 && CanvasesEnabled(label.transform))
+					string text = shown(graphic);
+					if (graphic.isActiveAndEnabled && text.Length > 0 && CanvasesEnabled(graphic.transform))
 					{
-						texts.Add(label.text);
+						texts.Add(text);
 					}
 				}
 			}
