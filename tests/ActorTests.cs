@@ -141,7 +141,8 @@ namespace Game.Tests
 				"\t\tseen.add(state)\n" +
 				"\t\tDebug.Log(state)\n" +
 				"args[1].update = watch\n";
-			string output = Play(guards, Enumerable.Repeat(new[] { "wait 60", "dump" }, 7).SelectMany(c => c).ToArray());
+			// On CASUAL the shooter's pause before its first burst is drawn up to 800 frames.
+			string output = Play(guards, Enumerable.Repeat(new[] { "wait 60", "dump" }, 14).SelectMany(c => c).ToArray());
 			string[] dumps = Dumps(output);
 			float[] patrol = dumps.Select(d => At(d, "Patrol")[0]).ToArray();
 			Assert.All(patrol, x => Assert.InRange(x, 245f, 285f));
