@@ -147,7 +147,8 @@ namespace Game.Tests
 				"\t\tseen.add(state)\n" +
 				"\t\tDebug.Log(state)\n" +
 				"args[1].update = watch\n";
-			string output = Play(guards, Enumerable.Repeat(new[] { "wait 60", "dump" }, 7).SelectMany(c => c).ToArray());
+			// On CASUAL the shooter's pause before its first burst is drawn up to 800 frames.
+			string output = Play(guards, Enumerable.Repeat(new[] { "wait 60", "dump" }, 14).SelectMany(c => c).ToArray());
 			string[] dumps = Dumps(output);
 			float[] patrol = dumps.Select(d => At(d, "Patrol")[0]).ToArray();
 			Assert.All(patrol, x => Assert.InRange(x, 245f, 285f));
@@ -182,8 +183,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// The player walks to a vehicle and gets in with the interact key, fires its gun at a
-		/// guard, which is knocked back, drives over the guard, which dies, and gets out again on the floor.
+		/// The player walks to a vehicle, whose health shows, and gets in with the interact key, fires
+		/// its gun at a guard, which is knocked back, drives over the guard, which dies, and gets out
+		/// again on the floor.
 		/// </summary>
 		[Fact]
 		public void ThePlayerGetsIntoAVehicleFiresFromItCrushesAGuardAndGetsOut()
@@ -203,6 +205,7 @@ namespace Game.Tests
 			string[] dumps = Dumps(output);
 
 			Assert.Equal(-120f, At(dumps[0], "player")[1]);
+			Assert.Contains("text: vehicle:\ntext: 100\n", dumps[0]);
 			Assert.True(At(dumps[1], "Target")[0] > 295f);
 			Assert.True(At(dumps[2], "player")[0] > 350f);
 			Assert.Null(At(dumps[2], "Target"));
