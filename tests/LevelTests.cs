@@ -134,8 +134,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// gate1's own script ends the story at the exit: the outro rolls the credits and leads to the main
-		/// menu, and the completion is saved, so that the level browser offers gate1 at the next start;
-		/// played from there, it ends with the intermission's stats.
+		/// menu, and the completion is saved, so that the save slot shows the game completed and the level
+		/// browser offers gate1 at the next start; played from there, it ends with the intermission's stats.
 		/// </summary>
 		[Fact]
 		public void ReachingTheExitEndsTheStoryWithTheOutroAndSavesTheCompletion()
@@ -155,9 +155,11 @@ namespace Game.Tests
 				Assert.Contains("state MAIN_MENU", dumps[3]);
 				Assert.Contains("text: CONTINUE", dumps[3]);
 
-				string next = GameProcess.Run(folders, With(boot, "click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump",
+				string next = GameProcess.Run(folders, With(boot, "click SAVE SLOTS", "wait 2", "dump", "click BACK", "wait 2",
+					"click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump",
 					"click CASUAL", "wait 30", "press D", "wait 330", "release D", "dump", "wait 150", "dump"));
-				string[] browser = Dumps(next);
+				string[] browser = Dumps(next).Skip(1).ToArray();
+				Assert.Contains("text: SAVE 1\ntext: 100%\ntext: CASUAL\n", Dumps(next)[0]);
 				Assert.DoesNotContain("text: LOCKED", browser[0]);
 				Assert.Contains("text: SPEEDRUN", browser[0]);
 				Assert.Contains("text: LEVEL COMPLETED", browser[1]);

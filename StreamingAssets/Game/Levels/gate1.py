@@ -22,8 +22,10 @@ def update():
 	if player.transform.position.x >= EXIT_X:
 		done[0] = True
 		if SaveGame.GetContextMode() == SaveContextMode.LIVE:
-			# The story's last level: its stats are kept and saved, and the outro ends the story.
+			# The story's last level: its stats are kept, the game is marked completed and saved, and the
+			# outro ends the story.
 			level.SaveLevelStatsManually()
+			SaveGame.saveData.isGameCompleted = True
 			SaveGame.Save()
 			GameManager.Instance.RunOutro()
 		else:
