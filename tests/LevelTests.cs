@@ -158,13 +158,13 @@ namespace Game.Tests
 				string next = GameProcess.Run(folders, With(boot, "click SAVE SLOTS", "wait 2", "dump", "click BACK", "wait 2",
 					"click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 5", "dump",
 					"click CASUAL", "wait 30", "press D", "wait 330", "release D", "dump", "wait 150", "dump"));
-				string[] browser = Dumps(next).Skip(1).ToArray();
-				Assert.Contains("text: SAVE 1\ntext: 100%\ntext: CASUAL\n", Dumps(next)[0]);
-				Assert.DoesNotContain("text: LOCKED", browser[0]);
-				Assert.Contains("text: SPEEDRUN", browser[0]);
-				Assert.Contains("text: LEVEL COMPLETED", browser[1]);
-				Assert.Contains("text: KILLS\ntext: 0\n", browser[2]);
-				Assert.Contains("text: TIME\ntext: 00:00:0", browser[2]);
+				string[] after = Dumps(next);
+				Assert.Contains("text: SAVE 1\ntext: 100%\ntext: CASUAL\n", after[0]);
+				Assert.DoesNotContain("text: LOCKED", after[1]);
+				Assert.Contains("text: SPEEDRUN", after[1]);
+				Assert.Contains("text: LEVEL COMPLETED", after[2]);
+				Assert.Contains("text: KILLS\ntext: 0\n", after[3]);
+				Assert.Contains("text: TIME\ntext: 00:00:0", after[3]);
 			}
 		}
 
