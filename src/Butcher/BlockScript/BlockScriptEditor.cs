@@ -538,7 +538,7 @@ namespace Butcher.BlockScript
       /// </summary>
       public void Activate()
       {
-        editor.tempPin.Disconnect();
+        editor.StopConnecting();
         editor.connectingPin = null;
 
         SimpleTextSerializer serializer = new SimpleTextSerializer();

@@ -59,7 +59,7 @@ namespace Butcher.BlockScript
             for (int i = 0; i < arr.Length; i++)
             {
                 object val = arr.GetValue(i);
-                if (Convert.GetTypeCode(val) == TypeCode.Object && !objToID.ContainsKey(val))
+                if (Convert.GetTypeCode(val) == TypeCode.Object && !(val is Guid) && !objToID.ContainsKey(val))
                     WriteObject(sw, val);
             }
 
@@ -77,7 +77,7 @@ namespace Butcher.BlockScript
             {
                 FieldInfo fi = fieldsInfo[i];
                 object val = fi.GetValue(obj);
-                if (IsSerializable(fi) && Convert.GetTypeCode(val) == TypeCode.Object && !objToID.ContainsKey(val))
+                if (IsSerializable(fi) && Convert.GetTypeCode(val) == TypeCode.Object && !(val is Guid) && !objToID.ContainsKey(val))
                     WriteObject(sw, val);
             }
 
@@ -123,7 +123,7 @@ namespace Butcher.BlockScript
         {
             if (val != null)
             {
-                string str = val.ToString();
+                string str = Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture);
                 str = Regex.Replace(str, @"\\", @"\\", RegexOptions.Multiline);
                 str = Regex.Replace(str, "\n", @"\n", RegexOptions.Multiline);
                 sw.WriteLine("{0}:{1}:{2}", key, isRef ? "REF" : val.GetType().FullName, str);
@@ -316,9 +316,8 @@ namespace Butcher.BlockScript
                     default:
                         t = StrToType(tname);
                         System.ComponentModel.TypeConverter tconv = System.ComponentModel.TypeDescriptor.GetConverter(t);
-                        svalue = Regex.Replace(svalue, @"\\\\", @"\", RegexOptions.Multiline);
-                        svalue = Regex.Replace(svalue, @"\\n", "\n", RegexOptions.Multiline);
-                        value = tconv.ConvertFromString(svalue);
+                        svalue = Regex.Replace(svalue, @"\\(\\|n)", m => m.Value == @"\n" ? "\n" : @"\", RegexOptions.Multiline);
+                        value = tconv.ConvertFromInvariantString(svalue);
                         break;
                 }
 
@@ -355,7 +354,7 @@ namespace Butcher.BlockScript
 
         private bool IsSerializable(FieldInfo fi)
         {
-            return !fi.IsLiteral && fi.GetCustomAttributes(typeof(NonSerializedAttribute), true).Length == 0;
+            return !fi.IsLiteral && !fi.IsStatic && fi.GetCustomAttributes(typeof(NonSerializedAttribute), true).Length == 0;
         }
 
         private struct Entry
