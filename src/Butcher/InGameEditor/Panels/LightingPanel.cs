@@ -164,7 +164,7 @@ namespace Butcher.InGameEditor.Panels
 
             GUILayout.BeginHorizontal();
             GUILayout.Label("Intensity", GUILayout.Width(60.0f));
-            lightIntensity = CommonGUI.NumberSliderField(lightIntensity, 0.0f, 1.0f);
+            lightIntensity = CommonGUI.NumberSliderField(lightIntensity, 0.0f, 2.0f);
             GUILayout.EndHorizontal();
 
             shadows = GUILayout.Toggle(shadows, "Cast shadow");
