@@ -47,7 +47,8 @@ namespace Game.Tests
 			using (var folders = new TestFolders())
 			{
 				string output = Run(folders, OpenEditor, CreatePackageAndSave("lvl1"),
-					new[] { "click Save", "wait 2", "click PNG", "wait 2", "tap F2", "wait 30", "dump", "tap F2", "wait 30", "dump" });
+					new[] { "click Save", "wait 2", "click PNG", "wait 2", "tap F2", "wait 30", "dump", "tap F2", "wait 30", "dump",
+						"click File", "wait 2", "set 4 Levels", "wait 70", "dump", "set 4 lvl", "wait 70", "dump" });
 
 				Assert.DoesNotContain("[exception]", output);
 				Assert.True(File.Exists(Path.Combine(Levels(folders), "lvl1.blv")));
@@ -60,6 +61,8 @@ namespace Game.Tests
 				Assert.DoesNotContain("gui Button \"Waypoints\"", dumps[0]);
 				Assert.Contains("gui Button \"Waypoints\"", dumps[1]);
 				Assert.Contains("gui Button \"Return from play.\"", dumps[1]);
+				// The filter narrows the list by level name, not by the folder the levels are in.
+				Assert.Equal(new[] { 0, 1 }, dumps.Skip(2).Select(d => Count(d, "\"lvl1\"")).ToArray());
 			}
 		}
 
@@ -86,6 +89,8 @@ namespace Game.Tests
 				Assert.Contains("gui Button \"FLYING\"", dumps[4]);
 				Assert.DoesNotContain("gui Button \"GROUND\"", dumps[4]);
 				Assert.Contains("gui TextField #2 \"\" = lamp", dumps[5]);
+				// A new light's intensity of 2 is within the intensity field's range, so the field keeps it.
+				Assert.Contains("gui TextField #4 \"\" = 2", dumps[5]);
 				// The radius typed in Lighting stays there: the sky colour's G (same number field index) keeps its value.
 				Assert.Contains("gui TextField #5 \"\" = 0.1", dumps[6]);
 			}
@@ -271,11 +276,13 @@ namespace Game.Tests
 						"click Edit connections", "wait 2" }, CreatePackageAndSave("sp1"),
 					new[] { "click Spawn", "wait 2", "mouse 690 395 0 down", "mouse 770 395", "mouse 770 395 0 up", "wait 2",
 						"press LeftAlt", "mouse 800 393 0 down", "mouse 800 393 0 up", "release LeftAlt", "wait 3",
-						"click File", "wait 2", "set 3 sp2", "click Save", "wait 3" });
+						"click File", "wait 2", "set 3 sp2", "click Save", "wait 3",
+						"click Spawn", "wait 2", "set 9 spawner[", "wait 70", "dump" });
 
 				Assert.DoesNotContain("[exception]", output);
 				string[] dumps = Dumps(output);
-				Assert.Equal(new[] { 1, 0, 1 }, dumps.Select(d => Count(d, "gui Label \"New spawner\"")).ToArray());
+				// An unfinished pattern in the filter is matched as plain text: no spawner is called "spawner[".
+				Assert.Equal(new[] { 1, 0, 1, 0 }, dumps.Select(d => Count(d, "gui Label \"New spawner\"")).ToArray());
 				Assert.Contains("gui Button \"Init stage.\"", dumps[1]);
 				Assert.Contains("gui TextField #10 \"\" = New spawner", dumps[2]);
 				string first = Spawner("New spawner", 12f, 8f), moved = Spawner("New spawner", 32f, 8f);

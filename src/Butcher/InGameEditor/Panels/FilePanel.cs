@@ -156,11 +156,16 @@ namespace Butcher.InGameEditor.Panels
             if (filterList) {
                 // filter the list...
                 var match = new List<string>();
-                // The filter is used as a regular expression against the full file path, so "a.c"
-                // also matches "abc". A malformed pattern throws here.
-                var regex = new Regex(filter);
+                // The filter is used as a regular expression against the level name, so "a.c"
+                // also matches "abc". A malformed pattern is matched as plain text.
+                Regex regex;
+                try {
+                    regex = new Regex(filter);
+                } catch (ArgumentException) {
+                    regex = new Regex(Regex.Escape(filter));
+                }
                 for (int i = 0; i < levels.Length; i++) {
-                    if (regex.IsMatch(levels[i])) {
+                    if (regex.IsMatch(Path.GetFileNameWithoutExtension(levels[i]))) {
                         match.Add(Path.GetFileNameWithoutExtension(levels[i]));
                     }
                 }

@@ -63,6 +63,7 @@ namespace Butcher.InGameEditor.Panels
 		private Coroutine undoSaveCoroutine;
 		private SpawnEditMode mode = SpawnEditMode.MOVE;
 		private Vector2 dragAmount = Vector2.zero;
+		private IEnumerator testSpawn;
 
 		public SpawnPanel ()
 		{
@@ -99,6 +100,11 @@ namespace Butcher.InGameEditor.Panels
 
 		protected override void DoEditorWorkspace ()
 		{
+			// The spawn test's markers are drawn in the GUI pass, one step each repaint.
+			if (testSpawn != null && Event.current.type == EventType.Repaint && !testSpawn.MoveNext ())
+			{
+				testSpawn = null;
+			}
 			// An active sub-editor takes over the workspace; the alternate-point view and the
 			// spawner list are not drawn meanwhile.
 			if (spawnerEditor.currentEditor != null)
@@ -377,9 +383,17 @@ namespace Butcher.InGameEditor.Panels
 				return;
 			}
 
-			// The filter text is taken as a regular expression; an invalid pattern makes the Regex
-			// constructor throw.
-			Regex regex = new Regex (filter, RegexOptions.Compiled);
+			// The filter text is taken as a regular expression; an unfinished pattern, such as "[",
+			// is matched as plain text.
+			Regex regex;
+			try
+			{
+				regex = new Regex (filter, RegexOptions.Compiled);
+			}
+			catch (ArgumentException)
+			{
+				regex = new Regex (Regex.Escape (filter), RegexOptions.Compiled);
+			}
 
 			AddSpawnersToFiltered (LevelManager.Instance.FindAllSpawners (regex));
 
@@ -529,7 +543,8 @@ namespace Butcher.InGameEditor.Panels
 				if (Event.current.button == 2 && alternateSpawnPointsEdit && Event.current.type == EventType.MouseDown)
 				{
 					GUI.FocusControl (string.Empty);
-					StartCoroutine (TestSpawn ());
+					testSpawn = TestSpawn ();
+					testSpawn.MoveNext ();
 				}
 			}
 		}
@@ -555,7 +570,7 @@ namespace Butcher.InGameEditor.Panels
 
 				--frame;
 
-				yield return new WaitForEndOfFrame ();
+				yield return null;
 			}
 		}
 

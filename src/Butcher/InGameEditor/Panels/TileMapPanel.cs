@@ -15,6 +15,7 @@ namespace Butcher.InGameEditor.Panels {
     /// </summary>
     public class TileMapPanel : EditorPanel {
         private int rangeWidth = 1;
+        private Vector2 tileScroll = Vector2.zero;
 
         private int realRangeWidth = 1;
 
@@ -124,7 +125,7 @@ namespace Butcher.InGameEditor.Panels {
         /// Draws all tiles in a scroll menu.
         /// </summary>
         private void DrawTileSet() {
-            GUILayout.BeginScrollView(Vector2.zero, GUILayout.Height(200));
+            tileScroll = GUILayout.BeginScrollView(tileScroll, GUILayout.Height(200));
 
             // The loop runs one past the last tile because slot 0 is the eraser, id -1; each later
             // slot k shows tile k - 1.
