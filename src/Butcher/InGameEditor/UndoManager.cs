@@ -88,11 +88,12 @@ namespace Butcher.InGameEditor {
     }
 
     /// <summary>
-    /// Steps back and then deletes the newest entry, so the undone change cannot be redone.
+    /// Steps back and then deletes the entry stepped back from, so the undone change cannot be redone.
     /// </summary>
     public static void HardUndo() {
       if (Undo()) {
-        undoEntries.RemoveLast();
+        currentUndoState.Next.Value.Dispose();
+        undoEntries.Remove(currentUndoState.Next);
       }
     }
 

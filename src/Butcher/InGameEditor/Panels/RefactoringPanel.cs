@@ -266,10 +266,10 @@ namespace Butcher.InGameEditor.Panels
             {
                 return;
             }
+            names = (string[])names.Clone();
             for (int i = 0; i < names.Length; ++i)
             {
-                // Escaping makes each name match literally. It also overwrites the caller's array
-                // in place.
+                // Escaping makes each name match literally; the caller's array is left as it was.
                 names[i] = Regex.Escape(names[i]);
             }
             // The original is copied to .bak, replacing any earlier backup. The backup is then

@@ -151,6 +151,7 @@ namespace Butcher.InGameEditor.Panels
 			if (newAnimDelay != parallax.AnimationDelay)
 			{
 				parallax.AnimationDelay = newAnimDelay;
+				SaveUndoOnMouseUp("Parallax animation delay change.");
 			}
 
 			GUILayout.Space(10);
