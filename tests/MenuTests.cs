@@ -153,18 +153,23 @@ namespace Game.Tests
 				SaveGame.saveData.GetLevelStats(GamePackage.baseGame, "gate1").kills = 12;
 				SaveGame.saveData.SetLevelScore(GamePackage.baseGame, "gate1", 61234);
 				SaveGame.Save();
+				// The current slot's marker gets a sprite, so that the dump shows it.
+				File.AppendAllText(Path.Combine(folders.StreamingAssets, "Game", "Levels", "menu.py"),
+					"\nmark = Sprite.Create(Texture2D(1, 1), Rect(0, 0, 1, 1), Vector2.zero)\nmark.name = 'current slot'\n" +
+					"for slot in saves_page.GetComponentsInChildren[SaveButton](True):\n\tslot.transform.Find('Selected').GetComponent[Image]().sprite = mark\n");
 
 				string screen = GameProcess.Run(folders, Boot(
 					"dump",
-					"click SAVE SLOTS", "wait 2", "tap DownArrow", "tap Return", "wait 2", "dump",
+					"click SAVE SLOTS", "wait 2", "dump", "tap DownArrow", "tap Return", "wait 2", "dump",
 					"click SAVE SLOTS", "wait 2", "tap Return", "wait 2", "dump",
 					"click CONTINUE", "wait 30", "tap Return", "wait 30", "dump"));
 				string[] frames = screen.Split("\nframe ");
 				Assert.DoesNotContain("can't be loaded: Value cannot be null", screen);
 				Assert.Contains("text: CONTINUE", frames[1]);
-				Assert.DoesNotContain("text: CONTINUE", frames[2]);
-				Assert.Contains("text: CONTINUE", frames[3]);
-				Assert.Contains("state GAME", frames[4]);
+				Assert.Equal(2, frames[2].Split("image: current slot\n").Length);
+				Assert.DoesNotContain("text: CONTINUE", frames[3]);
+				Assert.Contains("text: CONTINUE", frames[4]);
+				Assert.Contains("state GAME", frames[5]);
 
 				// The game has read the save and written it again at the level start.
 				XMLSaveData back = SaveGame.Load(0);

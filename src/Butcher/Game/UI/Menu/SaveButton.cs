@@ -56,7 +56,7 @@ namespace Butcher.Game.UI.Menu {
             }
             // Shown 1-based: slot 0 is "SAVE 1". A negative slot leaves the button untouched.
             saveName.text = "SAVE " + (slot + 1);
-            selected.SetActive(slot != Config.currentSaveSlot.Value);
+            selected.SetActive(slot == Config.currentSaveSlot.Value);
             if (SaveGame.Exists(slot)) {
                 empty.SetActive(false);
                 loaded.SetActive(true);
