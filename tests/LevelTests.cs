@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using Butcher.Game;
 using Xunit;
 
 namespace Game.Tests
@@ -328,6 +329,66 @@ namespace Game.Tests
 				Assert.Contains("text: GATE - GATE 1", dumps[2]);
 				Assert.Contains("text: 100.00%", dumps[2]);
 				Assert.Equal(2, Count(dumps[2], "text: " + time));
+			}
+		}
+
+		/// <summary>
+		/// When the score server fails, the leaderboard shows the failure that the request reports.
+		/// </summary>
+		[Fact]
+		public void TheLeaderboardShowsAFailedRequestsError()
+		{
+			using (var folders = new TestFolders())
+			{
+				// The game completed, so that GATE 1 opens, in a save written by the game's own SaveGame.
+				SaveGame.InitCrypto();
+				SaveGame.SetSaveContext(SaveContextMode.LIVE);
+				SaveGame.SetSlot(0);
+				SaveGame.Load();
+				SaveGame.saveData.isGameCompleted = true;
+				SaveGame.Save();
+				Directory.CreateDirectory(Path.Combine(folders.PersistentData, "ScoreServer"));
+				File.WriteAllText(Path.Combine(folders.PersistentData, "ScoreServer", "records.json"), "broken");
+
+				string output = GameProcess.Run(folders, With(boot, "click LEVEL BROWSER", "wait 5", "click GATE 1", "wait 30", "dump"));
+
+				string dump = Dumps(output)[0];
+				Assert.Contains("text: 'b' is an invalid start of a value.", dump);
+			}
+		}
+
+		/// <summary>
+		/// A DLC level with a saved time: its leaderboard posts that time and shows its percentile and the
+		/// player's own line.
+		/// </summary>
+		[Fact]
+		public void ADlcLevelsLeaderboardShowsItsSavedTime()
+		{
+			using (var folders = new TestFolders())
+			{
+				string levels = Path.Combine(folders.StreamingAssets, "Game", "DLC", "testdlc", "Levels");
+				Directory.CreateDirectory(levels);
+				File.Copy(Path.Combine(folders.StreamingAssets, "Game", "Levels", "gate1.blv"), Path.Combine(levels, "dlc1.blv"));
+				File.WriteAllText(Path.Combine(levels, "menu.py"),
+					"from System import Array\n" +
+					"data = args[0]\n" +
+					"package = [p for p in GamePackageCategory.dlcs.GetPackages() if p.ToString() == 'testdlc'][0]\n" +
+					"SaveGame.saveData.SetLevelScore(package, 'dlc1', 61234)\n" +
+					"config = LevelBrowser.HideoutConfig()\n" +
+					"config.hideoutName = 'testdlc'\n" +
+					"config.hideoutDisplayName = 'TEST DLC'\n" +
+					"config.package = package\n" +
+					"config.alwaysCompleted = True\n" +
+					"config.levels = Array[LevelBrowser.LevelDisplayParameters]([LevelBrowser.LevelDisplayParameters(hideoutName='testdlc', levelName='dlc1', levelCaption='DLC ONE', canSpeedrun=True)])\n" +
+					"data.levelBrowser.AddHideout(config)\n");
+
+				string output = GameProcess.Run(folders, With(boot, "click LEVEL BROWSER", "wait 5", "tap RightArrow", "wait 5", "dump", "click DLC ONE", "wait 30", "dump"));
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Contains("Uploading speedrun score: 61234", output);
+				string[] dumps = Dumps(output);
+				Assert.Contains("text: 100.00%", dumps[1]);
+				Assert.Contains("text: 01:01.234", dumps[1]);
 			}
 		}
 

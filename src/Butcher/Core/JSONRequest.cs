@@ -10,7 +10,7 @@ namespace Butcher.Core
 	
 	/// <summary>
 	/// One POST of form fields, polled by Update. The first state found ends the request:
-	/// completion, then error, then timeout.
+	/// completion without error, then error, then timeout.
 	/// </summary>
 	public class JSONRequest
 	{
@@ -65,7 +65,7 @@ namespace Butcher.Core
 				return;
 			}
 
-			if (processingRequest.isDone)
+			if (processingRequest.isDone && processingRequest.error == null)
 			{
 				if (onCompleted != null)
 					onCompleted(JSON.Parse(processingRequest.text));

@@ -118,7 +118,7 @@ namespace Butcher.Game.UI.Menu {
 
 			ClearFriendScores();
 
-			leaderboard.Load(level);
+			leaderboard.Load(package, level);
 			leaderboard.DownloadHistogram();
 			leaderboard.DownloadFriendScores(Friends.GetFriendList(Steam.FriendFlags.Regular));
 
@@ -512,6 +512,7 @@ namespace Butcher.Game.UI.Menu {
 			public Action<List<FriendEntry>> onFriendListDownloaded;
 
 			private string level;
+			private Game.Level.IGamePackage package;
 			private bool isFailure;
 
 			private JSONRequestManager requests = new JSONRequestManager();
@@ -523,7 +524,8 @@ namespace Butcher.Game.UI.Menu {
 			private LeaderboardCore() {
 			}
 
-			public void Load(string name) {
+			public void Load(Game.Level.IGamePackage package, string name) {
+				this.package = package;
 				level = name;
 				isFailure = false;
 			}
@@ -669,9 +671,8 @@ namespace Butcher.Game.UI.Menu {
 			}
 
 			public void CompareScores() {
-				// The score is read from the base game package regardless of the package passed to
-				// ShowForLevel.
-				var score = SaveGame.saveData.GetLevelScore(Game.Level.GamePackage.baseGame, level);
+				// The score is read from the package passed to ShowForLevel.
+				var score = SaveGame.saveData.GetLevelScore(package, level);
 
 				// Nothing is requested when there is no saved score, so onScoreUpdated never fires
 				// in that case.
