@@ -15,7 +15,7 @@ namespace Butcher.Game.UI.HUDElements {
         void OnHUDDisable() {
             // Hiding the HUD forgets the selection and zeroes every child.
             enabledElement = -1;
-            for(int i = 0; i < values.Length; i++) values[i].SetValue(i, 0);
+            for(int i = 0; i < values.Length; i++) if(values[i]) values[i].SetValue(i, 0);
         }
 
         public override void SetValue(int index, float value) {
