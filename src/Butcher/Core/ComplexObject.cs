@@ -55,7 +55,7 @@ public class ComplexObject : MonoBehaviour {
 	public float OrderInLayer {
 		get { return orderInLayer; }
 		// The value is truncated towards zero.
-		set { orderInLayer = (int)value; UpdateStructure(); }
+		set { orderInLayer = (int)value; UpdateOrder(); UpdateStructure(); }
 	}
 	
 	public int ComplexObjectID {

@@ -25,7 +25,7 @@ public static class Events
         bool finished = false;
         Collect(observedItems, eventName, delegate { finished = true; });
 
-        // With no items, the counter never runs and the callback never fires, so the wait ends
+        // With no items, nothing is registered and the callback has fired already; the wait ends
         // here.
         if (observedItems.Count == 0)
             finished = true;
@@ -90,7 +90,7 @@ public static class Events
     {
         int target = 0;
         // Shared countdown: each registered item fires this once, and the callback runs when the
-        // last one has fired.
+        // last one has fired, or at once when no item was registered.
         EventCallback cb = delegate(EventObject sender, object data)
         {
             target--;
@@ -107,6 +107,8 @@ public static class Events
                     eventController.Once(eventName, cb);
                 }
             }
+        if (target == 0)
+            collectiveCallback.Invoke();
     }
 }
 
