@@ -33,6 +33,7 @@ namespace Butcher.CameraUtils
         void OnDestroy()
         {
             Destroy(material);
+            Destroy(random);
         }
 
         Color32[] GenerateRandom()

@@ -52,7 +52,7 @@ namespace Butcher.Game.UI.HUDElements {
         public override void SetValue(int index, string value) {
             int val;
             if(int.TryParse(value, out val)) {
-                UpdateVal(val);
+                SetValue(index, val);
             }
         }
 

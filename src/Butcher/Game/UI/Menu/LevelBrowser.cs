@@ -77,15 +77,15 @@ namespace Butcher.Game.UI.Menu {
         private int userContentStartIndex;
 
         /// <summary>
-        /// On a miss, TryGetValue overwrites result with the default struct, so every string field
-        /// comes back null.
+        /// On a miss, the names come back empty.
         /// </summary>
         public LevelDisplayParameters GetLevelDisplayParameters(IGamePackage package, string level) {
             LevelDisplayParameters result = new LevelDisplayParameters();
             result.hideoutName = string.Empty;
             result.levelName = string.Empty;
-            if (levelDisplayParameters.TryGetValue(package.Id + "/" + level, out result)) {
-                return result;
+            LevelDisplayParameters cached;
+            if (levelDisplayParameters.TryGetValue(package.Id + "/" + level, out cached)) {
+                return cached;
             }
             return result;
         }
