@@ -89,6 +89,18 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void AParallaxLayerThatIsNotRotatedIsDrawnUnturned()
+		{
+			using (var folders = new TestFolders())
+			{
+				WriteGate1Script(folders, "m = LevelManager.Instance.parallax1.GetComponent[Renderer]().sharedMaterial\n" +
+					"print(\"parallax sin %g cos %g\" % (m.GetFloat(\"_Sin\"), m.GetFloat(\"_Cos\")))\n");
+				string output = GameProcess.Run(folders, newGame);
+				Assert.Contains("parallax sin 0 cos 1\n", output);
+			}
+		}
+
 		/// <summary>
 		/// The starter's signal also runs the pump's job to its end; the player walked into the teleport
 		/// is pulled in and, at its end, put back at the target by the level script.

@@ -258,8 +258,8 @@ namespace Butcher.Game.Environment
         private void ResetRotation()
         {
             // This is the reset state the shaders receive; the rotation field is set to 0.
-            used.SetFloat("_Sin", 1);
-            used.SetFloat("_Cos", 0);
+            used.SetFloat("_Sin", 0);
+            used.SetFloat("_Cos", 1);
             rotation = 0;
         }
 
