@@ -59,6 +59,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void APadPluggedInTheSecondSlotGoesBackInTheMenu()
+		{
+			using (var folders = new TestFolders())
+			{
+				Environment.SetEnvironmentVariable("GAME_JOYSTICKS", ";Test Pad");
+				string screen = GameProcess.Run(folders, Boot("click OPTIONS", "wait 2", "tap Joystick2Button1", "wait 2", "dump"));
+				Assert.Contains("text: NEW GAME", screen);
+				Assert.Contains("selected: Options \"OPTIONS\"", screen);
+			}
+		}
+
+		[Fact]
 		public void AnOptionChangedInTheMenuIsSavedAndShownAtTheNextStart()
 		{
 			using (var folders = new TestFolders())

@@ -227,6 +227,7 @@ namespace UnityShared.Input {
             var joys = UnityEngine.Input.GetJoystickNames ();
             // At most four pads are configured; extra reported joysticks are ignored.
             var minCount = Mathf.Min (4, joys.Length);
+            firstJoystick = -1;
             for(var i = 0; i < minCount; i++) {
                 var name = joys[i];
                 var config = GameInput.joysticks[i];
@@ -234,7 +235,7 @@ namespace UnityShared.Input {
                 // checks skip it.
                 if (name.Length > 0) {
                     config.Load(name);
-                    // firstJoystick is not reset here, so it only changes while it is still -1.
+                    // firstJoystick is reset above, so the first plugged slot is taken.
                     if (firstJoystick < 0) {
                         firstJoystick = i; // first available joystick
                     }
