@@ -247,6 +247,30 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The shotgun's key bound with a modifier: after the modifier was let go before the key,
+		/// pressing both again selects the shotgun again.
+		/// </summary>
+		[Fact]
+		public void AWeaponKeyWithAModifierLetGoFirstSelectsItsWeaponAgain()
+		{
+			using (var folders = new TestFolders())
+			{
+				File.WriteAllText(Path.Combine(folders.PersistentData, "settings.json"),
+					"{\"playerShotgun\": \"LeftShift+Alpha2\"}");
+				WriteLevel(folders, "modifier", null, ("PickUpASSAULT_RIFLE", 0, null));
+				string output = Play(folders, "modifier", "wait 10",
+					"press LeftShift", "press Alpha2", "wait 5", "release LeftShift", "wait 5", "release Alpha2", "wait 5", "dump",
+					"tap Alpha3", "wait 5", "dump",
+					"press LeftShift", "press Alpha2", "wait 5", "release Alpha2", "release LeftShift", "wait 5", "dump");
+
+				string[] dumps = Dumps(output);
+				Assert.Contains("text: weapon: SHOTGUN", dumps[0]);
+				Assert.Contains("text: weapon: ASSAULT_RIFLE", dumps[1]);
+				Assert.Contains("text: weapon: SHOTGUN", dumps[2]);
+			}
+		}
+
+		/// <summary>
 		/// A cougar bites the player twice: the face is shocked at each lower health level and the
 		/// hurt noise shows, then, with the cougar knocked back and shot, the face idles at half
 		/// health under the low-health warning. The player then walks over armour, shotgun shells,

@@ -31,14 +31,14 @@ namespace UnityShared.Input {
             this.code = code;
             this.level = level;
         }
-        public bool Poll() {
+        public bool Poll(bool held) {
             int codeInt = (int)code;
             value = 0;
             // A code already claimed this frame at a deeper level belongs to a longer combination,
             // so a shorter binding sharing that key stays silent.
             if (GameInput.usedCodesInFrame[codeInt] > level)
                 return false;
-            float up = GameInput.GetAxisValue(code);
+            float up = held ? GameInput.GetAxisValue(code) : 0;
             bool state = Mathf.Abs(up) >= deadZone;
             switch(pollMode) {
             case KeyPollMode.IS_DOWN:
@@ -138,15 +138,16 @@ namespace UnityShared.Input {
         }
         public bool Poll() {
             Reset();
-            return PollNode();
+            return PollNode(true);
         }
-        bool PollNode() {
+        bool PollNode(bool held) {
             bool newInput = false;
             var ci = children.Count;
             for(var i = 0; i < ci; i++) {
                 var child = children[i];
-                // A child's subtree is walked only while its own key is held past its dead zone.
-                if (!child.IsLeaf && GameInput.IsPressed(child.code, child.deadZone) && child.PollNode())
+                // A child's subtree is walked every frame but counts as held only while its own key
+                // is held past its dead zone, so letting go of a modifier first releases its keys.
+                if (!child.IsLeaf && child.PollNode(held && GameInput.IsPressed(child.code, child.deadZone)))
                 {
                     newInput = true;
                 }
@@ -154,7 +155,7 @@ namespace UnityShared.Input {
                  
                 for(var j = 0; j < cs; j++) {
                     KeyCombinationState state = child.states[j];
-                    if (state.Poll()) {
+                    if (state.Poll(held)) {
                         newInput = true;
                     }
                 }
