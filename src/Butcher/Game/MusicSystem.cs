@@ -17,6 +17,7 @@ namespace Butcher.Game
 	{
 		FMOD.ATTRIBUTES_3D attributes;
 		EventInstance eventInstance;
+		EVENT_CALLBACK beatEventCallback;
 		static string lastMarker = String.Empty;
 		static string currentMusic = String.Empty;
 		static int currentBeat;
@@ -78,7 +79,8 @@ namespace Butcher.Game
 			{
 				// The callback is a delegate that stays referenced by this object while the event
 				// plays.
-				this.eventInstance.setCallback(this.BeatEventCallback, EVENT_CALLBACK_TYPE.ALL);
+				this.beatEventCallback = this.BeatEventCallback;
+				this.eventInstance.setCallback(this.beatEventCallback, EVENT_CALLBACK_TYPE.ALL);
 
 				EventDescription eventDescription;
 				this.eventInstance.getDescription(out eventDescription);
