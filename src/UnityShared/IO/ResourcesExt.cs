@@ -27,12 +27,13 @@ namespace UnityShared.IO {
       if (ww == null) {
         throw new Exception("Unknown error.");
       }
-      if (ww.error != null && ww.error.Length > 0) {
-        throw new Exception(ww.error);
-      }
 
       // Сунхронно ждем окончание
       while (!ww.isDone) { }
+
+      if (ww.error != null && ww.error.Length > 0) {
+        throw new Exception(ww.error);
+      }
 
       return ww;
     }

@@ -34,12 +34,16 @@ namespace UnityShared.Input {
             return builder.ToString();
         }
         /// <summary>
-        /// Equals compares the codes in order, but the hash is reference based, so two equal groups
-        /// can land in different hash buckets.
+        /// Equals compares the codes in order, and the hash is taken from the same codes, so two
+        /// equal groups land in the same hash bucket.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            var hash = keyCodes.Length;
+            for(var i = 0; i < keyCodes.Length; i++) {
+                hash = hash * 31 + (int)keyCodes[i];
+            }
+            return hash;
         }
         public override bool Equals (object obj) {
             if(obj is GameKeyGroup) {

@@ -369,7 +369,7 @@ namespace UnityShared.Menu
 			subMenu.name = name;
 			subMenu.transform.SetParent(topLevel.insideTransform, false);
 
-			if (submenus.ContainsKey(name))
+			if (submenus.ContainsKey(name) && submenus[name] != null)
 			{
 				Destroy(submenus[name].gameObject);
 			}

@@ -84,7 +84,10 @@ namespace UnityShared.Sound
             }
             set
             {
-                eventInstance.setTimelinePosition(value);
+                if (eventInstance != null)
+                {
+                    eventInstance.setTimelinePosition(value);
+                }
             }
         }
 
@@ -302,9 +305,12 @@ namespace UnityShared.Sound
             {
                 var pos = transform.position;
                 // Velocity is per second, from the frame's movement; only x and y are updated, and
-                // z keeps its earlier value.
-                attributes.velocity.x = (pos.x - oldPosition.x) / UnityEngine.Time.deltaTime;
-                attributes.velocity.y = (pos.y - oldPosition.y) / UnityEngine.Time.deltaTime;
+                // z keeps its earlier value. A paused frame (no time passed) keeps the old velocity.
+                if (UnityEngine.Time.deltaTime > 0f)
+                {
+                    attributes.velocity.x = (pos.x - oldPosition.x) / UnityEngine.Time.deltaTime;
+                    attributes.velocity.y = (pos.y - oldPosition.y) / UnityEngine.Time.deltaTime;
+                }
                 oldPosition = pos;
                 attributes.position.x = pos.x;
                 attributes.position.y = pos.y;
