@@ -926,13 +926,14 @@ namespace Butcher.Game
         private void OnApplicationFocus(bool focusState)
         {
             // When pausing is possible, losing focus opens the pause menu and regaining focus
-            // keeps it paused. In other cases music just follows the focus state.
+            // keeps it paused. In other cases music just follows the focus state, and stays
+            // paused while the game is.
             if (IsPausePossible())
             {
                 if (!focusState)
                     SetPaused(true);
             }
-            else if (focusState)
+            else if (focusState && !isPaused)
             {
                 MusicSystem.Instance.Unpause();
             }

@@ -87,14 +87,14 @@ namespace Butcher.Game {
 		}
 
 		private void ReloadAssembly(string fileName, DateTime scriptWriteTime) {
-			lastScriptWriteTime = scriptWriteTime;
 			Assembly assembly = AppDomain.CurrentDomain.Load(ResourcesExt.LoadBin(fileName));
 			Debug.Log("Loaded new assembly version: " + assembly);
 			scriptAssembly = assembly;
+			lastScriptWriteTime = scriptWriteTime;
 			Debug.Log("Total assemblies loaded: " + AppDomain.CurrentDomain.GetAssemblies().Length);
 
 			// AppDomain.Load throws instead of returning null, so this check is never reached;
-			// lastScriptWriteTime is already updated even when loading fails.
+			// lastScriptWriteTime is updated only after a load succeeds.
 			if(scriptAssembly == null)
 				throw new Exception("Script assembly can't be loaded.");
 		}

@@ -160,6 +160,7 @@ namespace Butcher.Game.Cutscenes
 				movingButcherTitle.transform.localPosition = Vector2.Lerp(startTitlePosition, finalTitlePosition, (Time.time - time) / 0.8f);
 				yield return frame;
 			}
+			movingButcherTitle.transform.localPosition = finalTitlePosition;
 
 			yield return frame;
 
