@@ -23,6 +23,7 @@ namespace Butcher.Game.Objects.Circuit
 		protected override void BeginWatching(Spawn[] spawns)
 		{
 			watchedActors.Clear();
+			killCounter = 0;
 
 			for (int i = 0; i < spawns.Length; i++)
 			{
@@ -54,8 +55,7 @@ namespace Butcher.Game.Objects.Circuit
 
 		void KillEventHandler(EventObject sender, object data)
 		{
-			// Every kill event from a watched actor counts; the counter is never reset, so kills
-			// carry over to later waits.
+			// Every kill event from a watched actor counts; each wait starts the counter from zero.
 			killCounter++;
 		}
 	}
