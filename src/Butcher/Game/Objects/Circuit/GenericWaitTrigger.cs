@@ -64,7 +64,7 @@ namespace Butcher.Game.Objects.Circuit
 			if (searchExpression.Length > 0 && !InGameEditor.EditorManager.Instance.IsEditorMode)
 			{
 				// Whole-word matching anchors the pattern, so "bat" does not match "bat2".
-				var expression = new Regex(matchWholeWord ? "^" + searchExpression + "$" : searchExpression);
+				var expression = new Regex(matchWholeWord ? "^(?:" + searchExpression + ")$" : searchExpression);
 
 				Spawn[] spawns = LevelManager.Instance.FindAllSpawns(expression);
 

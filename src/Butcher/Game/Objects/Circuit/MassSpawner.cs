@@ -43,7 +43,7 @@ namespace Butcher.Game.Objects.Circuit
 		void Start()
 		{
 			// Spawners are looked up once at start, so spawners added later are not included.
-			var expression = new Regex(matchWholeWord ? "^" + searchExpression + "$" : searchExpression);
+			var expression = new Regex(matchWholeWord ? "^(?:" + searchExpression + ")$" : searchExpression);
 
 			cachedFindResult = LevelManager.Instance.FindAllSpawners(expression);
 		}
