@@ -106,7 +106,7 @@ namespace Butcher.Game.Objects
 			{
 				if(c.attachedRigidbody != null)
 				{
-					if(targetPortal != null)
+					if(targetPortal != null && targetPortal.isOn)
 					{
 						if(c.attachedRigidbody.gameObject.activeSelf)
 						{
