@@ -80,6 +80,7 @@ namespace Butcher.Game.Objects
 		IEnumerator TurnOn(GameObject user)
 		{
 			int frames = 60;
+			isActive = true;
 
 			teleportSounds.Play();
 			checkedLight.enabled = true;
