@@ -159,7 +159,7 @@ namespace Butcher.Game.Objects
 
 		public void GetPlatformExactSpeed(ref Vector2 speed)
 		{
-			speed.x = this.speed;
+			speed.x = -this.speed;
 			speed.y = 0;
 		}
 
