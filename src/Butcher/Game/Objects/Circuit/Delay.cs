@@ -52,8 +52,8 @@ namespace Butcher.Game.Objects.Circuit
 		{
 			yield return new WaitForSeconds(timeout);
 
-			// Sends the state at the end of the wait, not the signal that started it.
-			DelayedBroadcastSignal(state);
+			// Sends the signal that started the wait, so a change the mode ignores is not sent.
+			DelayedBroadcastSignal(signal);
 		}
 	}
 }
