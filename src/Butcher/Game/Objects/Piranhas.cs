@@ -569,6 +569,7 @@ namespace Butcher.Game.Objects
 						{
 							points.RemoveAt(selected);
 							selected = -1;
+							gizmosChanged = true;
 						}
 					}
 				}
