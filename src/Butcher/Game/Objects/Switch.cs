@@ -146,7 +146,7 @@ namespace Butcher.Game.Objects
 				c.attachedRigidbody.SendMessage("ExitInteractiveObject", this);
 
 				// Enters and exits are only counted while the switch is active.
-				if (this.IsActive)
+				if (this.IsActive && possibleInteractions > 0)
 				{
 					possibleInteractions--;
 				}
