@@ -91,7 +91,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// The starter's signal also runs the pump's job to its end; the player walked into the teleport
-		/// is pulled in and, at its end, put back at the target by the level script.
+		/// is pulled in and, at its end, put back at the target by the level script; walked back through
+		/// the used teleport, he is not pulled in again.
 		/// </summary>
 		[Fact]
 		public void StarterDelayAndNotPassTheSignalAndThePumpAndTheTeleportRunToTheirEnd()
@@ -110,7 +111,9 @@ namespace Game.Tests
 					"def arrive(s, d):\n" +
 					"\tlevel.player.gameObject.SetActive(True)\n" +
 					"\tlevel.player.platformer.position = Vector2(400, -128)\n" +
-					"element('Teleport', 200, EventObject).On('teleport_end', arrive)\n" +
+					"teleport = element('Teleport', 200, EventObject)\n" +
+					"teleport.On('teleport_end', arrive)\n" +
+					"teleport.On('teleport_player_kill', lambda s, d: Debug.Log('teleport kill'))\n" +
 					"def show(when):\n" +
 					"\tDebug.Log('circuit %s: %s %s %s' % (when, starter.State, delay.State, inverter.State))\n" +
 					"def run():\n" +
@@ -121,7 +124,7 @@ namespace Game.Tests
 					"\tshow('after 1.5 s')\n" +
 					"callbacks.start = Action(lambda: level.RunWave('circuit', run()))\n");
 
-				string output = GameProcess.Run(folders, With(newGame, "press D", "wait 100", "release D", "wait 260", "dump"));
+				string output = GameProcess.Run(folders, With(newGame, "press D", "wait 100", "release D", "wait 260", "dump", "press A", "wait 250", "release A", "wait 200"));
 
 				Assert.DoesNotContain("[exception]", output);
 				Assert.Contains("circuit at start: 0.0 0.0 1.0", output);
@@ -129,6 +132,90 @@ namespace Game.Tests
 				Assert.Contains("circuit after 1.5 s: 1.0 1.0 0.0", output);
 				Assert.Contains("pump finished", output);
 				Assert.Matches(@"actor player at \(40\d", Dumps(output).Last());
+				Assert.Equal(1, Count(output, "teleport kill"));
+			}
+		}
+
+		/// <summary>
+		/// A delay that sends only ON keeps an ON that turned OFF within its wait; a mass spawner matching
+		/// whole names spawns each alternative only; a death trigger turned on again counts only the kills
+		/// of its new wait; a powered portal whose target is off lets the player walk through; a moving
+		/// train car gives its rider its speed toward negative x.
+		/// </summary>
+		[Fact]
+		public void CircuitsAndObjectsActOnlyOnWhatTheirSettingsName()
+		{
+			using (var folders = new TestFolders())
+			{
+				WriteGate1Script(folders, ElementHelper +
+					"from System.Collections.Generic import Dictionary\n" +
+					"def spawner(prefab, name, x, **settings):\n" +
+					"\ts = level.levelManager.AddNewSpawner()\n" +
+					"\ts.name = name\n" +
+					"\ts.transform.position = Vector3(x, -128, 0)\n" +
+					"\ts.Prefab = prefabs[prefab]\n" +
+					"\td = Dictionary[str, object]()\n" +
+					"\tfor k in settings: d[k] = settings[k]\n" +
+					"\ts.SetSettings(d)\n" +
+					"\treturn s\n" +
+					"delay = element('Delay', 150)\n" +
+					"inverter = element('Not', 200)\n" +
+					"delay.ConnectTo(inverter)\n" +
+					"for n in ['bat', 'cat', 'bat2', 'tomcat']:\n" +
+					"\tspawner('Corpse', n, 360).onSpawn += (lambda n: lambda s: Debug.Log('spawned ' + n))(n)\n" +
+					"mass = element('MassSpawner', 350)\n" +
+					"mass.searchExpression = 'bat|cat'\n" +
+					"mass.spawnMode = MassSpawner.SpawnMode.ALL_AT_ONCE\n" +
+					"victims = [spawner('Guard', 'victim', x).SpawnNow().GetComponent[PlatformerActor]() for x in [300, 320, 340]]\n" +
+					"death = element('DeathTrigger', 380)\n" +
+					"death.searchExpression = 'victim'\n" +
+					"deathOut = element('Not', 390)\n" +
+					"death.ConnectTo(deathOut)\n" +
+					"spawner('Portal', 'exit', 100, IsReceiver=True).Static = True\n" +
+					"entry = spawner('Portal', 'entry', 250, targetPortalName='exit')\n" +
+					"entry.Static = True\n" +
+					"entry = entry.GetStatic[Spawn]().GetComponent[Portal]()\n" +
+					"car = element('TrainCar', 440, TrainCar)\n" +
+					"def show(when):\n" +
+					"\tDebug.Log('circuit %s: %s %s' % (when, inverter.State, deathOut.State))\n" +
+					"def run():\n" +
+					"\tentry.UpdateSignal(1.0)\n" +
+					"\tdelay.UpdateSignal(1.0)\n" +
+					"\tmass.UpdateSignal(1.0)\n" +
+					"\tdeath.UpdateSignal(1.0)\n" +
+					"\tyield level.WaitSec(0.5)\n" +
+					"\tdelay.UpdateSignal(0.0)\n" +
+					"\tvictims[0].KillMessage(Vector2(0, 1))\n" +
+					"\tvictims[1].KillMessage(Vector2(0, 1))\n" +
+					"\tyield level.WaitSec(1)\n" +
+					"\tshow('after 1.5 s')\n" +
+					"\tdeath.UpdateSignal(0.0)\n" +
+					"\tyield level.WaitSec(0.2)\n" +
+					"\tdeath.UpdateSignal(1.0)\n" +
+					"\tyield level.WaitSec(0.5)\n" +
+					"\tshow('after 2.2 s')\n" +
+					"\tvictims[2].KillMessage(Vector2(0, 1))\n" +
+					"\tyield level.WaitSec(0.5)\n" +
+					"\tshow('after 2.7 s')\n" +
+					"\tyield level.WaitSec(2.3)\n" +
+					"\tlevel.player.platformer.position = Vector2(440, -100)\n" +
+					"\tcar.StartMoving()\n" +
+					"\tyield level.WaitSec(1)\n" +
+					"\tDebug.Log('train car at %.1f, rider speed %.3f' % (car.transform.position.x, level.player.platformer.PlatformVelocity.x))\n" +
+					"callbacks.start = Action(lambda: level.RunWave('circuit', run()))\n");
+
+				string output = GameProcess.Run(folders, With(newGame, "wait 10", "press D", "wait 150", "release D", "wait 60", "dump", "wait 240"));
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Contains("circuit after 1.5 s: 0.0 1.0", output);
+				Assert.Contains("spawned bat\n", output);
+				Assert.Contains("spawned cat\n", output);
+				Assert.DoesNotContain("spawned bat2", output);
+				Assert.DoesNotContain("spawned tomcat", output);
+				Assert.Contains("circuit after 2.2 s: 0.0 1.0", output);
+				Assert.Contains("circuit after 2.7 s: 0.0 0.0", output);
+				Assert.Matches(@"actor player at \(2[6-9]\d", Dumps(output)[0]);
+				Assert.Matches(@"train car at 43\d\.\d, rider speed -0\.\d*[1-9]", output);
 			}
 		}
 
