@@ -456,6 +456,57 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The level's layers as gate1's script paints them: a mask painted at a world position is read there,
+		/// a background tile adds its own tile map layer's collision bit, and a chunk cleared while its texture
+		/// waited for upload shows what is drawn on it once enabled again.
+		/// </summary>
+		[Fact]
+		public void LayerMasksTilesAndRedrawnChunksShowWhereTheyArePainted()
+		{
+			using (var folders = new TestFolders())
+			{
+				WriteGate1Script(folders,
+					"import clr\n" +
+					"from System.Reflection import BindingFlags\n" +
+					"level = args[0]\n" +
+					"fg = level.levelManager.Foreground\n" +
+					"bg = level.levelManager.Background\n" +
+					"tm = level.levelManager.TileMap\n" +
+					"obstacle = GameManager.levelObstacleMask\n" +
+					"def field(layer, name):\n" +
+					"\treturn clr.GetClrType(LevelLayer).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(layer)\n" +
+					"p = Vector2(200, -90)\n" +
+					"before = fg.CheckMask(p, obstacle)\n" +
+					"fg.PaintLayer(p, obstacle)\n" +
+					"Debug.Log('painted mask: %s %s' % (before, fg.CheckMask(p, obstacle)))\n" +
+					"x, y = [(x, y) for x in range(tm.width) for y in range(tm.height) if tm.GetTile(x, y, 0) >= 0][0]\n" +
+					"tm.SetTile(x, y, 2, tm.GetTile(x, y, 0))\n" +
+					"bg.UpdateTile(x, y, True)\n" +
+					"h = field(bg, 'totalHeight')\n" +
+					"Debug.Log('background tile blocks: %s' % any(bg.CheckMask(Vector2(x * 8 + i, y * 8 + j - h), obstacle) for i in range(8) for j in range(8)))\n" +
+					"def redraw():\n" +
+					"\tbg.EnableChunk(p)\n" +
+					"\tbg.PutPixel(p, 1, 1)\n" +
+					"\tbg.Clear()\n" +
+					"\tyield level.WaitSec(0.1)\n" +
+					"\tbg.EnableChunk(p)\n" +
+					"\tbg.PutPixel(p, 2, 3)\n" +
+					"\tyield level.WaitSec(0.1)\n" +
+					"\ti = list(field(bg, 'chunkEnabled')).index(True)\n" +
+					"\tshown = field(bg, 'chunkAppearances')[i].GetPixels32()\n" +
+					"\tDebug.Log('redrawn chunk shown: %s' % all(a.Equals(b) for a, b in zip(shown, field(bg, 'textureColors')[i])))\n" +
+					"level.RunWave('redraw', redraw())\n");
+
+				string output = GameProcess.Run(folders, With(newGame, "wait 30"));
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Contains("painted mask: False True", output);
+				Assert.Contains("background tile blocks: False", output);
+				Assert.Contains("redrawn chunk shown: True", output);
+			}
+		}
+
+		/// <summary>
 		/// An object carrying WimpContent (made by the menu demo's script) stays hidden until the
 		/// Wimp file is in the test's own copy of the game data.
 		/// </summary>

@@ -310,7 +310,7 @@ namespace Butcher.Game.Level
 
 		public void PaintLayer(Vector2 pos, LayerMask layer)
 		{
-			if (pos.x >= 0f && pos.y >= 0f && pos.x < (float)totalWidth && pos.y < (float)totalHeight)
+			if (pos.x >= 0f && pos.y >= (float)(-totalHeight) && pos.x < (float)totalWidth && pos.y < 0f)
 			{
 				// Vector2 positions use y measured downward from the top as a negative value, so
 				// adding totalHeight turns it into a row counted from the bottom.
@@ -600,6 +600,7 @@ namespace Butcher.Game.Level
 				// destroyed.
 				if (!chunkEnabled[index])
 				{
+					isTextureDirty[index] = false;
 					continue;
 				}
 				Texture2D texture2D = chunkAppearances[index];
@@ -842,7 +843,7 @@ namespace Butcher.Game.Level
 					TileSprite tileSprite = tileSprites[tile];
 					// Each tile present adds the Unity layer bit of its tile map layer. A later
 					// layer's colours override an earlier one's.
-					tileMask = (LayerMask)((int)tileMask | (1 << tileMap.Layers[i].gameObject.layer));
+					tileMask = (LayerMask)((int)tileMask | (1 << tileMap.Layers[layers[i]].gameObject.layer));
 					if (tileSprite.isValid)
 					{
 						tileColors = tileSprite.tileColors;
