@@ -507,6 +507,30 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A level saved with an object tagged as a level light that has no light reads back whole: the
+		/// lights, the waypoints and the spawners after them.
+		/// </summary>
+		[Fact]
+		public void ALevelSavedWithATaggedObjectWithoutALightReadsBack()
+		{
+			using (var folders = new TestFolders())
+			{
+				WriteGate1Script(folders,
+					"level = args[0]\n" +
+					"level.levelManager.CreateEmptyLight().name = 'lamp'\n" +
+					"GameObject('marker').tag = 'LevelLight'\n" +
+					"count = len(level.levelManager.Spawners)\n" +
+					"LevelIO.LoadTempLevel(LevelIO.SaveTempLevel())\n" +
+					"Debug.Log('read back: %d of %d spawners, lamp %s' % (len(level.levelManager.Spawners), count, level.lights.Find('lamp') is not None))\n");
+
+				string output = GameProcess.Run(folders, With(newGame, "wait 5"));
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Matches(@"read back: (\d+) of \1 spawners, lamp True", output);
+			}
+		}
+
+		/// <summary>
 		/// An object carrying WimpContent (made by the menu demo's script) stays hidden until the
 		/// Wimp file is in the test's own copy of the game data.
 		/// </summary>

@@ -280,7 +280,7 @@ namespace Butcher.Game.Level
 
 		private static void SaveLevelToStream(Stream stream)
 		{
-			levelLights = GameObject.FindGameObjectsWithTag("LevelLight");
+			levelLights = Array.FindAll(GameObject.FindGameObjectsWithTag("LevelLight"), light => light.GetComponent<Light2D>() != null);
 			writer = new BinaryWriter(stream);
 			savedSpawners = LevelManager.Instance.Spawners;
 			SaveHeader();
