@@ -289,6 +289,30 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A Starter connected to a Not, then made not static, is picked again after the Not: its panel opens.
+		/// </summary>
+		[Fact]
+		public void ASpawnerWithConnectionsMadeNotStaticIsPickedAgain()
+		{
+			using (var folders = new TestFolders())
+			{
+				string[] pickFirst = { "mouse 690 395 0 down", "mouse 690 395 0 up", "wait 3" };
+				string output = Run(folders, OpenEditor,
+					new[] { "click Spawn", "wait 2", "press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up", "release LeftControl", "wait 3",
+						"click objects", "wait 2", "click circuit", "wait 2", "click (none)", "wait 2", "click Starter", "wait 2",
+						"press LeftControl", "mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftControl", "wait 3", "set 10 second",
+						"click Starter", "wait 2", "click Not", "wait 2" }, pickFirst,
+					new[] { "click Edit connections", "wait 2", "press LeftControl", "mouse 800 393 0 down", "mouse 800 393 0 up", "release LeftControl", "wait 2",
+						"click Edit connections", "wait 2" }, pickFirst,
+					new[] { "click static", "wait 2", "mouse 800 393 0 down", "mouse 800 393 0 up", "wait 3" }, pickFirst, new[] { "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				Assert.Contains("gui TextField #10 \"\" = New spawner", Dumps(output)[0]);
+				Assert.Contains("gui Toggle #11 \"static\" = False", Dumps(output)[0]);
+			}
+		}
+
 		/// <summary>A spawner's name and position as Spawner.Save writes them, read as Latin-1.</summary>
 		private static string Spawner(string name, float x, float y)
 		{

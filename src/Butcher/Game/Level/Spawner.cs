@@ -96,7 +96,7 @@ namespace Butcher.Game.Level
 
 					if (respawningStatic != null)
 					{
-						edited.StopCoroutine(respawningStatic);
+						LevelManager.Instance.StopCoroutine(respawningStatic);
 						respawningStatic = null;
 					}
 
@@ -221,22 +221,22 @@ namespace Butcher.Game.Level
 			{
 				if (respawningStatic != null)
 				{
-					edited.StopCoroutine(respawningStatic);
+					LevelManager.Instance.StopCoroutine(respawningStatic);
 				}
 
-				edited.StartCoroutine(RespawnStatic());
+				respawningStatic = LevelManager.Instance.StartCoroutine(RespawnStatic(edited));
 			}
 
-			IEnumerator RespawnStatic()
+			IEnumerator RespawnStatic(Spawner spawner)
 			{
-				if (edited != null)
+				if (spawner != null)
 				{
 					yield return new WaitForSeconds(1);
 
-					if (edited != null)
-						if (edited.Static)
+					if (spawner != null)
+						if (spawner.Static)
 						{
-							edited.RespawnStatic();
+							spawner.RespawnStatic();
 							GetCircuitComponents();
 						}
 				}
@@ -453,7 +453,7 @@ namespace Butcher.Game.Level
 				{
 					Connection c = edited.connections[i];
 					Spawner target = LevelManager.Instance.FindSpawnerByGuid(c.targetGuid);
-					Component sourceComponent = edited.staticSpawn.GetComponent(c.sourceComponent);
+					Component sourceComponent = (edited.staticSpawn != null) ? edited.staticSpawn.GetComponent(c.sourceComponent) : null;
 					if (target == null || !target.isStatic || target.staticSpawn == null || sourceComponent == null)
 						continue;
 
