@@ -410,11 +410,10 @@ namespace Butcher.Game.Level
                     isRestarted = false;
                     isSubLevel = false;
                     // Keys are removed before the inventory is captured, so they never carry into
-                    // the next level. This dereferences player before the null check below.
-                    player.RemoveKeysFromInventory();
-
+                    // the next level.
                     if (player != null)
                     {
+                        player.RemoveKeysFromInventory();
                         actorItemsFromPreviousLevel = player.PrepareForSave();
                     }
                     else
