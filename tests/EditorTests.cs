@@ -313,6 +313,30 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A static Guard renamed just before another is picked is spawned again under its new name a second
+		/// later; the other, renamed twice half a second apart, only a second after the second name.
+		/// </summary>
+		[Fact]
+		public void ARenamedStaticSpawnerIsSpawnedAgainOnceASecondAfterItsLastChange()
+		{
+			using (var folders = new TestFolders())
+			{
+				string output = Run(folders, OpenEditor,
+					new[] { "click Spawn", "wait 2", "press LeftControl", "mouse 700 400 0 down", "mouse 700 400 0 up", "release LeftControl", "wait 3",
+						"click objects", "wait 2", "click actors", "wait 2", "click (none)", "wait 2", "click Guard", "wait 2", "click static", "wait 3",
+						"press LeftControl", "mouse 800 400 0 down", "mouse 800 400 0 up", "release LeftControl", "wait 3",
+						"mouse 690 395 0 down", "mouse 690 395 0 up", "wait 3", "set 10 alpha", "wait 2", "mouse 800 393 0 down", "mouse 800 393 0 up", "wait 90", "dump",
+						"set 10 b1", "wait 30", "set 10 b2", "wait 42", "dump", "wait 60", "dump" });
+
+				Assert.DoesNotContain("[exception]", output);
+				string[] dumps = Dumps(output);
+				Assert.Contains("actor alpha at (12, ", dumps[0]);
+				Assert.DoesNotContain("actor b2", dumps[1]);
+				Assert.Contains("actor b2 at (40, ", dumps[2]);
+			}
+		}
+
 		/// <summary>A spawner's name and position as Spawner.Save writes them, read as Latin-1.</summary>
 		private static string Spawner(string name, float x, float y)
 		{
