@@ -156,6 +156,8 @@ namespace Butcher.Game.Level
             for (int i=0; i < colors.Length; ++i)
                 textureColors[i] = colors[i];
 
+            if (mappedTexture != null)
+                UnityEngine.Object.Destroy(mappedTexture);
             mappedTexture = new Texture2D((int)texRect.width, (int)texRect.height, TextureFormat.RGBA32, false);
             mappedTexture.wrapMode = TextureWrapMode.Repeat;
             mappedTexture.SetPixels32(textureColors);
