@@ -433,7 +433,8 @@ namespace Butcher.Game.Level
                     {
                         intermissionView.speedrunStat = LevelTime;
                         intermissionView.isSpeedrun = true;
-                        player.connectedHud.SetTimerEnabled(false);
+                        if (player != null)
+                            player.connectedHud.SetTimerEnabled(false);
                         intermissionView.isPersonalBest = false;
 
                         var ls = SaveGame.saveData.GetLevelScore(LevelIO.Package, LevelIO.LevelName);
