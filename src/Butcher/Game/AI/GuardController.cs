@@ -180,7 +180,7 @@ namespace Butcher.Game.AI
 					if (flag4)
 					{
 						this.shootingProcess--;
-						bool flag5 = this.shootingProcess <= 0;
+						bool flag5 = this.shootingProcess <= 0 && (this.guardActor.IsPassenger || this.guardActor.weapon != null);
 						if (flag5)
 						{
 							Weapon weapon = this.guardActor.IsPassenger ? this.guardActor.vehicle.Weapon : this.guardActor.weapon;
@@ -219,9 +219,9 @@ namespace Butcher.Game.AI
 				bool flag8 = this.loosingTargetCooloff > 0;
 				if (flag8)
 				{
-					// The cooloff only counts down while the weapon allows auto-switching, or has
-					// no such check. This holds the aim on the last target until then.
-					bool flag9 = this.guardActor.weapon.canAutoSwitch == null || this.guardActor.weapon.canAutoSwitch();
+					// The cooloff only counts down with no weapon, or while the weapon allows
+					// auto-switching or has no such check. This holds the aim on the last target until then.
+					bool flag9 = this.guardActor.weapon == null || this.guardActor.weapon.canAutoSwitch == null || this.guardActor.weapon.canAutoSwitch();
 					if (flag9)
 					{
 						this.loosingTargetCooloff--;
@@ -270,7 +270,7 @@ namespace Butcher.Game.AI
 						this.guard.UseWaypoints();
 					}
 					// Chainsaw guards chase a victim even while set to stand.
-					bool flag14 = this.aiUtils.currentVictim != null && this.guardActor.weapon.weaponName == WeaponName.CHAINSAW;
+					bool flag14 = this.aiUtils.currentVictim != null && this.guardActor.weapon != null && this.guardActor.weapon.weaponName == WeaponName.CHAINSAW;
 					bool flag15 = flag14 || (!this.guard.Standing && this.guard.CurrentWaypoint != null);
 					if (flag15)
 					{
