@@ -139,7 +139,8 @@ namespace Butcher.Game.Components
                         else
                         {
                             Debug.LogError("Vehicle can't mount non-PlatformerActor objects.");
-                            Destroy(mount.gameObject);
+                            // SpawnNow<T> spawns nothing for such a prefab, so there is nothing to destroy.
+                            continue;
                         }
                     }
                 }
@@ -326,8 +327,8 @@ namespace Butcher.Game.Components
         public bool IsWeaponClear(Vector3 target)
         {
             var weaponRay = target - weaponAim.position;
-            // Returns true when an obstacle is hit along the ray.
-            return Physics.Raycast(weaponAim.position, weaponRay, target.magnitude, GameManager.levelObstacleMask);
+            // Returns true when no obstacle is hit along the ray.
+            return !Physics.Raycast(weaponAim.position, weaponRay, weaponRay.magnitude, GameManager.levelObstacleMask);
         }
 
         private void ProcessWeapon()
