@@ -37,9 +37,8 @@ namespace Butcher.Game.AI
 
 		private void Awake()
 		{
-			// NameToLayer returns a layer index, not a bit mask, yet it is ORed into the raycast
-			// mask below.
-			this.enemyLayer = LayerMask.NameToLayer("Enemy");
+			// A bit mask, as it is ORed into the raycast mask below.
+			this.enemyLayer = LayerMask.GetMask("Enemy");
 			this.guardActor = base.GetComponent<PlatformerActor>();
 			this.follower = base.GetComponent<WaypointFollower>();
 			this.aiUtils = base.GetComponent<AIUtils>();
