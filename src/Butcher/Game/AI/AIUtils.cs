@@ -191,8 +191,9 @@ namespace Butcher.Game.AI
 							}
 						}
 
-						// A new target cancels any pending loss. No target starts the loss delay
-						// once, and it stays in effect until the delay ends.
+						// A new target, or the remembered one seen again, cancels any pending loss.
+						// No target starts the loss delay once, and it stays in effect until the
+						// delay ends.
 						if (currentVictim != realVictim)
 						{
 							if (realVictim != null)
@@ -214,6 +215,11 @@ namespace Butcher.Game.AI
 							{
 								losingVictim = StartCoroutine(LosingVictim(onLoseVictim));
 							}
+						}
+						else if (realVictim != null && losingVictim != null)
+						{
+							StopCoroutine(losingVictim);
+							losingVictim = null;
 						}
 					}
 				}
