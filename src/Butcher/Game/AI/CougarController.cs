@@ -87,6 +87,7 @@ namespace Butcher.Game.AI
 		private void LoseVictim()
 		{
 			this.UnsubscribeVictim();
+			this.aiUtils.currentVictim = null;
 			this.screamPlayed = false;
 			this.feed.run = false;
 			// When destroyed, sensing is stopped instead of restarted, so no callback reaches a
