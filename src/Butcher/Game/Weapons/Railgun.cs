@@ -95,6 +95,13 @@ namespace Butcher.Game.Weapons
 
             // Overrides the field initializer, so every enable starts uncharged.
             energyLevel = 0;
+
+            // An AI's lock is released only at the end of its charge coroutine, which disabling
+            // stops, so it is released here.
+            if(weapon.owner != null && !weapon.owner.IsPlayer)
+            {
+                isLocked = false;
+            }
         }
 
         private void OnDisable()
