@@ -68,7 +68,7 @@ namespace Butcher.Game.Components
             {
                 // Cycles start..start+total-1; e.g. start 4, total 3 gives 5, 6, 4 then repeats.
                 // The index is clamped to avoid reading past the array.
-                animationFrame = start + ((animationFrame + 1) % total);
+                animationFrame = start + ((animationFrame - start + 1) % total + total) % total;
                 spriteRenderer.sprite = spriteFrames[Mathf.Clamp(animationFrame, 0, spriteFrames.Length - 1)];
             }
         }
