@@ -245,7 +245,7 @@ namespace Butcher.Game.Weapons
                 {
                     if(!isTriggerPulled)
                     {
-                        if(noAmmoSounds != null && owner.IsPlayer)
+                        if(noAmmoSounds != null && owner != null && owner.IsPlayer)
                         {
                             noAmmoSounds.PlayOneShot(GetSightPosition());
                         }
