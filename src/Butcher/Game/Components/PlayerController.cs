@@ -406,6 +406,7 @@ namespace Butcher.Game.Components
 
                 if (forcedLockedTarget != null) {
                     lockedTarget = forcedLockedTarget;
+                    lockedActorTarget = forcedLockedTarget.attachedRigidbody != null ? forcedLockedTarget.attachedRigidbody.GetComponent<PlatformerActor>() : null;
                     aimInDeadZone = false;
                 } else if (!aimInDeadZone) {
                     lockedTarget = LockTarget(gamepadBias, out lockedActorTarget);
@@ -417,7 +418,7 @@ namespace Butcher.Game.Components
                 if (lockedTarget != null) {
                     Vector2 targetPos = (Vector2)lockedTarget.bounds.center - player.SightPosition;
 
-                    if (lockedActorTarget != null) {
+                    if (lockedActorTarget != null && player.weapon != null) {
                         Vector2 targetVelocity = lockedActorTarget.platformer.velocity;
                         Vector2 leading;
                         float leadingTime;
@@ -625,7 +626,8 @@ namespace Butcher.Game.Components
             // A near-zero aim pushes the cursor far off-screen, hiding it.
             if (gamepadAim.magnitude < 0.5)
             {
-                gamepadAim = Vector2.one * 100000;
+                Pixelation.Instance.cursorPosition = Pixelation.Instance.GameWorldToScreen(player.SightPosition + Vector2.one * 100000);
+                return;
             }
 
             Pixelation.Instance.cursorPosition = Pixelation.Instance.GameWorldToScreen(player.SightPosition + gamepadAim);
