@@ -90,7 +90,7 @@ namespace Game.Tests
 		/// The player, lifted into the air, falls and lands on the floor unhurt; melee aimed at a
 		/// body next to it knocks the body away; holding D walks it to the right wall, where it
 		/// stops; W jumps and it lands again. In gamepad mode, the pad's left stick walks it back and
-		/// the right trigger fires.
+		/// the right trigger fires, and the right stick aims at a guard also with no weapon held.
 		/// </summary>
 		[Fact]
 		public void ThePlayerFallsWalksToTheWallJumpsAndHitsATarget()
@@ -121,12 +121,26 @@ namespace Game.Tests
 			Assert.Equal(new[] { 476f, -128f }, At(dumps[5], "player"));
 			Assert.True(At(dumps[6], "player")[0] < 440f);
 			Assert.True(Hud(dumps[6])[2] < Hud(dumps[5])[2]);
+
+			// In gamepad mode, a player left with no weapon aims the right stick at a guard.
+			string unarmed = "place(\"Guard\", 200, -128)\n" +
+				"frames = []\n" +
+				"def unarm():\n" +
+				"\tframes.append(1)\n" +
+				"\tif len(frames) == 60:\n" +
+				"\t\tGameObject.FindWithTag(\"Player\").GetComponent[PlatformerActor]().RestoreFromSave(None)\n" +
+				"args[1].update = unarm\n";
+			Assert.NotNull(At(Dumps(Play(unarmed, "wait 10", "tap Escape", "wait 2", "click OPTIONS", "wait 2", "click GAMEPLAY", "wait 2", "click GAMEPAD MODE", "wait 2",
+				"tap Escape", "wait 2", "tap Escape", "wait 2", "tap Escape", "wait 40", "axis j1_4 1", "wait 30", "dump"))[0], "Guard"));
 		}
 
 		/// <summary>
 		/// A guard walks between two waypoints behind a wall; a guard that sees the player turns
-		/// to it and fires, and the player's health drops; a cougar runs at the player and bites
-		/// it; a mech walks up and fires; a guard shot by the player is frightened and runs.
+		/// to it and fires, and the player's health drops, and keeps it through a brief break in
+		/// sight; a cougar runs at the player and bites
+		/// it, also after water has washed over it; a mech walks up and fires, but not through a guard; a guard shot by the player is
+		/// frightened and runs; a railgun guard fires again after a pause in its charge; an unarmed
+		/// guard holds and then loses the player.
 		/// </summary>
 		[Fact]
 		public void GuardsPatrolAndShootCougarsBiteMechsFireAndFrightenedGuardsFlee()
@@ -161,6 +175,16 @@ namespace Game.Tests
 			Assert.Equal(100, Health(dumps[0]));
 			Assert.InRange(At(dumps[1], "Cougar")[0], 116f, 140f);
 			Assert.True(Health(dumps[1]) <= 50);
+			// Water washes over the chasing cougar and drains away again: it goes on after the player.
+			string water = "place(\"Cougar\", 190, -128)\n" +
+				"w = place(\"Water\", 400, -112)\n" +
+				"frames = []\n" +
+				"def flood():\n" +
+				"\tframes.append(1)\n" +
+				"\tif len(frames) == 10 or len(frames) == 40:\n" +
+				"\t\tw.transform.position = Vector3(590 - w.transform.position.x, -112, 0)\n" +
+				"args[1].update = flood\n";
+			Assert.True(Health(Dumps(Play(water, "wait 200", "dump"))[0]) < 100);
 
 			string mech = "m = place(\"MechWarrior\", 50, -128).GetComponent[MechWarriorController]()\n" +
 				"def watch():\n" +
@@ -171,6 +195,34 @@ namespace Game.Tests
 			dumps = Dumps(output);
 			Assert.True(At(dumps[1], "MechWarrior")[0] > At(dumps[0], "MechWarrior")[0]);
 			Assert.Contains("mech fires", output);
+			// With a guard between it and the player, the mech holds its fire.
+			output = Play(mech + "place(\"Guard\", 90, -128)\n", "wait 20", "dump", "wait 60", "dump");
+			Assert.DoesNotContain("mech fires", output);
+
+			// A guard whose player leaps briefly out of its sight keeps it, with no new attack icon.
+			string leap = "icons = place(\"Guard\", 200, -128).GetComponent[AIUtils]().Icons\n" +
+				"frames = []\n" +
+				"shown = [False]\n" +
+				"def watch():\n" +
+				"\tframes.append(1)\n" +
+				"\tif len(frames) == 60:\n" +
+				"\t\tGameObject.FindWithTag(\"Player\").transform.position = Vector3(128, -36, 0)\n" +
+				"\tif icons.enabled and not shown[0]:\n" +
+				"\t\tprint(\"attack icon\")\n" +
+				"\tshown[0] = icons.enabled\n" +
+				"args[1].update = watch\n";
+			Assert.Single(Regex.Matches(Play(leap, "wait 200", "dump"), "attack icon"));
+
+			// A railgun guard taken out of play while charging, as a portal does, fires again once back.
+			string portal = "g = place(\"Guard\", 200, -128).gameObject\n" +
+				"g.GetComponent[PlatformerActor]().DefaultWeapon = WeaponName.RAILGUN\n" +
+				"frames = []\n" +
+				"def move():\n" +
+				"\tframes.append(1)\n" +
+				"\tif len(frames) == 50 or len(frames) == 52:\n" +
+				"\t\tg.SetActive(len(frames) == 52)\n" +
+				"args[1].update = move\n";
+			Assert.True(Health(Dumps(Play(portal, "wait 300", "dump"))[0]) < 100);
 
 			string fear = "f = place(\"Guard\", 200, -128).GetComponent[Fear]()\n" +
 				"def watch():\n" +
@@ -180,12 +232,19 @@ namespace Game.Tests
 			output = Play(fear, "wait 30", "mouse 1000 360", "mouse 1000 360 0 down", "wait 45", "mouse 1000 360 0 up", "wait 60", "dump");
 			Assert.Contains("guard is afraid", output);
 			Assert.True(At(Dumps(output)[0], "Guard")[0] > 250f);
+
+			// An unarmed guard sees the player, and loses it when the player kills itself.
+			string unarmed = "place(\"Guard\", 200, -128).GetComponent[PlatformerActor]().DefaultWeapon = WeaponName.NONE\n";
+			dumps = Dumps(Play(unarmed, "wait 30", "press LeftControl", "tap S", "release LeftControl", "wait 60", "dump"));
+			Assert.Equal(new[] { 200f, -128f }, At(dumps[0], "Guard"));
+			Assert.Null(At(dumps[0], "player"));
 		}
 
 		/// <summary>
 		/// The player walks to a vehicle, whose health shows, and gets in with the interact key, fires
 		/// its gun at a guard, which is knocked back, drives over the guard, which dies, and gets out
-		/// again on the floor.
+		/// again on the floor. A vehicle set to mount a checkpoint and a guard takes the guard in,
+		/// which fires the vehicle's gun at the player on a ledge.
 		/// </summary>
 		[Fact]
 		public void ThePlayerGetsIntoAVehicleFiresFromItCrushesAGuardAndGetsOut()
@@ -211,6 +270,23 @@ namespace Game.Tests
 			Assert.Null(At(dumps[2], "Target"));
 			Assert.True(output.IndexOf("target killed") > output.IndexOf(dumps[1]));
 			Assert.Equal(-128f, At(dumps[3], "player")[1]);
+
+			// The player stands on a ledge above the vehicle's gun, in the clear.
+			string mount = "tm = lm.TileMap\n" +
+				"ok, tx, ty = tm.GetTileAtPosition(Vector3(128, -68, 0))\n" +
+				"for x in range(tx - 2, tx + 1):\n" +
+				"\ttm.SetTile(x, ty, 0, tm.GetTile(0, 110, 0))\n" +
+				"tm.Build()\n" +
+				"GameObject.FindWithTag(\"Player\").transform.position = Vector3(128, -54, 0)\n" +
+				"d = lm.AddNewSpawner()\n" +
+				"d.transform.position = Vector3(230, -128, 0)\n" +
+				"d.Prefab = [p for p in Resources.LoadAll[Spawn](\"\") if p.name == \"Guard\"][0]\n" +
+				"d.name = \"Driver\"\n" +
+				"place(\"Checkpoint\", 420, -128)\n" +
+				"place(\"Vehicle\", 230, -128).GetComponent[Vehicle]().autoMount = \"Checkpoint;Driver\"\n";
+			dumps = Dumps(Play(mount, "wait 900", "dump"));
+			Assert.Equal(-120f, At(dumps[0], "Driver")[1]);
+			Assert.True(Health(dumps[0]) < 100);
 		}
 
 		/// <summary>
